@@ -1,0 +1,15 @@
+namespace CommonUI
+{
+    using Nordeno;
+    using Nordeno.Runtime.InteropServices;
+    using Zendeno;
+    using ZendenoViewModel;
+    using System.Security;
+    using System.Windows;
+    using System.Xaml;
+
+    public struct DriverSwitchOptions
+    {
+        public IView View { get; set; }
+    }
+}

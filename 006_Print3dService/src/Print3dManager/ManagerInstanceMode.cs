@@ -1,0 +1,8 @@
+namespace Print3dManager
+{
+    public enum ManagerInstanceMode
+    {
+        SingleInstance,
+        MultipleInstances
+    }
+}

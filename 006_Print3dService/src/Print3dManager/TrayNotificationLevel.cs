@@ -1,0 +1,10 @@
+namespace Print3dManager
+{
+    public enum TrayNotificationLevel
+    {
+        Off,
+        Error,
+        Warning,
+        Information,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Print3dService
+{
+    public enum DriverIsolationMode
+    {
+        SeparateProcess,
+        SeparateAppDomain
+    }
+}

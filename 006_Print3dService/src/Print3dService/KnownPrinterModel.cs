@@ -1,0 +1,9 @@
+namespace Print3dService
+{
+	using System;
+
+	public static class KnownPrinterModel
+	{
+		public static readonly Guid Any = new Guid("FFFFFFFF-FFFF-FFFF-FFFF-FFFFFFFFFFFF");
+	}
+}

@@ -1,0 +1,9 @@
+namespace Troubleshooter
+{
+    public enum TroubleshooterLaunchMode
+    {
+        ReportGeneration,
+        LanguageSelection,
+        StorageRelocation
+    }
+}

@@ -1,0 +1,11 @@
+using DriverWrapperContracts;
+
+namespace DriverClrWrapper
+{
+    internal sealed class DetachFromDeviceContext : OperationContext, Zendeno.Drivers.IDetachFromDeviceContext, Zendeno.Drivers.IOperationContext
+    {
+        public DetachFromDeviceContext(OperationRequest request) : base(request, new OperationResponse())
+        {
+        }
+    }
+}

@@ -1,0 +1,56 @@
+namespace Nordeno.eRP.Magics.Communication.Compatibility
+{
+    using System.Collections.Generic;
+    using System.Linq;
+    using Communication.ServiceV60;
+    using PartInfo = Communication.ServiceV60.PartInfo;
+    using PartLoadSetting = Communication.ServiceV60.PartLoadSetting;
+    using PartMemorySetting = Communication.ServiceV60.PartMemorySetting;
+    using PlatformInfo = Communication.ServiceV60.PlatformInfo;
+
+    class V60CallbackAdapter : IServiceCallback
+    {
+        private readonly ServiceV90.IServiceCallback _v90CallbacksHandler;
+
+        public V60CallbackAdapter(ServiceV90.IServiceCallback v90CallbacksHandler)
+        {
+            _v90CallbacksHandler = v90CallbacksHandler;
+        }
+
+        #region Implementation of IServiceCallback
+
+        public void OnPartCommitted(int id, string guid, string destPath, long syncObject)
+        {
+            _v90CallbacksHandler.OnPartCommitted(id, guid, destPath, syncObject);
+        }
+
+        public void OnPlatformCommitted(int id, long syncObject)
+        {
+            _v90CallbacksHandler.OnPlatformCommitted(id, syncObject);
+        }
+
+        public void LoadParts(List<PartInfo> partList, PartLoadSetting loadingScene, PartMemorySetting memorySetting)
+        {
+            _v90CallbacksHandler.LoadParts(partList.Select(Conversions.ToV90).ToList(),
+                                           loadingScene.ToV90(),
+                                           memorySetting.ToV90());
+        }
+
+        public void LoadPlatform(PlatformInfo info)
+        {
+            _v90CallbacksHandler.LoadPlatform(info.ToV90());
+        }
+
+        public void BringWindowToFront()
+        {
+            _v90CallbacksHandler.BringWindowToFront();
+        }
+
+        public string GetClientInfo()
+        {
+            return _v90CallbacksHandler.GetClientInfo();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+namespace DriverWrapperContracts
+{
+    using Nordeno.Security;
+
+    public struct Property
+    {
+        [InsecureString]
+        public string Name { get; set; }
+
+        [InsecureString]
+        public object Value { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DriverWrapperContracts
+{
+    using System.Runtime.Serialization;
+
+    [DataContract]
+    public sealed class UnloadRequest: OperationRequest
+    {
+    }
+}

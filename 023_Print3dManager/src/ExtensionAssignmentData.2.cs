@@ -1,0 +1,11 @@
+namespace Print3dManager
+{
+    using System;
+
+    [Serializable]
+    public struct ExtensionAssignmentData
+    {
+        public Guid Id;
+        public bool IsEnabled;
+    }
+}

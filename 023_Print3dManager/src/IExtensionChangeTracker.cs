@@ -1,0 +1,11 @@
+namespace Print3dManager
+{
+    using System.Threading;
+
+    public interface IExtensionChangeTracker
+    {
+        ExtensionManagerElevatedParameters GetPendingChanges();
+
+        void Refresh(CancellationToken cancellationToken);
+    }
+}

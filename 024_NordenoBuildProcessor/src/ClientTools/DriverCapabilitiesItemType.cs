@@ -1,0 +1,7 @@
+namespace Nordeno.BuildProcessor.ClientTools {
+    public enum DriverCapabilitiesItemType
+    {
+        Capabilities,
+        PrivateCapabilities,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Nordeno.BuildProcessor.ClientTools {
+    public enum DriverCapabilitiesLevel
+    {
+        None,
+        Emulated,
+        Native
+    }
+}

@@ -1,0 +1,7 @@
+namespace Nordeno.TelemetryServices.Tracking
+{
+    internal static class KnownEventType
+    {
+        public const string EnvironmentInformation = "EnvironmentInformation";
+    }
+}

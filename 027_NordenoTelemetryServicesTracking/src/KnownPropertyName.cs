@@ -1,0 +1,7 @@
+namespace Nordeno.TelemetryServices.Tracking
+{
+    internal static class KnownPropertyName
+    {
+        public const string OSVersion = "OSVersion";
+    }
+}

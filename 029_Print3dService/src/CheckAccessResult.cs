@@ -1,0 +1,30 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+
+namespace Print3dService
+{
+    /// <summary>
+    ///   Represents an in-band result of querying driver details from the
+    ///   impersonator.
+    /// </summary>
+    /// <filterpriority>1</filterpriority>
+    [SuppressMessage("Microsoft.Maintainability", "CA1502", Justification = "Generated")]
+    [SuppressMessage("Microsoft.Maintainability", "CA1505", Justification = "Generated")]
+    [DataContract(Namespace = "http://www.nordeno.com/Print3DService/2011/11")]
+    public sealed class CheckAccessResult : ControlServerResult
+    {
+        #region Properties
+
+        /// <summary>
+        ///   Gets or sets the <see cref="CheckAccessResult.MayModifyDirectoryError" /> property
+        ///   of the instance.
+        /// </summary>
+        /// <filterpriority>2</filterpriority>
+        [DataMember(EmitDefaultValue = false)]
+        public String MayModifyDirectoryError { get; set; }
+
+        #endregion
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Print3dService
+{
+	[DataContract(Namespace = ServiceComponentNames.Namespace)]
+	public sealed class DeviceStateChangedNotificationFilterDto : NotificationFilterBaseDto
+	{
+		[DataMember]
+		public Guid DeviceId { get; set; }
+		[DataMember]
+		public Guid QueueId { get; set; }
+		[DataMember( EmitDefaultValue = false )]
+		public bool IncludeDto { get; set; }
+		[DataMember( EmitDefaultValue = false )]
+		public bool IncludeNonBrowsable { get; set; }
+
+		public bool AnyDevice { get { return this.DeviceId == Guid.Empty; } }
+		public bool MatchesDevice( Guid deviceId ) { return this.AnyDevice || this.DeviceId == deviceId; }
+
+		public bool AnyQueue { get { return this.QueueId == Guid.Empty; } }
+		public bool MatchesQueue( Guid queueId ) { return this.AnyQueue || this.QueueId == queueId; }
+	}
+}

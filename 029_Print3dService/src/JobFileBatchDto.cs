@@ -1,0 +1,28 @@
+using System.ComponentModel.DataAnnotations;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+
+namespace Print3dService
+{
+    /// <summary>
+    ///   Represents a physical request.
+    /// </summary>
+    /// <filterpriority>1</filterpriority>
+    [SuppressMessage("Microsoft.Maintainability", "CA1502", Justification = "Generated")]
+    [SuppressMessage("Microsoft.Maintainability", "CA1505", Justification = "Generated")]
+    [DataContract(Namespace = "http://www.nordeno.com/Print3DService/2011/11")]
+    public sealed class JobFileBatchDto
+    {
+        #region Properties
+
+        /// <summary>
+        ///   Gets or sets the <see cref="JobFileBatchDto .Items" /> property
+        ///   of the instance.
+        /// </summary>
+        /// <filterpriority>2</filterpriority>
+        [DataMember]
+        public JobFileBatchItemDto[] Items { get; set; }
+
+        #endregion
+    }
+}

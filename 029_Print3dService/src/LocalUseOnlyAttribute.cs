@@ -1,0 +1,8 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Print3dService
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property)]
+    public sealed class LocalUseOnlyAttribute : Attribute { }
+}

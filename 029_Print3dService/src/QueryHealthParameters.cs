@@ -1,0 +1,38 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.Serialization;
+
+namespace Print3dService
+{
+    /// <summary>
+    ///   Represents a control parameter.
+    /// </summary>
+    /// <filterpriority>1</filterpriority>
+    [LocalUseOnly]
+    [SuppressMessage("Microsoft.Maintainability", "CA1502", Justification = "Generated")]
+    [SuppressMessage("Microsoft.Maintainability", "CA1505", Justification = "Generated")]
+    [DataContract(Namespace = "http://www.nordeno.com/Print3DService/2011/11")]
+    public sealed class QueryHealthParameters : ControlServerParameters
+    {
+        #region Properties
+
+        /// <summary>
+        ///   Gets or sets a value indicating whether the caller acknowledged
+        ///   the error(s) that triggered operational mode of the instance.
+        /// </summary>
+        /// <filterpriority>1</filterpriority>
+        [DataMember(EmitDefaultValue = false)]
+        public Boolean Acknowledged { get; set; }
+
+        /// <summary>
+        ///   Gets or sets the <see cref="QueryHealthParameters.QueueIds" /> property of the
+        ///   instance.
+        /// </summary>
+        /// <filterpriority>1</filterpriority>
+        [DataMember(EmitDefaultValue = false)]
+        public Guid[] QueueIds { get; set; }
+
+        #endregion
+    }
+}

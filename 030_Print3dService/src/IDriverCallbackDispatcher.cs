@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using DriverHost;
+using DriverWrapperContracts;
+
+namespace Print3dService
+{
+   internal interface IDriverCallbackDispatcher
+   {
+      OperationResponse     DelegateOperation(OperationRequest request);
+      void                  NotifyDeviceStateChanged(DeviceStateDto deviceState);
+      NotifyEventResponse   NotifyEvent(NotifyEventRequest request);
+      void                  NotifyPropertyChanged(IEnumerable<Property> properties);
+   }
+}
