@@ -153,14 +153,11 @@ namespace Nordeno.IO {
         }
     
         public static Nordeno.IO.CreateDirectoryResult CreateOnce(string path) {
-            if (!Zendeno.NativeMethods.CreateDirectory(path, System.IntPtr.Zero)) {
-                System.ComponentModel.Win32Exception ex = new System.ComponentModel.Win32Exception();
-                // ERROR_ALREADY_EXISTS
-                if (ex.NativeErrorCode == 183) {
-                    return Nordeno.IO.CreateDirectoryResult.AlreadyExists;
-                }
-                throw ex;
+            // ERROR_ALREADY_EXISTS without kernel32: the managed check and create
+            if (System.IO.Directory.Exists(path)) {
+                return Nordeno.IO.CreateDirectoryResult.AlreadyExists;
             }
+            System.IO.Directory.CreateDirectory(path);
             return Nordeno.IO.CreateDirectoryResult.Created;
         }
     
@@ -236,7 +233,7 @@ namespace Nordeno.IO {
             ((System.IO.FileStream)(stream)).Flush(true);
         }
     
-        public static void FlushToDisk(System.IO.StreamWriter writer) {
+        public static void FlushToDisk(this System.IO.StreamWriter writer) {
             writer.Flush();
             FlushToDisk(writer.BaseStream);
         }

@@ -108,17 +108,17 @@ namespace Zendeno
         {
             switch (level)
             {
-                case LogLevel.FATAL:
+                case LogLevel.FatalError:
                     return "FATAL";
-                case LogLevel.ERROR:
+                case LogLevel.Error:
                     return "ERROR";
-                case LogLevel.WARN:
+                case LogLevel.Warning:
                     return "WARN";
-                case LogLevel.INFO:
+                case LogLevel.Info:
                     return "INFO";
-                case LogLevel.TRACE:
+                case LogLevel.Trace:
                     return "TRACE";
-                case LogLevel.DEBUG:
+                case LogLevel.Debug:
                     return "DEBUG";
                 default:
                     throw new LogicErrorException(string.Format("Invalid log level: {0}", level));
@@ -198,7 +198,7 @@ namespace Zendeno
             }
             catch (AbandonedMutexException e)
             {
-                Trace.WriteLine(e);
+                System.Diagnostics.Trace.WriteLine(e);
             }
 
             try
@@ -225,7 +225,7 @@ namespace Zendeno
                     // write to output
 
                     if (_destinations.HasFlag(LogDestinations.DebugOutput))
-                        Trace.WriteLine(m);
+                        System.Diagnostics.Trace.WriteLine(m);
 
                     if (_destinations.HasFlag(LogDestinations.File))
                         AppendToFile(m);
@@ -374,7 +374,7 @@ namespace Zendeno
             }
             catch (AggregateException e)
             {
-                Trace.WriteLine(e);
+                System.Diagnostics.Trace.WriteLine(e);
             }
 
             if (_writer != null)

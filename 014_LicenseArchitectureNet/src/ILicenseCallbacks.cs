@@ -1,0 +1,12 @@
+using System;
+
+namespace LicenseArchitectureNet
+{
+    /// <summary>
+    /// License callbacks interface
+    /// </summary>
+    public interface ILicenseCallbacks : IDisposable
+    {
+    }
+
+}
