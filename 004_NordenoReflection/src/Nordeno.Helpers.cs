@@ -19,6 +19,10 @@ namespace Nordeno.Linq {
             }
             return result;
         }
+
+        public static System.Collections.Concurrent.ConcurrentDictionary<TKey, TValue> CreateConcurrentDictionary<TKey, TValue>() {
+            return new System.Collections.Concurrent.ConcurrentDictionary<TKey, TValue>();
+        }
     }
 }
 namespace Nordeno.CodeMaintenance {

@@ -1,0 +1,43 @@
+namespace Nordeno.Threading {
+    /// <summary>
+    /// Calls back periodically; a tick that comes while the previous callback still runs is lost.
+    /// </summary>
+    public sealed class LossyTimer : System.IDisposable {
+        private readonly System.Action _callback;
+        private readonly System.Threading.Timer _timer;
+        private System.TimeSpan _interval;
+        private int _running;
+
+        public LossyTimer(System.Action callback, System.TimeSpan interval) {
+            _callback = callback;
+            _interval = interval;
+            _timer = new System.Threading.Timer(OnTick, null, interval, interval);
+        }
+
+        public System.TimeSpan Interval {
+            get {
+                return _interval;
+            }
+            set {
+                _interval = value;
+                _timer.Change(value, value);
+            }
+        }
+
+        private void OnTick(object state) {
+            if (System.Threading.Interlocked.CompareExchange(ref _running, 1, 0) != 0) {
+                return;
+            }
+            try {
+                _callback();
+            }
+            finally {
+                System.Threading.Interlocked.Exchange(ref _running, 0);
+            }
+        }
+
+        public void Dispose() {
+            TimerHelper.CompleteCallbacksAndDispose(_timer);
+        }
+    }
+}
