@@ -4,7 +4,7 @@ namespace Zendeno.Telemetry
 
 	public static class MetricHelper
 	{
-		public static double ToMetricValue(object value)
+		public static double ToValue(this object value)
 		{
 			if (value is TimeSpan span)
 			{

@@ -74,12 +74,12 @@ namespace Zendeno.Telemetry
 				ComponentVersion = AssemblyHelper.GetAssemblyVersion(typeof(TelemetryFactory)).ToString(),
 				GlobalProperties = globalProperties,
 				InstrumentationKey = TelemetryConfigurationHelper.InstrumentationKey,
-				SessionScope = TelemetrySessionScope.Manual
+				SessionScope = TelemetrySessionScope.Process
 			};
 
 			if (!string.IsNullOrEmpty(settings.InstrumentationKey))
 			{
-				settings.InstrumentationKeySource = InstrumentationKeySource.Override;
+				settings.InstrumentationKeySource = InstrumentationKeySource.UseCustom;
 			}
 
 			if (!string.IsNullOrEmpty(processSessionId))

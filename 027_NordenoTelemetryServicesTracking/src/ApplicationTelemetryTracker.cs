@@ -34,7 +34,7 @@ namespace Nordeno.TelemetryServices.Tracking
                 case InstrumentationKeySource.DoNotSendTelemetry:
                     if (!string.IsNullOrEmpty(settings.InstrumentationKey))
                         throw new InvalidOperationException("Unexpected instrumentation key.");
-                    _client.InstrumentationKey = null;
+                    _client.InstrumentationKey = string.Empty; // AI 2.x refuses null; an empty key sends nothing
                     break;
                 case InstrumentationKeySource.UseCustom:
                     if (string.IsNullOrEmpty(settings.InstrumentationKey))

@@ -183,8 +183,8 @@ namespace Nordeno.TelemetryServices.Tracking
 
         private static TelemetrySession GetSessionForCurrentUser()
         {
-            using (var identity = WindowsIdentity.GetCurrent(TokenAccessLevels.Read))
-                return GetSessionForUser(identity.User.ToString());
+            using (var identity = WindowsIdentity.GetCurrent())
+                return GetSessionForUser(identity.Name);
         }
 
         private static TelemetryConfiguration LoadOrCreateConfiguration(string filePath, Func<TelemetryConfiguration> configurationFactory, out bool isInitial)
