@@ -24,6 +24,9 @@ namespace DriverHost
         [OperationContract]
         [FaultContract(typeof(DriverFaultContract), Action = DriverFaultContract.Action)]
         ProcessorInformation[] GetProcessors();
+
+        [OperationContract(IsOneWay = true)]
+        void NotifyDelegatedOperationProgressChanged(int operationId, string report);
     }
 
     public interface IServiceCallbackContract
@@ -54,5 +57,11 @@ namespace DriverHost
         [FaultContract(typeof(NotSupportedOperationFaultContract), Action = NotSupportedOperationFaultContract.Action)]
         [FaultContract(typeof(TimeoutFaultContract), Action = TimeoutFaultContract.Action)]
         NotifyEventResponse NotifyEvent(NotifyEventRequest request);
+
+        [OperationContract]
+        [FaultContract(typeof(DriverFaultContract), Action = DriverFaultContract.Action)]
+        [FaultContract(typeof(NotSupportedOperationFaultContract), Action = NotSupportedOperationFaultContract.Action)]
+        [FaultContract(typeof(TimeoutFaultContract), Action = TimeoutFaultContract.Action)]
+        OperationResponse DelegateOperation(OperationRequest request);
     }
 }

@@ -10,7 +10,6 @@ namespace DriverWrapperContracts
 
     using Nordeno.Reflection;
     using Nordeno.Runtime.InteropServices;
-    using Nordeno.Windows;
 
     using Zendeno;
 

@@ -41,5 +41,11 @@ namespace DriverWrapperContracts
         /// </value>
         [DataMember(IsRequired = true)]
         public string OutputDirectory { get; set; }
+
+        /// <summary>
+        /// Indicates that the requestor takes no progress reports of this operation.
+        /// </summary>
+        [DataMember(EmitDefaultValue = false)]
+        public bool ProgressDisabled { get; set; }
     }
 }

@@ -24,6 +24,8 @@ namespace DriverWrapperContracts
         /// Discard any aggregated errors and focus only on succesfully handled events.
         /// </summary>
         [EnumMember]
-        Ignore
+        Ignore,
+
+        Throw = FailFast
     }
 }

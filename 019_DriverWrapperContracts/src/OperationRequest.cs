@@ -8,6 +8,7 @@ namespace DriverWrapperContracts
     [KnownType(typeof(DeleteUploadRequest))]
     [KnownType(typeof(DeleteUploadRequest))]
     [KnownType(typeof(DetachFromDeviceRequest))]
+    [KnownType(typeof(GetExtensionManifestRequest))]
     [KnownType(typeof(DeviceAddedRequest))]
     [KnownType(typeof(DeviceRemovalRequest))]
     [KnownType(typeof(GetPrintAttachmentsRequest))]

@@ -9,6 +9,7 @@ namespace DriverWrapperContracts
     [KnownType(typeof(GetPrintAttachmentsResponse))]
     [KnownType(typeof(GetPrintInformationResponse))]
     [KnownType(typeof(CustomEventResponse))]
+    [KnownType(typeof(GetExtensionManifestResponse))]
     [KnownType(typeof(ProcessRequestResponse))]
     [KnownType(typeof(ProcessResponse))]
     [KnownType(typeof(UploadResponse))]

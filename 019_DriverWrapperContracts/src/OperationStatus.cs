@@ -52,5 +52,14 @@ namespace DriverWrapperContracts
         /// Operation timed out.
         /// </summary>
         Timeout = 7,
+
+        /// <summary>
+        /// The service failed to have the operation executed by the driver host.
+        /// </summary>
+        ServiceError = 8,
+
+        // The names of the newer revision.
+        Complete = Completed, Success = Completed, Succeeded = Completed, Incomplete = PartiallyCompleted, TimedOut = Timeout,
+        OperationError = Failed, RecoverableError = Failed, NotSupportedOperation = NotSupported,
     }
 }

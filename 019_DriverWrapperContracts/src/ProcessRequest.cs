@@ -45,5 +45,11 @@ namespace DriverWrapperContracts
         /// </summary>
         [DataMember(EmitDefaultValue=false)]
         public bool UploadScheduled { get; set; }
+
+        /// <summary>
+        /// Indicates that the requestor takes no progress reports of this operation.
+        /// </summary>
+        [DataMember(EmitDefaultValue = false)]
+        public bool ProgressDisabled { get; set; }
     }
 }
