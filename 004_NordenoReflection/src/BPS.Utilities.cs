@@ -204,7 +204,7 @@ namespace Nordeno.IO {
             }
         }
     
-        public static byte[] ReadAllBytes(System.IO.Stream stream) {
+        public static byte[] ReadAllBytes(this System.IO.Stream stream) {
             CheckBeforeReading(stream);
             if ((stream is System.IO.MemoryStream)) {
                 return ((System.IO.MemoryStream)(stream)).ToArray();

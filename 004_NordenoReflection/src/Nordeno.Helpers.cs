@@ -12,8 +12,8 @@ namespace Nordeno.Linq {
             }
         }
 
-        public static System.Collections.Generic.SortedDictionary<TKey, TValue> ToSortedDictionary<TSource, TKey, TValue>(this System.Collections.Generic.IEnumerable<TSource> items, System.Func<TSource, TKey> keySelector, System.Func<TSource, TValue> valueSelector) {
-            System.Collections.Generic.SortedDictionary<TKey, TValue> result = new System.Collections.Generic.SortedDictionary<TKey, TValue>();
+        public static System.Collections.Generic.SortedDictionary<TKey, TValue> ToSortedDictionary<TSource, TKey, TValue>(this System.Collections.Generic.IEnumerable<TSource> items, System.Func<TSource, TKey> keySelector, System.Func<TSource, TValue> valueSelector, System.Collections.Generic.IComparer<TKey> comparer = null) {
+            System.Collections.Generic.SortedDictionary<TKey, TValue> result = new System.Collections.Generic.SortedDictionary<TKey, TValue>(comparer);
             foreach (TSource item in items) {
                 result.Add(keySelector(item), valueSelector(item));
             }

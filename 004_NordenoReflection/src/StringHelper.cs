@@ -25,5 +25,12 @@ namespace Nordeno.Text {
             } while (index != 0);
             return result;
         }
+
+        /// <summary>
+        /// Cuts the text to at most <paramref name="length"/> characters.
+        /// </summary>
+        public static string TrimToLength(this string text, int length) {
+            return text.Length > length ? text.Substring(0, length) : text;
+        }
     }
 }

@@ -2,7 +2,9 @@ namespace Print3dManager
 {
     public enum ManagerInstanceMode
     {
-        SingleInstance,
-        MultipleInstances
+        Once,
+        Always,
+        Object,
+        KeepExisting = Once, InstanceModeExclusive = Once,
     }
 }

@@ -3,14 +3,17 @@ namespace Print3dManager
     public enum ManagerLaunchMode
     {
         Normal,
-        ShowOptions,
-        AddPrinter,
+        Options,
+        AddPrinters,
         AssignDriver,
-        CleanStorage,
+        Clean,
         ConfigureJobSecurity,
         ConfigurePrinterAccess,
         ConfigureQueueSecurity,
-        ConfigureServerSecurity,
-        ConfigureExtensions
+        Edit,
+        DownloadExtensions,
+        DriverAccounts,
+        ShowSettings,
+        ShowVersionOptions = Options, CreatePrinter = AddPrinters,
     }
 }

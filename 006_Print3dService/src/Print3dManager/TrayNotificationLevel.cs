@@ -2,7 +2,7 @@ namespace Print3dManager
 {
     public enum TrayNotificationLevel
     {
-        Off,
+        None,
         Error,
         Warning,
         Information,

@@ -2,7 +2,7 @@ namespace Print3dService
 {
     public enum DriverIsolationMode
     {
-        SeparateProcess,
-        SeparateAppDomain
+        OutsideAppDomain,
+        InsideAppDomain
     }
 }

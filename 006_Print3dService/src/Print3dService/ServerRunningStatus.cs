@@ -8,5 +8,6 @@ namespace Print3dService
         Running,
         ShuttingDown,
         ShutDown,
+        Unknown = None, Startup = StartingUp, Ready = Running, Shutdown = ShuttingDown,
     }
 }

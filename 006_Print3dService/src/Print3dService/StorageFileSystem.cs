@@ -702,7 +702,7 @@ namespace Print3dService
         public StorageFileSystem(string location, bool flushToDisk)
         {
             _junkDirectory = new Lazy<string>(() => CreateJunkDirectoryForCurrentSession(location), LazyThreadSafetyMode.ExecutionAndPublication);
-            _serverRunningStatus = File.Exists(Path.Combine(location, LockFileName)) ? ServerRunningStatus.ShutDown : ServerRunningStatus.Unknown;
+            _serverRunningStatus = File.Exists(Path.Combine(location, LockFileName)) ? ServerRunningStatus.Running : ServerRunningStatus.Unknown;
             _entityContext = new EntityContext
             {
                 SaveMetadataOptions = new XmlSerialization.SaveToFileOptions { AttemptDelay = Configuration.ReplaceFileAttemptDelay, Attempts = Configuration.ReplaceFileAttempts, CreateBackup = false, FlushToDisk = flushToDisk }
@@ -789,7 +789,7 @@ namespace Print3dService
                         _storageMetadata = GetMetadata<StorageInformationPO>(_storageEntity);
                         LastAccessByServerVersion = _storageEntity.LastAccessByVersion;
                         break;
-                    case ServerRunningStatus.ShutDown:
+                    case ServerRunningStatus.None:
                         _lockFile.Close();
                         File.Delete(_lockFile.Name);
                         break;

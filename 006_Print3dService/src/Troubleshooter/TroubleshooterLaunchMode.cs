@@ -3,7 +3,7 @@ namespace Troubleshooter
     public enum TroubleshooterLaunchMode
     {
         ReportGeneration,
-        LanguageSelection,
-        StorageRelocation
+        SwitchLanguage,
+        RelocateStorage
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.Threading;
 
 namespace Print3dService
 {
@@ -118,14 +119,14 @@ namespace Print3dService
         [Obsolete("remove this method when BPS 3.0 becomes minimum requirement")]
         public void UnassignFunctionDriver(Guid queueId, bool waitForCompletion)
         {
-            QueueDriverSetup setup = GetDriverSetup(queueId);
-            if (setup.DriverClassIds != null)
+            DriverSetup setup = GetDriverSetup(queueId);
+            if (setup.Drivers != null)
             {
-                for (int i = 0; i < setup.DriverClassIds.Length; ++i)
+                for (int i = 0; i < setup.Drivers.Length; ++i)
                 {
-                    if (setup.DriverClassIds[i] == KnownDriverClass.Function)
+                    if (setup.Drivers[i].ClassId == KnownDriverClass.Function)
                     {
-                        var driverId = setup.DriverIds[i];
+                        var driverId = setup.Drivers[i].Id;
                         UpdateDriverSetup(queueId, new QueueDriverSetupUpdate
                         {
                             RemoveDriverIds = new[] {driverId}
@@ -147,9 +148,8 @@ namespace Print3dService
             {
                 UpdateDriverParameters request = new UpdateDriverParameters
                 {
-                    QueueId = queueId,
-                    AddDriverIds = driverSetup.AddDriverIds,
-                    RemoveDriverIds = driverSetup.RemoveDriverIds,
+                    Commands = UpdateDriverSetup().AssignDriverToQueue(queueId, driverSetup.AddDriverIds)
+                        .UnassignDriverFromQueue(queueId, driverSetup.RemoveDriverIds).Commands,
                     WaitForCompletion = waitForCompletion
                 };
 
@@ -159,16 +159,39 @@ namespace Print3dService
                     service.EndControlServer(asyncResult);
                 }
                 catch (FaultException<NoSuchObjectFaultContract> ex)
-                    when (driverMayAbsent && ex.Detail.ObjectId == request.RemoveDriverIds[0])
+                    when (driverMayAbsent && ex.Detail.ObjectId == driverSetup.RemoveDriverIds[0])
                 {
                     Trace.TraceWarning(ex.ToString());
                 }
             });
         }
 
-        public QueueDriverSetup GetDriverSetup(Guid queueId)
+        public DriverSetupUpdater UpdateDriverSetup() => new DriverSetupUpdater(this);
+
+        internal void UpdateDriverSetup(UpdateDriverParameters request, CancellationToken cancellationToken, TimeSpan? timeout)
         {
-            QueryDriverParameters request = new QueryDriverParameters { QueueId = queueId, IncludeDto = true };
+            _connection.DoRequest(service =>
+            {
+                if (timeout != null)
+                {
+                    ((IContextChannel)service).OperationTimeout = timeout.Value;
+                }
+
+                var asyncResult = service.BeginControlServer(request, null, null);
+                WaitHandle.WaitAny(new[] { asyncResult.AsyncWaitHandle, cancellationToken.WaitHandle });
+                cancellationToken.ThrowIfCancellationRequested();
+                service.EndControlServer(asyncResult);
+            });
+        }
+
+        public DriverSetup GetDriverSetup() => GetDriverSetup(Guid.Empty);
+
+        public DriverSetup GetDriverSetup(Guid queueId)
+        {
+            QueryDriverParameters request = new QueryDriverParameters
+            {
+                QueueId = queueId, IncludeDto = true, IncludeFilterDrivers = true, IncludeRuntimeInformation = true
+            };
             QueryDriverResult response = null;
 
             _connection.DoRequest(service =>
@@ -177,10 +200,21 @@ namespace Print3dService
                 response = (QueryDriverResult)service.EndControlServer(asyncResult);
             });
 
-            return new QueueDriverSetup
+            // The runtime informations come in the order of the drivers.
+            return new DriverSetup
             {
-                DriverIds = response.Drivers?.Select(d => d.Id).ToArray(),
-                DriverClassIds = response.Drivers?.Select(d => d.ClassId).ToArray()
+                Drivers = (response.Drivers ?? new DriverDto[0])
+                    .Zip(response.RuntimeInformations ?? new DriverRuntimeInformationDto[0], (d, r) => new DriverRuntimeInformation
+                    {
+                        Id = d.Id,
+                        ClassId = r.ClassId,
+                        ClassInterfaceIds = r.ClassInterfaceIds ?? new Guid[0],
+                        Enabled = r.Enabled,
+                        ExcludedDriverIds = r.ExcludedDriverIds ?? new Guid[0],
+                        ExcludedQueueIds = r.ExcludedQueueIds ?? new Guid[0]
+                    })
+                    .ToArray(),
+                FilterDriverEnabled = response.FilterDriverEnabled
             };
         }
 
@@ -243,7 +277,7 @@ namespace Print3dService
             });
         }
 
-        public ServerHealthReport QueryServerHealth(bool acknowledge = false)
+        public ServerHealth QueryServerHealth(bool acknowledge = false)
         {
             QueryHealthResult response = null;
             _connection.DoRequest(service =>
@@ -253,7 +287,7 @@ namespace Print3dService
                 response = (QueryHealthResult)service.EndControlServer(asyncResult);
             });
 
-            return new ServerHealthReport
+            return new ServerHealth
             {
                 StorageCorrupted = response.StorageCorruption,
                 UnexpectedShutdown = response.UnexpectedShutdown
@@ -310,10 +344,21 @@ namespace Print3dService
     }
 
     [Serializable]
-    public struct QueueDriverSetup
+    public struct DriverSetup
     {
-        public Guid[] DriverIds { get; set; }
-        public Guid[] DriverClassIds { get; set; }
+        public DriverRuntimeInformation[] Drivers { get; set; }
+        public bool? FilterDriverEnabled { get; set; }
+    }
+
+    [Serializable]
+    public struct DriverRuntimeInformation
+    {
+        public Guid Id { get; set; }
+        public Guid ClassId { get; set; }
+        public Guid[] ClassInterfaceIds { get; set; }
+        public bool Enabled { get; set; }
+        public Guid[] ExcludedDriverIds { get; set; }
+        public Guid[] ExcludedQueueIds { get; set; }
     }
     
 
@@ -476,7 +521,7 @@ namespace Print3dService
         }
     }
 
-    public struct ServerHealthReport
+    public struct ServerHealth
     {
         public bool StorageCorrupted { get; internal set; }
         public bool UnexpectedShutdown { get; internal set; }
@@ -519,6 +564,20 @@ namespace Print3dService
                 }
                 catch (FaultException<ServiceFaultContract> ex)
                 {
+                    throw new InvalidOperationException(ex.Message);
+                }
+                catch (FaultException ex) when (ex.GetType() == typeof(FaultException))
+                {
+                    // Mono delivers the faults untyped: map them by the fault contract their action or code names.
+                    string name = ex.Action + "/" + ex.Code?.Name;
+                    if (name.Contains(nameof(TimeoutFaultContract)))
+                        throw new TimeoutException(ex.Message);
+                    if (name.Contains(nameof(OperationCanceledFaultContract)))
+                        throw new OperationCanceledException(ex.Message);
+                    if (name.Contains(nameof(UnauthorizedAccessFaultContract)))
+                        throw new UnauthorizedAccessException(ex.Message);
+                    if (name.Contains(nameof(NoSuchObjectFaultContract)))
+                        throw new KeyNotFoundException(ex.Message);
                     throw new InvalidOperationException(ex.Message);
                 }
             }

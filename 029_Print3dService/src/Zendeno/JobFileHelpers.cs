@@ -30,7 +30,24 @@ namespace Zendeno
         [EnumMember] Remote = (1u << 4),
         [EnumMember] ProcessAlways = (1u << 5),
         [EnumMember] InvisibleToUI = (1u << 6),
-        [EnumMember] OverwriteOutput = (1u << 7)
+        [EnumMember] OverwriteOutput = (1u << 7),
+        [EnumMember] RemotelyNotVisible = (1u << 8),
+        [EnumMember] MassImport = (1u << 9),
+        [EnumMember] OverwriteSpawnedJobs = (1u << 10),
+        [EnumMember] ProduceTransferable = (1u << 11),
+        [EnumMember] SaveUra = (1u << 12),
+        [EnumMember] Print = (1u << 13),
+        [EnumMember] PurgeFilesWhenDone = (1u << 14),
+
+        //  Other names of the flags above.
+        [XmlIgnore] RemotelyVisible = VisibleRemotely,
+        [XmlIgnore] KeepWhenDone = KeepInQueue,
+        [XmlIgnore] NonBrowsable = InvisibleToUI,
+        [XmlIgnore] Hidden = InvisibleToUI,
+        [XmlIgnore] Overwrite = OverwriteOutput,
+        [XmlIgnore] OverwriteOutputDirectory = OverwriteOutput,
+        [XmlIgnore] PreprocessFiles = ProcessOnly, // The job's files are processed into its output directory.
+        [XmlIgnore] HasOutputDirectory = ProcessOnly
     }
 
     [Flags]
@@ -51,7 +68,40 @@ namespace Zendeno
         [EnumMember] Deleting = 1024,
         [EnumMember] Deleted = 2048,
         [EnumMember] Paused = 4096,
+        [EnumMember] DeletedAndSynchronized = 1u << 13,
+        [EnumMember] PendingAbortionRemotely = 1u << 14,
+        [EnumMember] Retracted = 1u << 15,
+        [EnumMember] Resuming = 1u << 16,
+        [EnumMember] Busy = 1u << 17,
+        [EnumMember] Waiting = 1u << 18,
+        [EnumMember] Draft = 1u << 19,
+        [EnumMember] OnHold = 1u << 20,
+        [EnumMember] Ignored = 1u << 21,
+        [EnumMember] UserCanStart = 1u << 22,
+        [EnumMember] Validating = 1u << 23,
+        [EnumMember] WaitingForPrint = 1u << 24,
+        [EnumMember] Heating = 1u << 25,
+        [EnumMember] Scanning = 1u << 26,
         [EnumMember] Error = 1u << 31,
+        // Other names of the states above.
+        [XmlIgnore] Transfered = Transferred,
+        [XmlIgnore] TransferedBack = (Processed | Transferred), // The output came back after the processing.
+        [XmlIgnore] Postprocessing = Processing,
+        [XmlIgnore] Preprocessing = Processing,
+        [XmlIgnore] Preprocessed = Processed,
+        [XmlIgnore] UploadedAsync = Uploaded,
+        [XmlIgnore] DataUploadReceived = Uploaded,
+        [XmlIgnore] WaitingUploadResult = Uploaded,
+        [XmlIgnore] Executing = Uploaded, // Loaded on the device.
+        [XmlIgnore] PrintingOrProductionStarted = Printed, // The print task needs no scheduling any more.
+        [XmlIgnore] Finished = Completed,
+        [XmlIgnore] Aborted = Aborting,
+        [XmlIgnore] Canceled = Aborting,
+        [XmlIgnore] CancellingRequested = Aborting,
+        [XmlIgnore] PausingRequested = Paused,
+        [XmlIgnore] Failed = Error,
+        [XmlIgnore] ErrorFlag = Error,
+        [XmlIgnore] InProgress = ProcessingMask,
         [XmlIgnore] ProcessingMask = (Transferring | Processing | Uploading | Printing), // = 85
         [XmlIgnore] ProcessedMask = (Transferred | Processed | Uploaded | Printed | Completed), // = 426
         [XmlIgnore] TransitMask = (ProcessingMask | Aborting) // = 597
@@ -73,7 +123,27 @@ namespace Zendeno
         [EnumMember] Error,
         [EnumMember] Printed,
         [EnumMember] UserIntervention,
-        [EnumMember] Busy
+        [EnumMember] Busy,
+        [EnumMember] Connected,
+        [EnumMember] Starting,
+        [EnumMember] Preparing,
+        [EnumMember] Executing,
+        [EnumMember] Aborting,
+        [EnumMember] Stopped,
+        // Other names of the states above.
+        [XmlIgnore] Unknown = None,
+        [XmlIgnore] NotAvailable = None,
+        [XmlIgnore] Idle = Free,
+        [XmlIgnore] Ready = ReadyToPrint,
+        [XmlIgnore] JobLoaded = ReadyToPrint,
+        [XmlIgnore] Building = Printing,
+        [XmlIgnore] Paused = PrintingPaused,
+        [XmlIgnore] Aborted = PrintingAborted,
+        [XmlIgnore] Canceled = PrintingAborted,
+        [XmlIgnore] Failed = Error,
+        [XmlIgnore] Completed = Printed,
+        [XmlIgnore] Finished = Printed,
+        [XmlIgnore] UserInterventionRequired = UserIntervention
         // ReSharper restore MemberHidesStaticFromOuterClass
     }
 

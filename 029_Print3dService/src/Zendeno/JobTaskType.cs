@@ -1,4 +1,5 @@
 using System.Runtime.Serialization;
+using System.Xml.Serialization;
 
 
 namespace Zendeno
@@ -23,7 +24,27 @@ namespace Zendeno
         Upload,
 
         [EnumMember]
-        Print
+        Print,
+
+        [EnumMember]
+        MachineModelTransfer,
+
+        [EnumMember]
+        Heat,
+
+        [EnumMember]
+        Scan,
+
+        // Other names of the tasks above.
+        [XmlIgnore] Transferring = Transfer,
+        [XmlIgnore] TransferInput = Transfer,
+        [XmlIgnore] Preprocess = Process,
+        [XmlIgnore] Processing = Process,
+        [XmlIgnore] TransferBackOutput = TransferBack,
+        [XmlIgnore] UploadFiles = Upload,
+        [XmlIgnore] Build = Print,
+        [XmlIgnore] PrintJob = Print,
+        [XmlIgnore] Printing = Print
     }
 
     #endregion

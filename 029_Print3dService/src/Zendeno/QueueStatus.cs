@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using System.Xml.Serialization;
 
 namespace Zendeno
 {
@@ -10,6 +11,8 @@ namespace Zendeno
         [EnumMember] None = 0,
         [EnumMember] Offline = 1 << 1,
         [EnumMember] Paused = 1 << 30,
+        [XmlIgnore] Disconnected = Offline,
+        [XmlIgnore] ErrorFlag = Error,
         [EnumMember] Error = 1u << 31
     }
 }

@@ -1,0 +1,9 @@
+namespace Zendeno
+{
+    public enum JobTaskLogEntryType
+    {
+        Information,
+        Warning,
+        Error,
+    }
+}

@@ -1,0 +1,125 @@
+// Stand-in: a simulated printer for running the service without hardware (DESIGN.md, "Stand-ins"); not part of the shipped product.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using System.Xml.Linq;
+using Zendeno;
+using Zendeno.Drivers;
+
+namespace SimulatedPrinter
+{
+    /// <summary>
+    /// The driver of the simulated printer: processes input files, keeps uploads and prints them layer by layer.
+    /// </summary>
+    public sealed class SimulatedDriver : IDriver
+    {
+        private static readonly Guid PrepareProcessorId = new Guid("F840E3CB-4B5D-4D1E-A5D3-1A69BA9CDCF4");
+        private static readonly Guid EstimateProcessorId = new Guid("0F92F769-7AB2-4D28-AA6A-1DA8A6278E42");
+
+        private readonly IDriverContext _context;
+        private readonly SimulatedDevice _device;
+
+        public SimulatedDriver(IDriverContext context)
+        {
+            _context = context;
+            _device = new SimulatedDevice(context.DeviceId);
+        }
+
+        public IEnumerable<ProcessorInformation> Processors => new[]
+        {
+            new ProcessorInformation
+            {
+                Id = PrepareProcessorId,
+                CategoryId = ProcessorCategory.PrintPreprocessing,
+                InputFormatId = ProcessorInputFormat.AmxPlatform,
+                OutputFormatId = ProcessorOutputFormat.AmxPlatform,
+                DisplayName = "Simulated print preparation",
+                Description = "Copies the input files with a header that counts their lines.",
+                Flags = ProcessorFlags.CanUpload
+            },
+            new ProcessorInformation
+            {
+                Id = EstimateProcessorId,
+                CategoryId = ProcessorCategory.PrintConsumptionEstimations,
+                InputFormatId = ProcessorInputFormat.AmxPlatform,
+                OutputFormatId = ProcessorOutputFormat.PlatformInformation,
+                DisplayName = "Simulated print estimation",
+                Description = "Estimates the layers and the duration of printing the input files."
+            }
+        };
+
+        public void ExecuteOperation(IOperationContext context)
+        {
+            if (_device.TryExecute(context))
+                return;
+
+            if (context is IProcessContext process)
+                Process(process);
+            else if (context is IUploadContext upload)
+                upload.UploadId = _device.Upload(upload.InputDirectory);
+            else if (context is IPrintContext print)
+                Print(print);
+            else if (context is IProcessRequestContext request)
+            {
+                string query;
+                using (var reader = XmlReader.Create(new StreamReader(request.Request.InputStream, request.Request.ContentEncoding)))
+                    query = XElement.Load(reader).Name.LocalName;
+                var answer = _device.Answer(query);
+                request.Response.ContentEncoding = System.Text.Encoding.UTF8;
+                request.Response.OutputStream.Write(answer, 0, answer.Length);
+            }
+            // The device notifications (added, attached, detached, removed) need no work on a simulated device.
+
+            context.SetComplete();
+        }
+
+        private void Process(IProcessContext context)
+        {
+            var processorIds = context.ProcessorIds.ToList();
+            if (processorIds.Contains(PrepareProcessorId))
+                SimulatedDevice.CopyFiles(context.InputDirectory, context.OutputDirectory,
+                    path => $"; Prepared for the simulated printer: {SimulatedDevice.CountLines(path)} lines\n");
+            if (processorIds.Contains(EstimateProcessorId))
+            {
+                var layers = SimulatedDevice.CountLayers(context.InputDirectory);
+                new XElement("PrintEstimate",
+                    new XAttribute("layers", layers),
+                    new XAttribute("duration", TimeSpan.FromTicks(SimulatedDevice.LayerDuration.Ticks * layers)))
+                    .Save(Path.Combine(context.OutputDirectory, "PrintEstimate.xml"));
+            }
+            context.ThrowIfCancellationRequested();
+
+            if (context is IUploadContext upload)
+                upload.UploadId = _device.Upload(context.OutputDirectory);
+        }
+
+        private void Print(IPrintContext context)
+        {
+            var folder = _device.GetUploadFolder(context.UploadId);
+            if (!Directory.Exists(folder))
+                throw new InvalidOperationException($"The simulated printer has no upload \"{context.UploadId}\".");
+
+            var layers = SimulatedDevice.CountLayers(folder);
+            var startTime = DateTime.UtcNow;
+            _context.Log.Info("Printing upload {0} in {1} layers...", context.UploadId, layers);
+            for (var layer = 0; layer <= layers; layer++)
+            {
+                if (layer > 0)
+                    Thread.Sleep(SimulatedDevice.LayerDuration);
+                var report = SimulatedDevice.CreatePrintReport(context.UploadId, layer, layers, startTime);
+                if (context.IsCancellationRequested)
+                {
+                    _device.WriteState("Aborted", $"Aborted printing upload {context.UploadId}", report);
+                    context.ThrowIfCancellationRequested();
+                }
+                var printed = layer == layers;
+                _device.WriteState(printed ? "Completed" : "Printing", printed ? $"Printed upload {context.UploadId}" : $"Printing layer {layer + 1} of {layers}", report);
+                context.ReportProgress(report.ToString(SaveOptions.DisableFormatting));
+            }
+            _context.Log.Info("Printed upload {0}.", context.UploadId);
+        }
+    }
+}
