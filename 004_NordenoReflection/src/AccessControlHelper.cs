@@ -19,6 +19,20 @@ namespace Nordeno.Security {
         }
 
         /// <summary>
+        /// Reads the security descriptor of the object security.
+        /// </summary>
+        public static System.Security.AccessControl.RawSecurityDescriptor GetSecurityDescriptor(System.Security.AccessControl.ObjectSecurity objectSecurity) {
+            return new System.Security.AccessControl.RawSecurityDescriptor(objectSecurity.GetSecurityDescriptorBinaryForm(), 0);
+        }
+
+        /// <summary>
+        /// The identity of the calling thread: its impersonation token, else the process's.
+        /// </summary>
+        public static System.Security.Principal.WindowsIdentity GetCurrentIdentity() {
+            return System.Security.Principal.WindowsIdentity.GetCurrent(true) ?? System.Security.Principal.WindowsIdentity.GetCurrent();
+        }
+
+        /// <summary>
         /// Copies the self-relative security descriptor at the pointer; its length follows from its owner, group and ACLs.
         /// </summary>
         public static byte[] GetSecurityDescriptorBytes(System.IntPtr securityDescriptor) {

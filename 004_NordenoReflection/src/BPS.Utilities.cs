@@ -340,7 +340,7 @@ namespace Nordeno.Diagnostics {
 }
 namespace Nordeno.Collections {
     public static class ArrayEx {
-        public static T[] GetNonEmptyOrNull<T>(System.Collections.Generic.IEnumerable<T> source) {
+        public static T[] GetNonEmptyOrNull<T>(this System.Collections.Generic.IEnumerable<T> source) {
             T[] array = source as T[];
             if (array != null) {
                 return GetNonEmptyOrNull(array);
@@ -351,7 +351,7 @@ namespace Nordeno.Collections {
             return System.Linq.Enumerable.ToArray(source);
         }
     
-        public static T[] GetNonEmptyOrNull<T>(T[] array) {
+        public static T[] GetNonEmptyOrNull<T>(this T[] array) {
             if ((array == null) || (array.Length == 0)) {
                 return null;
             }

@@ -13,5 +13,14 @@ namespace Nordeno.Reflection {
                 }
             }
         }
+
+        /// <summary>
+        /// Gives the single-bit values that are set in a flags value, in the order of their declaration.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<System.Enum> GetIndividualFlags(this System.Enum value) {
+            foreach (string name in GetIndividualNames(value)) {
+                yield return (System.Enum)System.Enum.Parse(value.GetType(), name);
+            }
+        }
     }
 }

@@ -1,5 +1,5 @@
 namespace Nordeno.Linq {
-    public static class EnumerableEx {
+    public static partial class EnumerableEx {
         public static void AddRange<T>(this System.Collections.Generic.ICollection<T> collection, System.Collections.Generic.IEnumerable<T> items) {
             foreach (T item in items) {
                 collection.Add(item);

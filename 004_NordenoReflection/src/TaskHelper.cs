@@ -32,7 +32,7 @@ namespace Nordeno.Threading {
         /// <summary>
         /// Tells whether the error consists of cancellations only.
         /// </summary>
-        public static bool SolelyOperationCanceledException(System.Exception exception) {
+        public static bool SolelyOperationCanceledException(this System.Exception exception) {
             System.AggregateException aggregate = exception as System.AggregateException;
             if (aggregate != null) {
                 foreach (System.Exception inner in aggregate.Flatten().InnerExceptions) {
@@ -63,7 +63,7 @@ namespace Nordeno.Threading {
         /// <summary>
         /// Waits for the task to end, whatever its outcome, then disposes of it.
         /// </summary>
-        public static void WaitThenDispose(System.Threading.Tasks.Task task) {
+        public static void WaitThenDispose(this System.Threading.Tasks.Task task) {
             if (task == null) {
                 return;
             }

@@ -4,7 +4,7 @@ namespace CommonUI
     using Nordeno.Runtime.InteropServices;
     using Nordeno.Security;
     using Zendeno;
-    using ZendenoViewModel;
+    using Print3dViewModel;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

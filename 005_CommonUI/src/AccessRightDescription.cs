@@ -2,7 +2,7 @@ namespace CommonUI
 {
     public struct  AccessRightDescription
     {
-        public int Mask { get; set; }
+        public uint Mask { get; set; }
         public string Name { get; set; }
         public bool IsGeneral { get; set; }
         public bool IsSpecific { get; set; }

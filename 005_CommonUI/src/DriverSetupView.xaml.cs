@@ -1,4 +1,3 @@
-using BPS.Telemetry;
 using System.Windows;
 
 namespace CommonUI

@@ -1,6 +1,5 @@
 using System;
 using Zendeno;
-using Print3d.Strings;
 
 namespace CommonUI
 {

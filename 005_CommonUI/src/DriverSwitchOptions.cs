@@ -3,7 +3,7 @@ namespace CommonUI
     using Nordeno;
     using Nordeno.Runtime.InteropServices;
     using Zendeno;
-    using ZendenoViewModel;
+    using Print3dViewModel;
     using System.Security;
     using System.Windows;
     using System.Xaml;

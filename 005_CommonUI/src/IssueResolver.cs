@@ -29,7 +29,7 @@ namespace CommonUI
             {
                 issueFlags |= QueueIssueType.NoDriver;
             }
-            if (queue.IsInError && !Utilities.IsRemoteQueue(queue) && driver != null && printer.DriverCapabilities.CanPrint && queue.DeviceStatus == DeviceStatus.Unknown)
+            if (queue.IsInError && !queue.IsRemoteQueue() && driver != null && printer.DriverCapabilities.CanPrint && queue.DeviceStatus == DeviceStatus.Unknown)
             {
                 issueFlags |= QueueIssueType.MonitorDown;
             }

@@ -4,6 +4,7 @@ using Nordeno.Security;
 using Zendeno;
 using Print3dService;
 using Print3dViewModel;
+using JobRight = Zendeno.JobRights;
 
 namespace CommonUI
 {
@@ -12,11 +13,11 @@ namespace CommonUI
         internal static readonly GenericMapping GenericMapping = 
             new GenericMapping
             {
-                GenericRead = (uint)JobRight.View | (uint)StandardRight.ReadControl,
-                GenericWrite = (uint)JobRight.View | (uint)StandardRight.ReadControl,
-                GenericExecute = (uint)StandardRight.ReadControl,
-                GenericAll = unchecked((uint)JobRight.View | (uint)JobRight.Manage | (uint)StandardRight.ReadControl |
-                                       (uint)StandardRight.WriteDac | (uint)StandardRight.WriteOwner),
+                GenericRead = (int)JobRight.View | (int)StandardRight.ReadControl,
+                GenericWrite = (int)JobRight.View | (int)StandardRight.ReadControl,
+                GenericExecute = (int)StandardRight.ReadControl,
+                GenericAll = unchecked((int)JobRight.View | (int)JobRight.Manage | (int)StandardRight.ReadControl |
+                                       (int)StandardRight.WriteDac | (int)StandardRight.WriteOwner),
             };
         
         [Serializable] private struct ElevatedEditorData

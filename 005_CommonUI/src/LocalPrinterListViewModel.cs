@@ -1,6 +1,5 @@
 using Nordeno.Globalization;
 using Zendeno;
-using Print3d.Strings;
 using Print3dViewModel;
 
 namespace CommonUI

@@ -85,12 +85,12 @@ namespace CommonUI
                                                          RaisePropertiesChanged(this, PropertyChangedHandler);
                                                      };
 
-            UpdateOnPropertyChanged(Apply, this, nameof(Name));
-            UpdateOnPropertyChanged(Apply, this, nameof(Description));
-            UpdateOnPropertyChanged(Apply, this, nameof(Location));
+            Apply.UpdateOnPropertyChanged(this, nameof(Name));
+            Apply.UpdateOnPropertyChanged(this, nameof(Description));
+            Apply.UpdateOnPropertyChanged(this, nameof(Location));
 
-            UpdateOnPropertyChanged(Apply, DriverSetup, nameof(DriverSetup.Driver));
-            UpdateOnPropertyChanged(Apply, DriverSetup, nameof(DriverSetup.Monitor));
+            Apply.UpdateOnPropertyChanged(DriverSetup, nameof(DriverSetup.Driver));
+            Apply.UpdateOnPropertyChanged(DriverSetup, nameof(DriverSetup.Monitor));
 
             UpdateOnPropertyChanged(this, nameof(DriverProvider), DriverSetup, nameof(DriverSetup.Driver));
             UpdateOnPropertyChanged(this, nameof(Model), DriverSetup, nameof(DriverSetup.Driver));
@@ -293,7 +293,7 @@ namespace CommonUI
             {
                 if (_apply == null)
                 {
-                    _apply = CreateCommand(_view, () => ApplyAsync(),
+                    _apply = _view.CreateCommand(() => ApplyAsync(),
                                            () => (_modified || DriverSetup.Modified) && !IsBusy);
                 }
 

@@ -56,7 +56,7 @@ namespace DriverClrWrapper
             {
                 NotifyAll = NotifyAll,
                 NotifySelf = NotifySelf,
-                ErrorPolicy = ErrorPolicy,
+                ErrorPolicy = (NotifyEventErrorPolicy)ErrorPolicy,
                 EventId = _eventId,
                 InputData = _inputData
             };

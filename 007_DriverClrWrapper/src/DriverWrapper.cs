@@ -9,7 +9,7 @@ using AlreadyProcessedException = Zendeno.Drivers.AlreadyProcessedException;
 using NotSupportedOperationException = Zendeno.Drivers.NotSupportedOperationException;
 using OperationRequest = DriverWrapperContracts.OperationRequest;
 using OperationResponse = DriverWrapperContracts.OperationResponse;
-using ProcessorInformation = Print3d.ProcessorInformation;
+using ProcessorInformation = Zendeno.ProcessorInformation;
 
 namespace DriverClrWrapper
 {

@@ -31,6 +31,7 @@ namespace DriverHost
         private int _disposed;
         private DriverInstance _driver;
         private MonitorInstance _monitor;
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<int, OperationContext> _operations = new System.Collections.Concurrent.ConcurrentDictionary<int, OperationContext>();
 
         #endregion
 
@@ -81,7 +82,16 @@ namespace DriverHost
                 }
                 using (var context = new OperationContext(this, request))
                 {
-                    OperationResponse response = ExecuteOperation(request);
+                    _operations[request.OperationId] = context;
+                    OperationResponse response;
+                    try
+                    {
+                        response = ExecuteOperation(request);
+                    }
+                    finally
+                    {
+                        _operations.TryRemove(request.OperationId, out _);
+                    }
 
                     context.NotifyCompleted(response);
                 }
@@ -221,6 +231,15 @@ namespace DriverHost
             return driverWrapper.Processors;
         }
 
+        void IServiceContract.NotifyDelegatedOperationProgressChanged(int operationId, string report)
+        {
+            // The progress of an operation delegated to the service is the progress of the delegating operation.
+            if (_operations.TryGetValue(operationId, out OperationContext context))
+            {
+                context.NotifyDelegatedProgressChanged(report);
+            }
+        }
+
         #endregion
 
         #region IErrorHandler
@@ -228,6 +247,8 @@ namespace DriverHost
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes", Justification = "This exception will be thrown to the client without any question so it doesn't matter.")]
         bool IErrorHandler.HandleError(Exception error)
         {
+            // Mono hands the invoked method's TargetInvocationException to HandleError.
+            error = (error as System.Reflection.TargetInvocationException)?.InnerException ?? error;
             if (error is FatalDriverException)
             {
                 FatalError?.Invoke(error);

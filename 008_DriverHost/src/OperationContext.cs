@@ -43,6 +43,12 @@ namespace DriverHost
             _host.PerformCallback(channel => channel.NotifyOperationProgressChanged(_operationRequest.OperationId, _callbackOrderNo++, new OperationProgressDto { XmlReport = report }));
         }
 
+        public void NotifyDelegatedProgressChanged(string report)
+        {
+            int orderNo = System.Threading.Interlocked.Increment(ref _callbackOrderNo) - 1;
+            _host.PerformCallback(channel => channel.NotifyOperationProgressChanged(_operationRequest.OperationId, orderNo, new OperationProgressDto { XmlReport = report }));
+        }
+
         public void NotifyCompleted(OperationResponse response)
         {
             if (!IsRunningOnOperationalThread)

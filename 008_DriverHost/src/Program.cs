@@ -88,8 +88,13 @@ namespace DriverHost
                     using (var service = new DriverHostService(log, context))
                     {
                         var host = new ServiceHost(service);
+                        if (!host.Description.Behaviors.Contains(typeof(DriverHostService)))
+                        {
+                            // Mono doesn't apply the singleton's own IServiceBehavior, which installs its IErrorHandler.
+                            host.Description.Behaviors.Add(service);
+                        }
 
-                        ServiceEndpoint endpoint = Configuration.Service.CreateEndpoint(context.HostId, service);
+                        ServiceEndpoint endpoint = Configuration.Service.CreateEndpoint(context.HostId, context.Port, service);
                         endpoint.Behaviors.Add(cultureBehavior);
                         endpoint.Behaviors.Add(XmlInsecureStringValidator.Default);
 

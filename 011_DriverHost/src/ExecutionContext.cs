@@ -16,6 +16,8 @@ namespace DriverHost
 
         public Guid HostId { get; set; }
 
+        public int Port { get; set; }
+
         public string LogPath { get; set; }
 
         public string LogMutexName { get; set; }
@@ -85,6 +87,12 @@ namespace DriverHost
                     continue;
                 }
 
+                if (CommandLine.MatchParameter(args[i], "port"))
+                {
+                    context.Port = int.Parse(args[++i], CultureInfo.InvariantCulture);
+                    continue;
+                }
+
                 if (CommandLine.MatchParameter(args[i], "version"))
                 {
                     context.ApiVersion = args[++i];
@@ -118,6 +126,9 @@ namespace DriverHost
 
             list.Add("-host");
             list.Add(this.HostId.ToString());
+
+            list.Add("-port");
+            list.Add(this.Port.ToString(CultureInfo.InvariantCulture));
 
             list.Add("-model");
             list.Add(this.DeviceModelId.ToString());

@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Nordeno;
 using Nordeno.BuildProcessor.Client;
-using Nordeno.BuildProcessor.Setup;
 using Nordeno.IO;
 using Nordeno.Linq;
 using Nordeno.Reflection;
@@ -907,6 +906,7 @@ namespace Print3dUtil
                 bool deviceOperationsSuccessful = true;
 
                 if (!commandLine.Hidden)
+                new Action(() => // A method of its own: Mono loads the WPF types that a method names when it compiles it.
                 {
                     Print3dViewModel.IView view = Print3dViewModel.ViewFactory.CreateDefaultView(new Print3dViewModel.CreateViewOptions()
                     {
@@ -928,7 +928,7 @@ namespace Print3dUtil
                             break;
                         }
                     }
-                }
+                })();
 
                 if (deviceOperationsSuccessful)
                 {

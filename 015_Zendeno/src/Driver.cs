@@ -8,7 +8,7 @@ namespace Zendeno
     /// <summary>
     /// A driver registered with a service; its details are read on first use and by <see cref="Refresh"/>.
     /// </summary>
-    public sealed class Driver
+    public sealed partial class Driver
     {
         readonly Manager _manager;
         DriverDto _dto;

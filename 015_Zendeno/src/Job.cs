@@ -11,7 +11,7 @@ namespace Zendeno
     /// <summary>
     /// A job of a queue; a new job (<see cref="Queue.AddJob"/>) is submitted by <see cref="Commit"/>.
     /// </summary>
-    public sealed class Job
+    public sealed partial class Job
     {
         JobDto _dto;
         bool _isNew;
@@ -111,7 +111,7 @@ namespace Zendeno
 
         public string SubmitLocation => Dto.SubmitMachineName;
 
-        public IEnumerable<JobTask> Tasks => (Dto.Tasks ?? Array.Empty<JobTaskDto>()).Select(t => JobTask.Create(this, t)).ToArray();
+        public JobTask[] Tasks => (Dto.Tasks ?? Array.Empty<JobTaskDto>()).Select(t => JobTask.Create(this, t)).ToArray();
 
         internal ServiceConnection Connection => Queue.Manager.Connection;
 

@@ -8,7 +8,7 @@ namespace Zendeno
     /// <summary>
     /// A task of a job (transfer, process, upload, print...) with its report, log and attachments.
     /// </summary>
-    public class JobTask
+    public partial class JobTask
     {
         readonly JobTaskDto _dto;
 

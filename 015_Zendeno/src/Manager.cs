@@ -11,7 +11,7 @@ namespace Zendeno
     /// <summary>
     /// A connection to a print service: its queues, drivers and devices, and its notifications.
     /// </summary>
-    public sealed class Manager
+    public sealed partial class Manager
     {
         readonly ServiceConnection _connection;
         readonly object _subscriptionLock = new object();

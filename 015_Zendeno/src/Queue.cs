@@ -9,7 +9,7 @@ namespace Zendeno
     /// <summary>
     /// A print queue of a service: its printer (device and driver), its jobs and its notifications.
     /// </summary>
-    public sealed class Queue
+    public sealed partial class Queue
     {
         QueueDto _dto;
         Processor[] _processors;

@@ -13,7 +13,9 @@ namespace Print3dService
         [EnumMember]
         Normal,
         [EnumMember]
-        Monitor
+        Monitor,
+        [System.Xml.Serialization.XmlIgnore] PrintToDriver = Normal,
+        [System.Xml.Serialization.XmlIgnore] PrintFromMonitor = Monitor
     }
 
     public interface IServiceCallbackContract

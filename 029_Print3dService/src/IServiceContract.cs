@@ -480,6 +480,12 @@ namespace Print3dService {
 		/// </summary>
 		[EnumMember]
 		NewlyAdded = 1 << 5,
+		[System.Xml.Serialization.XmlIgnore] Files = NewlyAdded,
+		[System.Xml.Serialization.XmlIgnore] JobMoved = NewlyAdded,
+		[System.Xml.Serialization.XmlIgnore] State = Processing,
+		[System.Xml.Serialization.XmlIgnore] Abort = AbortionRequested,
+		[System.Xml.Serialization.XmlIgnore] Pause = PausedOrResumed,
+		[System.Xml.Serialization.XmlIgnore] Delete = DeletionRequested,
 	}
 	/// <summary>
 	/// Enumerates the job file flags.

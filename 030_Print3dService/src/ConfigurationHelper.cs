@@ -12,6 +12,30 @@ namespace Print3dService
     {
         private const int TicksInMillisecond = 10000;
 
+        /// <summary>
+        /// Creates the service log in the server log directory of the storage.
+        /// </summary>
+        public static Log CreateServiceLog(this Configuration configuration)
+        {
+            return CreateLog(configuration, System.IO.Path.Combine(configuration.Storage.GetServerLogDirectory(), "Service.log"));
+        }
+
+        /// <summary>
+        /// Creates the log of a queue in its log directory of the storage.
+        /// </summary>
+        public static Log CreateQueueLog(this Configuration configuration, IStorageEntity queueEntity)
+        {
+            return CreateLog(configuration, System.IO.Path.Combine(configuration.Storage.GetQueueLogDirectory(queueEntity), "Queue.log"));
+        }
+
+        private static Log CreateLog(Configuration configuration, string path)
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            var log = new Log("Print3dServiceLog_" + System.IO.Path.GetFullPath(path).Replace('\\', '_').Replace('/', '_').Replace(':', '_')) { FlushToDisk = configuration.FlushToDisk };
+            log.OpenFile(path);
+            return log;
+        }
+
         public static TimeSpan? TryGetCustomParameterTimeSpanValue(this Configuration configuration, string name)
         {
             var value = configuration.TryGetCustomParameterValue(name);

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Logger;
 using Zendeno;
 
 namespace Print3dService

@@ -4,10 +4,9 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using DriverWrapper.Contracts;
+using DriverWrapperContracts;
 using Nordeno.Collections;
 using Nordeno.CodeMaintenance;
-using Nordeno.Parasite.Storage;
 using Zendeno;
 
 namespace Print3dService

@@ -17,8 +17,8 @@ namespace Print3dService
         public static Guid Classify(DriverPO po)
         {
             if (po.ClassId == Guid.Empty)
-                return po.SupportedPrinters.Any(p => p.ModelId == KnownPrinterModel.Any && p.DriverCapabilities.PrintMode != BridgeComponentContracts.DriverPrintMode.None)
-                    ? KnownDriverClass.MachineMonitor
+                return po.SupportedPrinters.Any(p => p.ModelId == KnownPrinterModel.Any && p.DriverCapabilities.PrintMode != DriverPrintMode.None)
+                    ? KnownDriverClass.DeviceMonitor
                     : KnownDriverClass.Function;
 
             if (IsSupportedClass(po.ClassId))

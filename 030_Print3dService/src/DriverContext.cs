@@ -1,5 +1,3 @@
-using Nordeno.BuildProcessor.Schemas;
-using Nordeno.Print3DService.Service.Contracts;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -9,8 +7,6 @@ using System.Runtime.ExceptionServices;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
-using DriverHost = Nordeno.Print3DService.DriverHost.Contracts;
-using DriverWrapperContracts = Nordeno.Print3D.DriverWrapper.Contracts;
 using Nordeno.Threading;
 
 namespace Print3dService
@@ -72,7 +68,7 @@ namespace Print3dService
             if (_channel != null)
                 try
                 {
-                    Utilities.CloseConnection((ICommunicationObject) _channel);
+                    Zendeno.Utilities.CloseConnection((ICommunicationObject) _channel);
                 }
                 catch (Exception e)
                 {
@@ -163,7 +159,7 @@ namespace Print3dService
                             _hostProcess = new DriverHostProcess(
                                 DriverHostRole.DriverHost,
                                 Configuration,
-                                Log,
+                                (Zendeno.Log)Log,
                                 _driverHostContext);
                             _hostProcess.Stopped += () =>
                             {
@@ -176,7 +172,7 @@ namespace Print3dService
 
                             _requestDispatcher = new DriverRequestDispatcher(OwnerContext, _callbackDispatcher);
                             var factory = DriverHost.Configuration.Service.CreateChannelFactory(
-                                _hostProcess.Id,
+                                _hostProcess.Id, _hostProcess.Port,
                                 _requestDispatcher);
 
                             _channel = factory.CreateChannel();

@@ -79,6 +79,9 @@ namespace Print3dService
 		/// <summary>Gets the identifier of the driver host process.</summary>
 		public Guid Id { get { return _id; } }
 
+		/// <summary>Gets the local TCP port of the driver host's endpoint.</summary>
+		public int Port { get; } = global::DriverHost.Configuration.Service.GetFreePort();
+
 		private Configuration Configuration { get; }
 
 		private Log Log
@@ -116,6 +119,7 @@ namespace Print3dService
 			{
 				Monitor         = _role == DriverHostRole.MonitorHost,
 				HostId          = Id,
+				Port            = Port,
 				LogDestinations = Log.Destinations,
 				LogPath         = Log.Path,
 				LogMutexName    = Log.MutexName,
@@ -356,7 +360,7 @@ namespace Print3dService
 
 		// ------------ Helper property and method types ------------
 
-		private interface IHostMonitor
+		private interface IHostMonitor : IDisposable
 		{
 			bool WaitForExit(TimeSpan timeout);
 		}

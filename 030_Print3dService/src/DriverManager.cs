@@ -17,18 +17,11 @@ using System.Threading.Tasks;
 using DriverHost;
 using DriverWrapperContracts;
 using Nordeno.BuildProcessor;
-using Nordeno.BuildProcessor.Schemas;
 using Nordeno.CodeMaintenance;
-using Nordeno.Configuration;
 using Nordeno.Linq;
-using Nordeno.Logging;
-using Nordeno.Telemetry;
 using Nordeno.Threading;
 using Zendeno;
 using Print3d.Reporting;
-using Print3dHost.Monitoring;
-using Print3dHost.Reporting;
-using Print3dHost.Utilities;
 using static Nordeno.Globalization.Localization;
 
 namespace Print3dService
@@ -145,7 +138,7 @@ namespace Print3dService
                 IEnumerable<PropertyPO> properties = null;
                 if (creationInformation.AddDriverProperties != null)
                 {
-                    var index = creationInformation.AddDrivers.IndexOf(driver);
+                    var index = creationInformation.AddDrivers.ToList().IndexOf(driver);
                     properties = creationInformation.AddDriverProperties[index];
                 }
 
@@ -336,7 +329,7 @@ namespace Print3dService
                 {
                     deviceMonitor.SetFailureState(driver.MonitorContext.GetAsyncFailureReason());
                 }
-                else if (monitorStatus == MonitorStatus.Idle)
+                else if (monitorStatus == MonitorStatus.Normal)
                 {
                     deviceMonitor.Clear();
                 }
@@ -1130,7 +1123,7 @@ namespace Print3dService
                         controller.Execute(context);
                         _response = new ControlResourceResponse
                         {
-                            OutputProperties = controller.OutputProperties?.Select(p => new Property
+                            OutputProperties = controller.OutputProperties?.Select(p => new DriverWrapperContracts.Property
                             {
                                 Name = p.Name,
                                 Value = p.Value,
@@ -1181,7 +1174,7 @@ namespace Print3dService
                     do
                     {
                         if (context.DriverContext.AllocateProcessors(request.ProcessorIds,
-                                                                     out allocatedProcessorId) == AllocationResult.Success)
+                                                                     out allocatedProcessorId) != ProcessorAllocationResult.Occupied)
                         {
                             allocated = true;
                             break;
@@ -1394,12 +1387,12 @@ namespace Print3dService
 
         private sealed class DriverCallbackDispatcher : IDriverCallbackDispatcher
         {
-            public event Action<DeviceStateDto> DeviceStateChanged;
+            public event Action<DriverHost.DeviceStateDto> DeviceStateChanged;
 
             public event Func<NotifyEventRequest, NotifyEventResponse> EventNotified;
 
             public event Func<OperationRequest, OperationResponse> OperationDelegated;
-            public event Action<IEnumerable<Property>> PropertyChanged;
+            public event Action<IEnumerable<DriverWrapperContracts.Property>> PropertyChanged;
 
 
             OperationResponse IDriverCallbackDispatcher.DelegateOperation(OperationRequest request)
@@ -1407,7 +1400,7 @@ namespace Print3dService
                 return OperationDelegated(request);
             }
 
-            void IDriverCallbackDispatcher.NotifyDeviceStateChanged(DeviceStateDto deviceState)
+            void IDriverCallbackDispatcher.NotifyDeviceStateChanged(DriverHost.DeviceStateDto deviceState)
             {
                 DeviceStateChanged(deviceState);
             }
@@ -1417,7 +1410,7 @@ namespace Print3dService
                 return EventNotified(request);
             }
 
-            void IDriverCallbackDispatcher.NotifyPropertyChanged(IEnumerable<Property> properties)
+            void IDriverCallbackDispatcher.NotifyPropertyChanged(IEnumerable<DriverWrapperContracts.Property> properties)
             {
                 PropertyChanged(properties);
             }

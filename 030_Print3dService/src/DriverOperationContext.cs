@@ -53,7 +53,7 @@ namespace Print3dService
             if (!CanDrive)
                 return false;
 
-            var processors = DriverContext.Processors;
+            var processors = DriverContext.GetProcessorsAsync();
 
             if (!processors.Any(p => processorIds.Contains(p.Id)))
                 return false;

@@ -22,7 +22,7 @@ namespace Print3dService
 	{
 		// ------------ Fields ------------
 
-		private readonly IServiceContract _channel;
+		private readonly DriverHost.IServiceContract _channel;
 		private readonly int _operationId;
 		private OperationResponse _response;
 		private bool _forciblyAborted;
@@ -51,7 +51,7 @@ namespace Print3dService
 		/// <param name="operationId">Operation identifier.</param>
 		public DriverRequestContext(
 			Configuration configuration,
-			IServiceContract channel,
+			DriverHost.IServiceContract channel,
 			CancellationToken cancellationToken,
 			int operationId)
 		{

@@ -28,13 +28,13 @@ namespace Print3dService
 	/// Сonnects operation requests from one context with handling in another context.
 	/// </summary>
 	/// <threadsafety instance="true" />
-	internal sealed class DriverRequestDispatcher: IServiceCallbackContract, IEndpointBehavior, IErrorHandler
+	internal sealed class DriverRequestDispatcher: DriverHost.IServiceCallbackContract, IEndpointBehavior, IErrorHandler
 	{
 		// ------------ Fields ------------
 
 		private readonly IDriverCallbackDispatcher _callbackDispatcher;
 		private readonly ConcurrentDictionary<int, DriverRequestContext> _operations = EnumerableEx.CreateConcurrentDictionary<int, DriverRequestContext>();
-		private IServiceContract _channel;
+		private DriverHost.IServiceContract _channel;
 		private static int _nextOperationId;
 
 		// ------------ Constructors ------------
@@ -64,7 +64,7 @@ namespace Print3dService
 
 		/// <summary>Connects to the driver host endpoint.</summary>
 		/// <param name="channel">Driver host service channel.</param>
-		public void ConnectToHost(IServiceContract channel)
+		public void ConnectToHost(DriverHost.IServiceContract channel)
 		{
 			_channel = channel;
 		}
@@ -274,12 +274,12 @@ namespace Print3dService
 			}
 		}
 
-		void IServiceCallbackContract.NotifyOperationCompleted(int operationId, int orderNo, OperationResponse response)
+		void DriverHost.IServiceCallbackContract.NotifyOperationCompleted(int operationId, int orderNo, OperationResponse response)
 		{
 			NotifyOperationEvent(operationId, context => context.NotifyOperationCompleted(orderNo, response));
 		}
 
-		void IServiceCallbackContract.NotifyOperationProgressChanged(int operationId, int orderNo, OperationProgressDto progress)
+		void DriverHost.IServiceCallbackContract.NotifyOperationProgressChanged(int operationId, int orderNo, OperationProgressDto progress)
 		{
 			NotifyOperationEvent(operationId, context => context.NotifyOperationProgressChanged(orderNo, progress.XmlReport));
 		}
@@ -287,17 +287,17 @@ namespace Print3dService
 		/// <summary>Occurs when a driver releases processors and they become available for other operations.</summary>
 		public event Action<int, Guid[]> ProcessorsReleased;
 
-		void IServiceCallbackContract.NotifyDeviceStateChanged(DeviceStateDto state)
+		void DriverHost.IServiceCallbackContract.NotifyDeviceStateChanged(DriverHost.DeviceStateDto state)
 		{
 			_callbackDispatcher.NotifyDeviceStateChanged(state);
 		}
 
-		void IServiceCallbackContract.NotifyProcessorsReleased(int operationId, Guid[] processorIds)
+		void DriverHost.IServiceCallbackContract.NotifyProcessorsReleased(int operationId, Guid[] processorIds)
 		{
 			ProcessorsReleased(operationId, processorIds);
 		}
 
-		void IServiceCallbackContract.NotifyPropertiesChanged(Property[] properties)
+		void DriverHost.IServiceCallbackContract.NotifyPropertiesChanged(DriverWrapperContracts.Property[] properties)
 		{
 			_callbackDispatcher.NotifyPropertyChanged(properties);
 		}
@@ -307,7 +307,7 @@ namespace Print3dService
 			return OwnerContext.GetJobs(j => j.Status.HasFlag(JobStatus.DataUploadReceived) && j.UploadId == uploadId).FirstOrDefault();
 		}
 
-		PrintRequest IServiceCallbackContract.TryGetPrintRequest(string uploadId)
+		PrintRequest DriverHost.IServiceCallbackContract.TryGetPrintRequest(string uploadId)
 		{
 			Job job = TryGetJobByUploadId(uploadId);
 
@@ -325,7 +325,7 @@ namespace Print3dService
 			};
 		}
 
-		void IServiceCallbackContract.NotifyPrintDetailsStateChanged(string uploadId, int operationId, PrintDetailsState state)
+		void DriverHost.IServiceCallbackContract.NotifyPrintDetailsStateChanged(string uploadId, int operationId, PrintDetailsState state)
 		{
 			// special identifier for a notification that the state change was permitted by ValidatePrintDetailsState
 
@@ -344,12 +344,12 @@ namespace Print3dService
 			}
 		}
 
-		NotifyEventResponse IServiceCallbackContract.NotifyEvent(NotifyEventRequest request)
+		NotifyEventResponse DriverHost.IServiceCallbackContract.NotifyEvent(NotifyEventRequest request)
 		{
 			return _callbackDispatcher.NotifyEvent(request);
 		}
 
-		OperationResponse IServiceCallbackContract.DelegateOperation(OperationRequest request)
+		OperationResponse DriverHost.IServiceCallbackContract.DelegateOperation(OperationRequest request)
 		{
 			return _callbackDispatcher.DelegateOperation(request);
 		}
@@ -413,8 +413,8 @@ namespace Print3dService
 
 			if (error is TimeoutException to)
 			{
-				var fault_detail = new FaultException<TimeoutFaultContract>(
-					new TimeoutFaultContract(),
+				var fault_detail = new FaultException<DriverHost.TimeoutFaultContract>(
+					new DriverHost.TimeoutFaultContract(),
 					to.GetBaseException().Message);
 
 				fault = Message.CreateMessage(

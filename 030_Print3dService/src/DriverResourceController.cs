@@ -1,4 +1,4 @@
-using Reporting;
+using Print3d.Reporting;
 using System;
 using System.Collections.Generic;
 using System.Linq;

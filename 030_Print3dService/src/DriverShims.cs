@@ -23,7 +23,7 @@ namespace Print3dService
             return CanGetPrintDetails(driver.Id);
         }
 
-        public static bool CanDetachDeviceProperly(Driver driver)
+        public static bool CanDetachDeviceProperly(this Driver driver)
         {
             var driverVersion = Version.Parse(driver.Version);
 

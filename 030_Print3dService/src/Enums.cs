@@ -43,6 +43,7 @@ namespace Print3dService
       LocalJobInLocalQueue,
       LocalJobInRemoteQueue,
       RemoteJobInLocalQueue,
+      All = LocalJobInLocalQueue,
    }
 
    [Flags]

@@ -10,11 +10,7 @@ using Nordeno.CodeMaintenance;
 using Nordeno.Globalization;
 using Nordeno.IO;
 using Nordeno.Linq;
-using Nordeno.Logging;
-using Nordeno.Utilities;
 using Zendeno;
-using Print3d.Configuration;
-using Print3d.TelemetryServices;
 
 namespace Print3dService
 {
@@ -75,7 +71,7 @@ namespace Print3dService
         private static string CreateTransientFileBatchDirectory(Guid fileBatchId)
         {
             var directory = Path.Combine(Path.GetTempPath(), fileBatchId.ToString());
-            if (DirectoryEx.CreateOnce(directory) != CreateDirectoryResult.DidNotExist)
+            if (DirectoryEx.CreateOnce(directory) != CreateDirectoryResult.Created)
                 throw new LogicErrorException("The file batch already exists: " + directory);
             return directory;
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Nordeno.BuildProcessor.Schemas;
 using Nordeno.TelemetryServices.Tracking;
 
 namespace Print3dService

@@ -7,7 +7,7 @@ namespace Print3dService
    internal interface IDriverCallbackDispatcher
    {
       OperationResponse     DelegateOperation(OperationRequest request);
-      void                  NotifyDeviceStateChanged(DeviceStateDto deviceState);
+      void                  NotifyDeviceStateChanged(DriverHost.DeviceStateDto deviceState);
       NotifyEventResponse   NotifyEvent(NotifyEventRequest request);
       void                  NotifyPropertyChanged(IEnumerable<Property> properties);
    }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
-using DriverCapabilities;
 using DriverHost;
 using DriverWrapperContracts;
 

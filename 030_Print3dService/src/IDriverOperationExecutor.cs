@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using DriverCapabilities;
 using DriverWrapperContracts;
 
 namespace Print3dService

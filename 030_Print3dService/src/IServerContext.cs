@@ -6,6 +6,8 @@ namespace Print3dService
    {
       IEnumerable<Driver>     GetExtensions();
 
+      ServiceInformationDto GetServiceInformation();
+
       IServerConnectionManager ServerConnectionManager { get; }
    }
 }

@@ -1,4 +1,3 @@
-using BPS.Telemetry;
 using Nordeno.CodeMaintenance;
 using Nordeno.IO;
 using Nordeno.Threading;

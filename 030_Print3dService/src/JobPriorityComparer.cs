@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
-using BPS.Utilities;
-using Nordeno.BuildProcessor.Schemas;
 
 namespace Print3dService
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Nordeno.Threading;
-using Nordeno.TestTools.Parasite;
 using Nordeno;
 using Zendeno;
 
@@ -461,7 +460,7 @@ namespace Print3dService
 				{
 					int operationId;
 					ProcessorAllocationResult processorAllocationResult = operationContext.DriverContext.AllocateProcessors(job.ProcessorIds, out operationId);
-					if (processorAllocationResult == ProcessorAllocationResult.Deallocated)
+					if (processorAllocationResult == ProcessorAllocationResult.Occupied)
 					{
 						return;
 					}

@@ -3,7 +3,7 @@ using System.Security.Principal;
 using Nordeno.Runtime.InteropServices;
 using Nordeno.Security;
 using Zendeno;
-using NativeMethods = Print3d.NativeMethods;
+using NativeMethods = Zendeno.NativeMethods;
 
 #pragma warning disable SA1201
 #pragma warning disable SA1402

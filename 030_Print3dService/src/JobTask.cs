@@ -11,7 +11,6 @@ namespace Print3dService {
   using BinaryWriter = System.IO.BinaryWriter;
   using SeekOrigin = System.IO.SeekOrigin;
   using MemoryStream = System.IO.MemoryStream;
-  using IFileBatch = Print3d.IFileBatch;
 
   internal sealed class JobTask {
 

@@ -60,7 +60,7 @@ namespace Print3dService
         /// </summary>
         protected Configuration Configuration
         {
-            get { return Job.Queue.Configuration; }
+            get { return ((IObjectContext)Job.Queue).Configuration; }
         }
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace Print3dService
         /// </summary>
         protected LogBase Log
         {
-            get { return Job.Queue.Log; }
+            get { return ((IObjectContext)Job.Queue).Log; }
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace Print3dService
         /// </summary>
         protected IFileServer FileServer
         {
-            get { return Job.Queue.FileServer; }
+            get { return ((IObjectContext)Job.Queue).FileServer; }
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Print3dService
         /// </summary>
         protected ITelemetryService Telemetry
         {
-            get { return Job.Queue.Telemetry; }
+            get { return ((IObjectContext)Job.Queue).Telemetry; }
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Print3dService
             else
             {
                 bool recovery = RetryOnError( error );
-                Job.SetLastError( error.GetBaseException().Message, recovery ? Job.ErrorRecoveryPolicy.Retry : Job.ErrorRecoveryPolicy.None );
+                Job.SetLastError( error.GetBaseException().Message, recovery ? Job.ErrorRecoveryPolicy.Retry : Job.ErrorRecoveryPolicy.Pause );
 
                 Log.Error( "{0}: {1}", error.GetBaseException().GetType().Name, error.GetBaseException().Message );
             }

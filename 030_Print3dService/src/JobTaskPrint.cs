@@ -63,7 +63,7 @@ namespace Print3dService
 
             private Configuration Configuration
             {
-                get { return _job.Queue.Configuration; }
+                get { return ((IObjectContext)_job.Queue).Configuration; }
             }
 
             /// <summary>

@@ -73,7 +73,7 @@ namespace Print3dService
                         bool printingSupposesToBeWithinAProcessor = Job.TryGetTask( JobTaskType.Processing, out processingTask )
                           && Job.TryGetTask( JobTaskType.Transferring, out transferringTask )
                           && processingTask.MachineId == transferringTask.MachineId
-                          && ((Zendeno.ProcessorFlags)(int)processorInformation.Flags).HasFlag( Zendeno.ProcessorFlags.General );
+                          && ((Zendeno.ProcessorFlags)(int)processorInformation.Flags).HasFlag( Zendeno.ProcessorFlags.CanUpload );
 
                         var response = operationContext.DriverContext.Process(
                             _operationId,

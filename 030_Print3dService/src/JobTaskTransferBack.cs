@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Security.Principal;
 using System.Threading;
-using BPS.Utilities.IO;
-using BPS.Utilities.Threading;
 using Nordeno.IO;
 using Zendeno;
 

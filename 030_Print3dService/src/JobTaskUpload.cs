@@ -17,7 +17,7 @@ namespace Print3dService {
 
             Job.Queue.ExecuteDriverOperation (operationContext => {
                 var response = operationContext.DriverContext.Upload (report => {
-                    Job.UpdateTask (JobTaskType.Progress, task => task.Report = report);
+                    Job.UpdateTask (JobTaskType.Upload, task => task.Report = report);
                 }, operationContext.CancellationToken, context.Input.BaseDirectory);
 
                 context.UploadId = response.UploadId;

@@ -9,7 +9,6 @@ using Zendeno;
 
 
 namespace Print3dService {
-  using IFileBatch = Print3d.IFileBatch;
 
   internal sealed class JobTaskUploadContext {
 

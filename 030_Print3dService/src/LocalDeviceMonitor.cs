@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using Nordeno.Globalization;
-using Nordeno.Logging;
-using Nordeno.Xml.Linq;
 using Zendeno;
 using Print3d.Reporting;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using DriverHost;
 using Nordeno.CodeMaintenance;
-using Nordeno.Log;
 using Nordeno.Threading;
 using Zendeno;
 using WcfDuplexChannelFactory = System.ServiceModel.DuplexChannelFactory<DriverHost.IServiceContract>;
@@ -50,7 +49,7 @@ namespace Print3dService
     private Exception _failureReason;
     private int _failureCount;
     private DriverHostProcess _hostProcess;
-    private IServiceContract _channel;
+    private DriverHost.IServiceContract _channel;
     private DriverRequestDispatcher _requestDispatcher;
 
     public MonitorContext(IQueueContext ownerContext, IDriverCallbackDispatcher callbackDispatcher, Driver driver, IDriverHostContext driverHostContext)
@@ -110,13 +109,13 @@ namespace Print3dService
 
         MonitorStateChanged(MonitorStatus.Normal);
 
-        _hostProcess = new DriverHostProcess(DriverHostRole.MonitorHost, Configuration, Log, _driverHostContext);
+        _hostProcess = new DriverHostProcess(DriverHostRole.MonitorHost, Configuration, (Zendeno.Log)Log, _driverHostContext);
         _hostProcess.Stopped += () => UnloadMonitor(UnloadMonitorOptions.Async | UnloadMonitorOptions.StoppedUnexpectedly | UnloadMonitorOptions.CancelRunningTasks);
         _hostProcess.StartAsync(apiVersion, _device.Id, _device.ModelId);
         _readiness = Readiness.HostStarted;
 
         _requestDispatcher = new DriverRequestDispatcher(OwnerContext, _callbackDispatcher);
-        var channelFactory = DriverHost.Configuration.Service.CreateChannelFactory(_hostProcess.Id, _requestDispatcher);
+        var channelFactory = DriverHost.Configuration.Service.CreateChannelFactory(_hostProcess.Id, _hostProcess.Port, _requestDispatcher);
         _channel = channelFactory.CreateChannel();
         _requestDispatcher.ConnectToHost(_channel);
         _readiness = Readiness.ConnectionEstablished;

@@ -1,5 +1,4 @@
 using Nordeno.BuildProcessor;
-using Nordeno.BuildProcessor.Schemas;
 using Nordeno.Linq;
 using System;
 using System.Collections.Concurrent;

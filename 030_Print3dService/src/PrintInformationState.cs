@@ -1,8 +1,6 @@
 namespace Print3dService
 {
-    using CommonUtilities;
     using Microsoft;
-    using Print3d.Contracts;
 
     /// <summary>
     /// Represents a snapshot of the state of the CAM for a DL job.

@@ -38,7 +38,7 @@ namespace Print3dService
 
         // Cache IDs of all exclusively usable processors in a sorted order.
         _exclusiveProcessorIds = processors
-          .Where(p => !((ProcessorFlags)p.Flags).HasFlag(ProcessorFlags.Reserved))
+          .Where(p => !((ProcessorFlags)p.Flags).HasFlag(ProcessorFlags.ConcurrentExecution))
           .Select(p => p.Id)
           .OrderBy(id => id)
           .ToImmutableArray();

@@ -2,7 +2,7 @@ namespace Print3dService
 {
     internal static class ProcessorConverter
     {
-        public static Zendeno.ProcessorInformation Convert(ProcessorInformationDto processorInformation)
+        public static Zendeno.ProcessorInformation Convert(this ProcessorInformationDto processorInformation)
         {
             return new Zendeno.ProcessorInformation
             {
@@ -16,7 +16,7 @@ namespace Print3dService
             };
         }
 
-        public static ProcessorInformationDto Convert(Zendeno.ProcessorInformation processorInformation)
+        public static ProcessorInformationDto Convert(this Zendeno.ProcessorInformation processorInformation)
         {
             return new ProcessorInformationDto
             {

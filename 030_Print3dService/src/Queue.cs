@@ -299,7 +299,7 @@ namespace Print3dService
 
                                 job.UpdateTask(JobTaskType.PrintJob, task => task.Report = deviceState.PrintOperationReport.ToString());
                                 _printDetails.GetDeviceStateRecorder(job).AddDeviceState(deviceState);
-                                changeStatus = job.ModifyStatus(newStatus: JobStatus.Printing, oldStatus: JobStatus.None);
+                                changeStatus = job.ModifyStatus(add: JobStatus.Printing, remove: JobStatus.None);
                             }
                             break;
                         case DeviceStatus.Completed:
@@ -309,7 +309,7 @@ namespace Print3dService
 
                                 job.UpdateTask(JobTaskType.PrintJob, task => task.Report = deviceState.PrintOperationReport.ToString());
                                 _printDetails.GetDeviceStateRecorder(job).AddDeviceState(deviceState);
-                                changeStatus = job.ModifyStatus(newStatus: JobStatus.Printed, oldStatus: JobStatus.Printing);
+                                changeStatus = job.ModifyStatus(add: JobStatus.Printed, remove: JobStatus.Printing);
                             }
                             break;
                         case DeviceStatus.Aborted:
@@ -329,7 +329,7 @@ namespace Print3dService
                                     task.MarkAsAborted(reason);
                                 });
                                 _printDetails.GetDeviceStateRecorder(job).AddDeviceState(deviceState);
-                                changeStatus = job.ModifyStatus(newStatus: JobStatus.Failed, oldStatus: JobStatus.Printing);
+                                changeStatus = job.ModifyStatus(add: JobStatus.Failed, remove: JobStatus.Printing);
                                 if (changeStatus)
                                     Log.Warning("Aborted printing {0}.", job);
                             }
@@ -351,7 +351,7 @@ namespace Print3dService
                                     task.MarkAsFailed(reason);
                                 });
                                 _printDetails.GetDeviceStateRecorder(job).AddDeviceState(deviceState);
-                                changeStatus = job.ModifyStatus(newStatus: JobStatus.Failed, oldStatus: JobStatus.Printing);
+                                changeStatus = job.ModifyStatus(add: JobStatus.Failed, remove: JobStatus.Printing);
                                 if (changeStatus)
                                     Log.Error("Failed printing {0}.", job);
                             }
@@ -383,7 +383,7 @@ namespace Print3dService
                         job.UpdateTask(JobTaskType.PrintJob,
                             task => task.MarkAsFailed(Print3dService.Resources.Common.MissedJobPrintedEvent));
 
-                        changeStatus = job.ModifyStatus(newStatus: JobStatus.Failed, oldStatus: JobStatus.Printing);
+                        changeStatus = job.ModifyStatus(add: JobStatus.Failed, remove: JobStatus.Printing);
 
                         if (changeStatus)
                             Log.Error("Failed printing {0}.", job);
@@ -473,7 +473,7 @@ namespace Print3dService
         public IEnumerable<ProcessorInformationDto> GetRemoteProcessors()
         {
             IEnumerable<ProcessorInformationDto> processors = null;
-            DoRemoteServiceRequest(service => processors = service.GetProcessors(Id, RequestTarget.FunctionDriver));
+            DoRemoteServiceRequest(service => processors = service.GetProcessors(Id, RequestTarget.LocalDriver));
             return processors;
         }
 
@@ -768,12 +768,12 @@ namespace Print3dService
 
         public bool ShouldUpdateDrivers(DriverManager.CreationInformation driverDetails)
         {
-            return _driverManager.UpdateDrivers(driverDetails, dryRun: true);
+            return _driverManager.UpdateDrivers(driverDetails, checkOnly: true);
         }
 
         public void UpdateDrivers(DriverManager.CreationInformation driverDetails)
         {
-            _driverManager.UpdateDrivers(driverDetails, dryRun: false);
+            _driverManager.UpdateDrivers(driverDetails, checkOnly: false);
         }
 
         public string Name
@@ -796,7 +796,7 @@ namespace Print3dService
         {
             string reply = null;
             DoRemoteServiceRequest(service =>
-                reply = service.ProcessRequest(request, Id, RequestTarget.FunctionDriver),
+                reply = service.ProcessRequest(request, Id, RequestTarget.LocalDriver),
                 Configuration.DriverProcessRequestTimeout);
             return reply;
         }

@@ -160,13 +160,13 @@ namespace Print3dService
             {
                 if (e.ObjectId == _queue.Id)
                 {
-                    throw AbortSynchronization(LogLevel.Syncing, e);
+                    throw AbortSynchronization(LogLevel.Warning, e);
                 }
                 error = e;
             }
             catch (ConnectionLoopException e)
             {
-                throw AbortSynchronization(LogLevel.Syncing, e);
+                throw AbortSynchronization(LogLevel.Warning, e);
             }
             catch (TimeoutException e)
             {
@@ -175,7 +175,7 @@ namespace Print3dService
             catch (FaultException<NoSuchObjectFaultContract> e)
             when (e.Detail.ObjectId == _queue.Id)
             {
-                throw AbortSynchronization(LogLevel.Syncing, CreateQueueNotFoundException());
+                throw AbortSynchronization(LogLevel.Warning, CreateQueueNotFoundException());
             }
             catch (FaultException e)
             {
@@ -278,7 +278,7 @@ namespace Print3dService
 
         void SynchronizeJobs(ServiceInformationDto serviceInformation)
         {
-            var localJobs = _queue.GetJobs(j => j.Locality != Locality.Public).ToArray();
+            var localJobs = _queue.GetJobs(j => j.Locality != JobLocality.LocalJobInLocalQueue).ToArray();
             var localSnapshots = new List<Job.SynchronizationSnapshot>();
             var unchangedJobIds = new List<Guid>();
             foreach (var j in localJobs)
@@ -305,7 +305,7 @@ namespace Print3dService
                                MachineId = Configuration.MachineId,
                                ServiceInformation = _serviceInformation
                            };
-            var remoteDto = Connection.DoRequest(
+            var remoteDto = Connection.DoRequest<QueueSyncDto>(
                 service => service.SynchronizeQueue(_queue.Id, localDto));
 
             foreach (var snapshot in localSnapshots)
@@ -469,7 +469,7 @@ namespace Print3dService
             if (remoteJobIds.Any())
             {
                 var existingRemoteJobIds = Connection
-                .DoRequest(service => service.QueryJobs(
+                .DoRequest<QueryJobsResult>(service => service.QueryJobs(
                     new QueryJobsParameters
                     {
                         MachineId = Configuration.MachineId,

@@ -40,7 +40,7 @@ namespace Print3dService {
         
 
         Job.SynchronizationSnapshot snapshot;
-        if (j.CreateSynchronizationSnapshot(out snapshot) == JobSynchronizationOperationResult.Succeeded) {
+        if (j.CreateSynchronizationSnapshot(out snapshot) == Job.CreateSnapshotStatus.Created) {
           jobs.Add(snapshot);
         }
       }
@@ -48,7 +48,7 @@ namespace Print3dService {
       foreach(var jobId in context.UnchangedJobs) {
         var j = localJobs.FirstOrDefault(a => a.Id == jobId);
         Job.SynchronizationSnapshot snapshot;
-        if (j != null && j.CreateSynchronizationSnapshot(out snapshot) == JobSynchronizationOperationResult.Succeeded) {
+        if (j != null && j.CreateSynchronizationSnapshot(out snapshot) == Job.CreateSnapshotStatus.Created) {
           jobs.Add(snapshot);
         }
       }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.ServiceModel;
-using Nordeno.DriverAPI.Data;
 using Nordeno.BuildProcessor;
 using Zendeno.Telemetry;
 

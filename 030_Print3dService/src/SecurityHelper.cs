@@ -9,7 +9,7 @@ using System.Security.Principal;
 namespace Print3dService {
   internal static class SecurityHelper {
     #region Methods
-    public static string GetDisplayName(WindowsIdentity identity)
+    public static string GetDisplayName(this WindowsIdentity identity)
     {
       var name = identity.Name;
       if (string.IsNullOrEmpty(name)) {

@@ -37,7 +37,7 @@ namespace Print3dService
             new CancellationTokenSource();
         DuplexChannelFactory<IServiceContract> _serviceChannelFactory;
         IServiceContract _serviceChannel;
-        ServiceListener _serviceListener;
+        RemoteServerListener _serviceListener;
         Dictionary<Guid, IServerNotificationHandler> _queueIdToNotificationHandler =
             new Dictionary<Guid, IServerNotificationHandler>();
         NotificationFilterBaseDto[] _notificationFilters =
@@ -97,7 +97,7 @@ namespace Print3dService
             {
                 _serviceChannelFactory = Configuration
                     .CreateServiceChannelFactory(
-                        _host, _port, DisabledServiceCallbackChannel.Singleton);
+                        _host, _port, NullServiceCallbackChannel.Singleton);
             }
         }
 
@@ -113,7 +113,7 @@ namespace Print3dService
                         InitializeServiceChannelFactoryOnce();
                         _serviceListener?.Dispose();
                         _serviceListener =
-                            new ServiceListener(_serviceListenerCts.Token);
+                            new RemoteServerListener(_serviceListenerCts.Token);
                         _serviceListener.Notified +=
                             DispatchNotifications;
                         _serviceChannel = _serviceChannelFactory.CreateChannel(
@@ -291,7 +291,7 @@ namespace Print3dService
             }
             else
             {
-                DoRequest(action, timeout, DisabledServiceCallbackChannel.Singleton);
+                DoRequest(action, timeout, NullServiceCallbackChannel.Singleton);
             }
         }
         public void DoFileTransfer(

@@ -7,8 +7,6 @@ using Nordeno.IO;
 using Nordeno.Runtime.InteropServices;
 using Nordeno.Security;
 using Zendeno;
-using Print3d.Security.AccessControl;
-using Print3d.Xml.Linq;
 
 // ReSharper disable BitwiseOperatorOnEnumWithoutFlags
 
@@ -113,7 +111,7 @@ namespace Print3dService
             {
                 securityDescriptor.AddAccessRule(new ServerAccessRule(sid, (ServerRights)0x10000000, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit, PropagationFlags.InheritOnly, AccessControlType.Allow));
             }
-            foreach (var sid in new[] {ownerIdentity.User, KnownSid.BuiltinAdministrators, KnownSid.LocalSystem})
+            foreach (var sid in new[] {AccessControlHelper.GetUserSid(ownerIdentity), KnownSid.BuiltinAdministrators, KnownSid.LocalSystem})
             {
                 securityDescriptor.AddAccessRule(new ServerAccessRule(sid, ServerRights.GenericAll, AccessControlType.Allow));
             }

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using BPS.UI.Controls;
 using Nordeno.Threading;
 
 using Zendeno;

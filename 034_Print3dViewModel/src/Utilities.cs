@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
-using BPS.Logging;
-using BuildProcessor.Systems.Helpers;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
 using Nordeno.CodeMaintenance;
@@ -12,7 +10,7 @@ namespace Print3dViewModel
 {
 	public static class Utilities
 	{
-		public static QueueStatus ToQueueStatus( Zendeno.QueueStatus status )
+		public static QueueStatus ToQueueStatus( this Zendeno.QueueStatus status )
 		{
 			if ( status.HasFlag( Zendeno.QueueStatus.ErrorFlag ) )
 				return QueueStatus.Error;
@@ -22,7 +20,7 @@ namespace Print3dViewModel
 			return QueueStatus.Normal;
 		}
 
-		public static string ToPrinterStatusString( DeviceStatus status )
+		public static string ToPrinterStatusString( this DeviceStatus status )
 		{
 			switch ( status )
 			{
@@ -236,12 +234,12 @@ namespace Print3dViewModel
 			return taskStatus;
 		}
 
-		public static bool IsRemoteQueue( Queue queue )
+		public static bool IsRemoteQueue( this Queue queue )
 		{
 			return !string.IsNullOrEmpty( queue.Host );
 		}
 
-		public static string GetNetworkLocation( Queue queue, bool fullPath = false )
+		public static string GetNetworkLocation( this Queue queue, bool fullPath = false )
 		{
 			if ( IsRemoteQueue( queue ) )
 				return queue.Host;

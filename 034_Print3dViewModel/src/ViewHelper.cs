@@ -32,7 +32,7 @@ namespace Print3dViewModel
 		/// </summary>
 		/// <param name="frameworkElement">The <see cref="FrameworkElement"/> to watch.</param>
 		/// <param name="action">The action to execute on Loaded.</param>
-		public static void ExecuteOnLoadedOnce(FrameworkElement frameworkElement, Action action)
+		public static void ExecuteOnLoadedOnce(this FrameworkElement frameworkElement, Action action)
 		{
 			RoutedEventHandlerHolder handlerHolder = new RoutedEventHandlerHolder();
 			handlerHolder.Handler = (c, d) => 
@@ -48,7 +48,7 @@ namespace Print3dViewModel
 		/// </summary>
 		/// <param name="window">The window where the view model will be cleaned up and the view will be closed.</param>
 		/// <param name="view">The view.</param>
-		public static void CleanupOnClose(Window window, IView view)
+		public static void CleanupOnClose(this Window window, IView view)
 		{
 			window.Closing += (sender, e) =>
 			{

@@ -31,7 +31,7 @@ namespace Print3dViewModel
 			};
 		}
 
-		public static void UpdateOnPropertyChanged( RelayCommand command,
+		public static void UpdateOnPropertyChanged( this RelayCommand command,
 		                                            INotifyPropertyChanged viewModel,
 		                                            string propertyName )
 		{
@@ -42,7 +42,7 @@ namespace Print3dViewModel
 			};
 		}
 
-		public static void UpdateOnCollectionChanged( RelayCommand command, INotifyCollectionChanged viewModel )
+		public static void UpdateOnCollectionChanged( this RelayCommand command, INotifyCollectionChanged viewModel )
 		{
 			viewModel.CollectionChanged += ( c, d ) => command.RaiseCanExecuteChanged();
 		}
@@ -84,7 +84,7 @@ namespace Print3dViewModel
 			};
 		}
 
-		public static void ResetObservableCollection<T>( System.Collections.ObjectModel.ObservableCollection<T> collection,
+		public static void ResetObservableCollection<T>( this System.Collections.ObjectModel.ObservableCollection<T> collection,
 		                                                 IEnumerable<T> newItems )
 		{
 			var i = 0;
@@ -172,7 +172,7 @@ namespace Print3dViewModel
 			};
 		}
 
-		public static RelayCommand CreateCommand( object owner, Action execute, Func<bool> canExecute )
+		public static RelayCommand CreateCommand( this object owner, Action execute, Func<bool> canExecute )
 		{
 			return new RelayCommandV3( () =>
 			{
@@ -229,7 +229,7 @@ namespace Print3dViewModel
 			}
 		}
 
-		public static void Execute( IView view, Action action )
+		public static void Execute( this IView view, Action action )
 		{
 			try
 			{

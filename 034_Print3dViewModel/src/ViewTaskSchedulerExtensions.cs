@@ -10,6 +10,17 @@ namespace Print3dViewModel
 
 	public static class ViewTaskSchedulerExtensions
 	{
+		public static Task Run( this IViewTaskScheduler taskScheduler, Action<CancellationToken> action )
+		{
+			return taskScheduler.Run( action, ViewTaskRunOptions.None );
+		}
+
+		public static Task Run( this IViewTaskScheduler taskScheduler, Action<CancellationToken, object> action,
+		                        object userData )
+		{
+			return taskScheduler.Run( action, userData, ViewTaskRunOptions.None );
+		}
+
 		public static Task Run( this IViewTaskScheduler taskScheduler, Action<CancellationToken> action,
 		                        ViewTaskRunOptions options )
 		{

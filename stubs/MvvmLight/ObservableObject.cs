@@ -13,6 +13,11 @@ namespace GalaSoft.MvvmLight
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
+        /// The handlers of <see cref="PropertyChanged"/>, for helpers that raise it for each property.
+        /// </summary>
+        protected PropertyChangedEventHandler PropertyChangedHandler => PropertyChanged;
+
+        /// <summary>
         /// Raises <see cref="PropertyChanged"/> for the named property (helpers raise it for other objects too).
         /// </summary>
         public void RaisePropertyChanged(string propertyName)

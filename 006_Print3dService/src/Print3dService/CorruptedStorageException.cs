@@ -28,5 +28,6 @@ namespace Print3dService
         public ObjectType CorruptedObjectType { get; }
         public Guid CorruptedObjectId { get; }
         public string CorruptedObjectName { get; }
+        public Guid OwnerObjectId { get; set; }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
 using System.ServiceModel;
 using System.ServiceModel.Description;
 
@@ -6,16 +8,17 @@ namespace DriverHost.Configuration
 {
     public static class Service
     {
-        static NetNamedPipeBinding CreateBinding()
+        static NetTcpBinding CreateBinding()
         {
             const int MaxBufferSizeMB = 10;
             const int MaxBufferSize = MaxBufferSizeMB * 1024 * 1024;
             
-            var binding = new NetNamedPipeBinding
+            var binding = new NetTcpBinding
             {
                 TransferMode = TransferMode.Buffered,
                 ReceiveTimeout = TimeSpan.MaxValue,
-                Security = { Mode = NetNamedPipeSecurityMode.None },
+                CloseTimeout = TimeSpan.FromSeconds(5), // Mono never completes a duplex session's graceful close: the caller aborts after this.
+                Security = { Mode = SecurityMode.None },
                 MaxBufferSize = MaxBufferSize,
                 MaxReceivedMessageSize = MaxBufferSize,
             };
@@ -24,19 +27,34 @@ namespace DriverHost.Configuration
             return binding;
         }
 
-        static string CreateAddress(Guid hostId)
+        static string CreateAddress(Guid hostId, int port)
         {
-            return $"net.pipe://localhost/DriverHost_{hostId}";
+            return $"net.tcp://localhost:{port}/DriverHost_{hostId}";
         }
 
-        public static ServiceEndpoint CreateEndpoint(Guid hostId, object serviceImplementation)
+        /// <summary>Gets a free local TCP port for a driver host's endpoint (passed to the host in its <see cref="ExecutionContext.Port"/>).</summary>
+        public static int GetFreePort()
         {
-            return new ServiceEndpoint(ContractDescription.GetContract(typeof(IServiceContract), serviceImplementation), CreateBinding(), new EndpointAddress(CreateAddress(hostId)));
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                return ((IPEndPoint)listener.LocalEndpoint).Port;
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
-        public static DuplexChannelFactory<IServiceContract> CreateChannelFactory(Guid hostId, IServiceCallbackContract callback)
+        public static ServiceEndpoint CreateEndpoint(Guid hostId, int port, object serviceImplementation)
         {
-            return new DuplexChannelFactory<IServiceContract>(callback, CreateBinding(), CreateAddress(hostId));
+            return new ServiceEndpoint(ContractDescription.GetContract(typeof(IServiceContract), serviceImplementation), CreateBinding(), new EndpointAddress(CreateAddress(hostId, port)));
+        }
+
+        public static DuplexChannelFactory<IServiceContract> CreateChannelFactory(Guid hostId, int port, IServiceCallbackContract callback)
+        {
+            return new DuplexChannelFactory<IServiceContract>(callback, CreateBinding(), CreateAddress(hostId, port));
         }
 
         public static string GetReadyEventName(Guid hostId)

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Json;
 using Nordeno.Linq;
 using Microsoft.Win32.SafeHandles;
 using Zendeno;

@@ -7,6 +7,7 @@ using System.Threading;
 using Nordeno.BuildProcessor.ClientTools.Core;
 using Nordeno.BuildProcessor.Schemas2016;
 using Zendeno;
+using DriverCapabilities = Nordeno.BuildProcessor.Schemas2016.DriverCapabilities;
 
 namespace Nordeno.BuildProcessor.ClientTools
 {

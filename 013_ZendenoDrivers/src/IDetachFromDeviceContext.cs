@@ -1,0 +1,9 @@
+namespace Zendeno.Drivers
+{
+    /// <summary>
+    /// The context of detaching the driver from its device.
+    /// </summary>
+    public interface IDetachFromDeviceContext : IOperationContext
+    {
+    }
+}

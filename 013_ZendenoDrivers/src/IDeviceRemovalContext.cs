@@ -1,0 +1,9 @@
+namespace Zendeno.Drivers
+{
+    /// <summary>
+    /// The context of a device removal from the system.
+    /// </summary>
+    public interface IDeviceRemovalContext : IOperationContext
+    {
+    }
+}

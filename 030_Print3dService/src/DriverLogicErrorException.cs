@@ -1,0 +1,19 @@
+using System;
+
+namespace Print3dService
+{
+    /// <summary>
+    /// A driver broke its contract: it failed with an error or answered what the service never expects.
+    /// </summary>
+    internal sealed class DriverLogicErrorException : Exception
+    {
+        public DriverLogicErrorException()
+        {
+        }
+
+        public DriverLogicErrorException(string message)
+            : base(message)
+        {
+        }
+    }
+}

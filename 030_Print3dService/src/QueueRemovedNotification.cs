@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Principal;
+using Nordeno.Security;
+
+namespace Print3dService {
+  internal sealed class QueueRemovedNotification : NotificationBase {
+    #region Methods
+
+    public QueueRemovedNotification(Queue queue)
+    {
+      _queue = queue;
+      _queueId = queue.Id;
+      _isBrowsable = queue.IsBrowsable;
+    }
+
+    public override NotificationBaseDto GetDto(IEnumerable<NotificationFilterBaseDto> filters)
+    {
+      foreach(var filter in filters.OfType<QueueRemovedNotificationFilterDto>()) {
+        if (filter.MatchesQueue(_queueId) && (filter.IncludeNonBrowsable || _isBrowsable)) {
+          var dto = new QueueRemovedNotificationDto {
+            QueueId = _queueId
+          };
+          ((NotificationBaseDto)dto).Timestamp = Timestamp;
+          return dto;
+        }
+      }
+
+      return null;
+    }
+
+    public override bool CanBeNotified(ISecurityContext context, WindowsIdentity listener)
+    {
+      return context.AccessCheck(_queue, QueueRights.View, AccessCheckOptions.None, listener);
+    }
+
+    #endregion
+
+    #region Privates
+    private readonly Queue _queue;
+    private readonly Guid _queueId;
+    private readonly bool _isBrowsable;
+    #endregion
+  }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using CommonUI;
+using Print3dService;
+using Print3dViewModel;
+using Xunit;
+
+namespace Print3d.Tests
+{
+    public class IssueResolverTests
+    {
+        // The view of a tool as IssueResolver reads it: the server it talks to (WPF does not run here).
+        private sealed class ServerView : IView
+        {
+            public ServerView(int port) => ServerPort = port;
+            public string ServerHost => "localhost";
+            public int ServerPort { get; }
+            public IntPtr WindowHandle => IntPtr.Zero;
+            public Zendeno.Telemetry.ITelemetryService Telemetry => throw new NotSupportedException();
+            public IViewTaskScheduler TaskScheduler => throw new NotSupportedException();
+            public bool CheckAccess() => true;
+            public Task CloseAsync() => Task.CompletedTask;
+            public bool HandleError(Exception e) => false;
+            public void RunAsync(Action action) => action();
+        }
+
+        private static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void FindsPausedQueueWithoutDriverAndResumesIt()
+        {
+            var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var port = GetFreePort();
+            using (var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = GetFreePort(), StorageDirectory = storage, FlushToDisk = false }))
+            {
+                launcher.Start();
+                var deviceId = new Configurator("localhost", port).RegisterDevice(new DeviceCreationInformation { Name = "Printer", ModelId = Guid.NewGuid() });
+                var queueId = new Configurator("localhost", port).RegisterQueue(new QueueCreationInformation { DeviceId = deviceId, Name = "Queue" });
+
+                var manager = new Zendeno.Manager("localhost", port);
+                try
+                {
+                    var queue = manager.GetQueues().Single(q => q.Id == queueId);
+                    Assert.Equal(QueueIssueType.NoDriver, IssueResolver.Detect(queue, queue.Device, queue.Driver));
+
+                    queue.Pause();
+                    queue.Refresh();
+                    Assert.Equal(QueueIssueType.Paused | QueueIssueType.NoDriver, IssueResolver.Detect(queue, queue.Device, queue.Driver));
+
+                    IssueResolver.ResumeQueue(new ServerView(port), queueId);
+                    queue.Refresh();
+                    Assert.Equal(QueueIssueType.NoDriver, IssueResolver.Detect(queue, queue.Device, queue.Driver));
+                }
+                finally
+                {
+                    manager.Disconnect();
+                }
+            }
+            Directory.Delete(storage, true);
+        }
+    }
+}
