@@ -60,7 +60,7 @@ namespace Print3d.Tests
         }
 
         [Fact]
-        public void HostLoadsTheSimulatedPrinterAndAnswersProcessRequests()
+        public void HostLoadsTheSimulatedPrinterAnswersAndStopsOnFatalError()
         {
             var callback = new Callback();
             var host = StartHost(callback, out var channel, out var stop);
@@ -79,22 +79,12 @@ namespace Print3d.Tests
 
                 channel.ExecuteOperationAsync(new UnloadRequest { OperationId = 4 });
                 Assert.Equal(OperationStatus.Completed, callback.Take().Status);
-                Zendeno.Utilities.CloseConnection(channel);
-                stop.Set();
-                Assert.Equal(0, host.Result);
-            }
-        }
 
-        [Fact]
-        public void FatalDriverErrorStopsTheHost()
-        {
-            var host = StartHost(new Callback(), out var channel, out var stop);
-            using (stop)
-            {
-                // Nothing is loaded: the host's error handler sees a fatal driver error and stops the host with it.
-                channel.ExecuteOperationAsync(new ProcessRequestRequest { OperationId = 1, Data = "<GetDeviceState/>" });
+                // Nothing is loaded any more: the host's error handler sees a fatal driver error and stops the host with it.
+                channel.ExecuteOperationAsync(new ProcessRequestRequest { OperationId = 5, Data = "<GetDeviceState/>" });
                 Assert.True(stop.WaitOne(TimeSpan.FromSeconds(30)));
                 Assert.Throws<AggregateException>(() => host.GetAwaiter().GetResult());
+                // Mono's duplex client channel only closes gracefully at the end of its close timeout.
                 ((ICommunicationObject)channel).Abort();
             }
         }

@@ -32,5 +32,12 @@ namespace Nordeno.Text {
         public static string TrimToLength(this string text, int length) {
             return text.Length > length ? text.Substring(0, length) : text;
         }
+
+        /// <summary>
+        /// Reads a number written with the invariant culture's format (e.g. "0.25"), whatever the current culture.
+        /// </summary>
+        public static double ParseAnsiDouble(this string text) {
+            return double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

@@ -8,6 +8,16 @@ namespace Zendeno {
                 communicationObject.Abort();
                 return;
             }
+            if (communicationObject is System.ServiceModel.IClientChannel && System.Type.GetType("Mono.Runtime") != null) {
+                // Mono's service never answers the end of a session (Close waits out its timeout), and Abort disposes the
+                // factory's shared channel factory: send the end of the session and don't wait for the answer.
+                try {
+                    communicationObject.Close(System.TimeSpan.FromMilliseconds(100));
+                }
+                catch (System.Exception e) when (e is System.ServiceModel.CommunicationException || e is System.TimeoutException) {
+                }
+                return;
+            }
             try {
                 communicationObject.Close();
             }

@@ -156,7 +156,7 @@ namespace Zendeno
                 InputFiles = Dto.InputFiles ?? Array.Empty<JobFileDto>(),
                 OutputDirectory = OutputDirectory,
             };
-            var result = Connection.Call(service => service.AddJob(request).Result);
+            var result = Connection.Call(service => service.AddJob(request));
             Id = result.Job.Id;
             _dto = result.Job;
             _isNew = false;

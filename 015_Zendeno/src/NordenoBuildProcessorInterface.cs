@@ -214,6 +214,7 @@ namespace Zendeno
         /// processor should be only used in pipelines, does not make any sense for standalone usage
         /// </summary>
         AuxiliaryRole = 1 << 1,
+        IsPrinterDriverRequired = AuxiliaryRole,
 
         // processor may run in concurrent context with other processors
         ConcurrentExecution = 1 << 2,

@@ -139,23 +139,8 @@ namespace Zendeno
 
         static void Close(ICommunicationObject communicationObject)
         {
-            if (communicationObject == null)
-                return;
-            try
-            {
-                if (communicationObject.State == CommunicationState.Opened)
-                    communicationObject.Close();
-                else
-                    communicationObject.Abort();
-            }
-            catch (CommunicationException)
-            {
-                communicationObject.Abort();
-            }
-            catch (TimeoutException)
-            {
-                communicationObject.Abort();
-            }
+            if (communicationObject != null)
+                Utilities.CloseConnection(communicationObject);
         }
 
         [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Single, UseSynchronizationContext = false)]

@@ -11,7 +11,6 @@ using Zendeno.ControlLibrary;
 using Zendeno.Telemetry;
 using Print3dViewModel;
 using Print3dService;
-using CheckListProgressViewModel = Print3dViewModel.CheckListProgressViewModel;
 using Troubleshooter;
 
 namespace Print3dManager
@@ -131,7 +130,7 @@ namespace Print3dManager
 				WaitForCompletion = true
 			};
 			var status = ViewModelHelper.ExecuteCancelableAction(() => TroubleshooterControl.LaunchTroubleshooter(launchOptions));
-			if (status == ViewModelHelper.ExecutionStatus.Success)
+			if (status == ViewModelHelper.ExecutionStatus.Succeeded)
 				((OptionsViewModel) DataContext).RefreshStorageInformationAsync();
 		}
 
@@ -168,7 +167,7 @@ namespace Print3dManager
 				TelemetrySessionId = _view.Telemetry.Tracker.SessionId,
 			};
 			var status = ViewModelHelper.ExecuteCancelableAction(() => ManagerControl.LaunchManager(launchOptions));
-			if (status == ViewModelHelper.ExecutionStatus.Success)
+			if (status == ViewModelHelper.ExecutionStatus.Succeeded)
 				((OptionsViewModel) DataContext).RefreshStorageInformationAsync();
 		}
 

@@ -9,5 +9,14 @@ namespace Print3dManager {
         {
             InitializeComponent();
         }
+
+        private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var viewModel = (PageSelectViewModel)DataContext;
+            foreach (NewPrinterViewModelBase printer in e.RemovedItems)
+                viewModel.SelectedPrinters.Remove(printer);
+            foreach (NewPrinterViewModelBase printer in e.AddedItems)
+                viewModel.SelectedPrinters.Add(printer);
+        }
     }
 }

@@ -18,6 +18,7 @@ using Zendeno;
 using Print3dService;
 using Print3dViewModel;
 using Print3dManager.Resources;
+using Utilities = Zendeno.Utilities;
 
 namespace Print3dManager
 {

@@ -1,7 +1,5 @@
 using System.Linq;
 using GalaSoft.MvvmLight.Command;
-using Nordeno.Print3d.BuildProcessor;
-using Print3dViewModel = Nordeno.Print3d.BuildProcessorSetup.ViewModel;
 
 namespace Print3dManager
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Threading;
-using Print3d = Nordeno.Print3d.BuildProcessor;
-using Print3dService = Nordeno.Print3d.BuildProcessor.Setup.Service;
 
 namespace Print3dManager
 {

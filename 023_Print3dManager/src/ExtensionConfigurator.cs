@@ -1,12 +1,11 @@
 using System;
 using System.Linq;
 using System.Threading;
-using Print3d = Nordeno.Print3d.BuildProcessorSetup;
-using Print3dService = Nordeno.Print3d.BuildProcessor.Setup.Service;
-using Print3dViewModel = Nordeno.Print3d.BuildProcessorSetup.ViewModel;
 
 namespace Print3dManager
 {
+    using Print3d = Zendeno;
+
     /// <summary>
     /// This type provides a mechanism for configuring extensions by
     /// loading them in the context of the current view.

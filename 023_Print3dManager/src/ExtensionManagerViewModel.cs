@@ -1,14 +1,11 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Nordeno.Print3d.BuildProcessor;
-using Nordeno.Print3d.BuildProcessorSetup;
-using Nordeno.Print3d.BuildProcessorSetup.ViewModel;
+using Print3dViewModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using Print3dViewModel = Nordeno.Print3d.BuildProcessorSetup.ViewModel;
 
 namespace Print3dManager
 {

@@ -1,16 +1,15 @@
 using GalaSoft.MvvmLight;
-using Nordeno.Print3d.BuildProcessorSetup;
-using Nordeno.Print3d.BuildProcessorSetup.ViewModel;
+using Print3dViewModel;
 using Print3dManager.Resources;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
-using Print3d = Nordeno.Print3d.BuildProcessorSetup;
-using Print3dViewModel = Nordeno.Print3d.BuildProcessorSetup.ViewModel;
 
 namespace Print3dManager
 {
+    using Print3d = Zendeno;
+
     public abstract class ExtensionManagerViewModelBase : ViewModelBase, IPendingChangeTracker
     {
         public ObservableCollection<ExtensionViewModel> Conflicts { get; } = new ObservableCollection<ExtensionViewModel>();

@@ -1,14 +1,11 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Nordeno.CodeMaintenance;
-using Nordeno.Print3d.BuildProcessorSetup;
-using Nordeno.Print3d.BuildProcessorSetup.ViewModel;
+using Print3dViewModel;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using Print3d = Nordeno.Print3d.BuildProcessorSetup;
-using Print3dViewModel = Nordeno.Print3d.BuildProcessorSetup.ViewModel;
 
 namespace Print3dManager
 {
@@ -88,7 +85,7 @@ namespace Print3dManager
             throw new LogicErrorException("Cannot refresh the view in the current context.");
         }
 
-        private sealed class TreeViewHiddenRootItem : Print3d.ControlLibrary.TreeListViewItemViewModel
+        private sealed class TreeViewHiddenRootItem : Zendeno.ControlLibrary.TreeListViewItemViewModel
         {
             public bool IsEnabled      
             {
@@ -137,7 +134,7 @@ namespace Print3dManager
         }
     }
 
-    public abstract class ExtensionAssignmentViewModel : Print3d.ControlLibrary.TreeListViewItemViewModel
+    public abstract class ExtensionAssignmentViewModel : Zendeno.ControlLibrary.TreeListViewItemViewModel
     {
         public abstract bool IsEnabled { get; set; }
 

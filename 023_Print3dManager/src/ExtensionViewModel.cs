@@ -1,7 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Print3d = Nordeno.Print3d.BuildProcessorSetup;
-using Print3dViewModel = Nordeno.Print3d.BuildProcessorSetup.ViewModel;
 
 namespace Print3dManager
 {

@@ -29,7 +29,7 @@ namespace Print3dManager
          {
             _name = GenerateUniqueQueueName(
                string.Format( System.Threading.Thread.CurrentThread.CurrentCulture,
-                              PageProperties.PrinterNetworkLocation, ( (NewRemotePrinterViewModel)_printer ).Name,
+                              Resources.PageProperties.PrinterNetworkLocation, ( (NewRemotePrinterViewModel)_printer ).Name,
                               NetworkLocation ) );
          }
          this.DriverSetup = new DriverSetupViewModel( view );
@@ -96,7 +96,7 @@ namespace Print3dManager
                var remotePrinter = (NewRemotePrinterViewModel)_printer;
                return remotePrinter.Host;
             }
-            return PageProperties.LocalPrinter;
+            return Resources.PageProperties.LocalPrinter;
          }
       }
 

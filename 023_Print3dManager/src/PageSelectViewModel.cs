@@ -12,6 +12,7 @@ using Zendeno;
 using Print3dService;
 using Print3dViewModel;
 using ObjectLocator = Nordeno.BuildProcessor.Client.ObjectLocator;
+using Utilities = Print3dViewModel.Utilities;
 
 namespace Print3dManager
 {

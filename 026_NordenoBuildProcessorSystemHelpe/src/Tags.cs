@@ -94,6 +94,16 @@ namespace Nordeno.BuildProcessor.System.Helpers
         }
 
         /// <summary>
+        /// Expand the known tags
+        /// </summary>
+        /// <param name="text">text with possible variables</param>
+        /// <returns>returns text with replaced tags</returns>
+        public static string ExpandTags(string text)
+        {
+            return ExpandTags(text, null);
+        }
+
+        /// <summary>
         /// returns known tag infomation
         /// </summary>
         public static IEnumerable<TagInformation> KnownTags

@@ -204,7 +204,7 @@ namespace Print3dMonitor
             foreach (var job in jobs)
             {
                 var status = job.SystemJob.Status;
-                if (!status.HasFlag(Zendeno.JobStatus.Failed) && !job.SystemJob.IsPaused)
+                if (!status.HasFlag(Zendeno.JobStatus.Failed) && !status.HasFlag(Zendeno.JobStatus.Paused))
                 {
                     if (status.HasFlag(Zendeno.JobStatus.Printing))
                     {
@@ -223,7 +223,7 @@ namespace Print3dMonitor
         {
             foreach (var job in jobs)
             {
-                if (job.SystemJob.IsPaused)
+                if (job.SystemJob.Status.HasFlag(Zendeno.JobStatus.Paused))
                     return true;
             }
 

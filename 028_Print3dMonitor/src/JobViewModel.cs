@@ -12,6 +12,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using JobStatus = Print3dViewModel.JobStatus;
+using Queue = Zendeno.Queue;
+using Utilities = Print3dViewModel.Utilities;
 
 namespace Print3dMonitor
 {
@@ -294,7 +296,7 @@ namespace Print3dMonitor
                 {
                     if (printJobTask.Status == Zendeno.JobTaskStatus.Error)
                         return JobStatus.Completed;
-                    else if (printJobTask.Status == Zendeno.JobTaskStatus.Ignored)
+                    else if (printJobTask.Status == Zendeno.JobTaskStatus.Paused)
                         return JobStatus.Failed;
                 }
                 return JobStatus.Incomplete;
@@ -343,10 +345,10 @@ namespace Print3dMonitor
                 Type = Utilities.ToTaskType(jobTask.Type),
                 Status = Utilities.DeterminateTaskStatus(job, jobTask, deviceStatus),
                 Name = job.Name,
-                Location = jobTask.Location
+                Location = jobTask.MachineName
             };
             viewModel.SetPropertyNullValue("Title", viewModel.Type.ToString());
-            viewModel.SetPropertyNullValue("Description", jobTask.StatusMessage);
+            viewModel.SetPropertyNullValue("Description", jobTask.FailureReason);
 
             var progress = jobTask.GetReportValue("Progress");
             if (!string.IsNullOrEmpty(progress))
@@ -358,16 +360,16 @@ namespace Print3dMonitor
                 case Zendeno.JobTaskStatus.Error:
                     viewModel.ActualProgress = viewModel.Progress ?? 0;
                     break;
-                case Zendeno.JobTaskStatus.Ignored:
+                case Zendeno.JobTaskStatus.Paused:
                     viewModel.ActualProgress = viewModel.Progress ?? 0;
                     break;
-                case Zendeno.JobTaskStatus.NotStarted:
+                case Zendeno.JobTaskStatus.Waiting:
                     viewModel.ActualProgress = null;
                     break;
-                case Zendeno.JobTaskStatus.Omitted:
+                case Zendeno.JobTaskStatus.Running:
                     viewModel.ActualProgress = viewModel.Progress ?? 0;
                     break;
-                case Zendeno.JobTaskStatus.Completed:
+                case Zendeno.JobTaskStatus.Finished:
                     viewModel.ActualProgress = 100;
                     break;
                 default:

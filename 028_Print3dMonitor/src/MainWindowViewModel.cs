@@ -26,6 +26,8 @@ using Print3d.Reporting;
 using Print3dManager;
 using Print3dViewModel;
 using Cfg = Print3dMonitor.Properties.Settings;
+using JobTaskType = Print3dViewModel.JobTaskType;
+using Utilities = Print3dViewModel.Utilities;
 
 namespace Print3dMonitor
 {
@@ -366,14 +368,14 @@ namespace Print3dMonitor
             if (deviceState != null)
             {
                 var sensors = deviceState.GetSensors().ToArray();
-                var values = deviceState.GetSensorValues().ToArray();
+                var values = deviceState.GetSensorValues(sensors.Select(s => s.Id)).ToArray();
 
                 var result = new List<PrinterProperty>(sensors.Length);
                 for (var i = 0; i < sensors.Length; i++)
                 {
                     result.Add(new PrinterProperty
                     {
-                        Name = sensors[i].DisplayName,
+                        Name = sensors[i].Name,
                         Value = values[i].ToString()
                     });
                 }
@@ -701,9 +703,9 @@ namespace Print3dMonitor
 
             var suitableJobOperations = _jobOperations
                 .Where(o => (o.Metadata.Targets & operationTargets) != 0)
-                .Where(o => o.Metadata.SelectionMode == SelectionMode.Standalone
-                            || o.Metadata.SelectionMode == SelectionMode.MultiSelect && selectedJobs.Any()
-                            || o.Metadata.SelectionMode == SelectionMode.SingleSelect && selectedJobs.Count() == 1);
+                .Where(o => o.Metadata.SelectionMode == SelectionMode.None
+                            || o.Metadata.SelectionMode == SelectionMode.Multiple && selectedJobs.Any()
+                            || o.Metadata.SelectionMode == SelectionMode.Single && selectedJobs.Count() == 1);
 
             if (suitableJobOperations.Any())
             {
@@ -724,22 +726,22 @@ namespace Print3dMonitor
 
         public System.Collections.IEnumerable PrintQueueOperations
         {
-            get { return GetSuitableJobOperations(Enumerable.Empty<JobViewModel>(), OperationTargets.Print); }
+            get { return GetSuitableJobOperations(Enumerable.Empty<JobViewModel>(), OperationTargets.PrintQueue); }
         }
 
         public System.Collections.IEnumerable ProcessQueueOperations
         {
-            get { return GetSuitableJobOperations(Enumerable.Empty<JobViewModel>(), OperationTargets.Preprocess); }
+            get { return GetSuitableJobOperations(Enumerable.Empty<JobViewModel>(), OperationTargets.ProcessQueue); }
         }
 
         public System.Collections.IEnumerable PrintJobOperations
         {
-            get { return GetSuitableJobOperations(_buildJobs.Selection, OperationTargets.Print); }
+            get { return GetSuitableJobOperations(_buildJobs.Selection, OperationTargets.PrintQueue); }
         }
 
         public System.Collections.IEnumerable ProcessJobOperations
         {
-            get { return GetSuitableJobOperations(_preprocessJobs.Selection, OperationTargets.Preprocess); }
+            get { return GetSuitableJobOperations(_preprocessJobs.Selection, OperationTargets.ProcessQueue); }
         }
 
         private IJobOperationContext CreateCustomPrintQueueOperationContext()
@@ -773,7 +775,7 @@ namespace Print3dMonitor
         private void LoadCustomPrintQueueOperations()
         {
             var customOperations = _jobOperations
-                .Where(o => o.Metadata.Targets == OperationTargets.Unspecified || o.Metadata.Targets.HasFlag(OperationTargets.Print))
+                .Where(o => o.Metadata.Targets == OperationTargets.None || o.Metadata.Targets.HasFlag(OperationTargets.PrintQueue))
                 .Select(o => new CustomOperationViewModel(_view, o.Value, o.Metadata, CreateCustomPrintQueueOperationContext))
                 .Where(vm => vm.Icon != null)
                 .ToArray();
@@ -813,7 +815,7 @@ namespace Print3dMonitor
         private void LoadCustomProcessQueueOperations()
         {
             var customOperations = _jobOperations
-                .Where(o => o.Metadata.Targets == OperationTargets.Unspecified || o.Metadata.Targets.HasFlag(OperationTargets.Preprocess))
+                .Where(o => o.Metadata.Targets == OperationTargets.None || o.Metadata.Targets.HasFlag(OperationTargets.ProcessQueue))
                 .Select(o => new CustomOperationViewModel(_view, o.Value, o.Metadata, CreateCustomProcessQueueOperationContext))
                 .Where(vm => vm.Icon != null)
                 .ToArray();

@@ -124,7 +124,7 @@ namespace Print3dService {
 		[FaultContract(typeof(TimeoutFaultContract), Action = "http://www.nordeno.com/Print3DService/2011/11/TimeoutFaultContract")]
 		[FaultContract(typeof(OperationCanceledFaultContract), Action = "http://www.nordeno.com/Print3DService/2011/11/OperationCanceledFaultContract")]
 		[FaultContract(typeof(UnauthorizedAccessFaultContract), Action = "http://www.nordeno.com/Print3DService/2011/11/UnauthorizedAccessFaultContract")]
-		System.Threading.Tasks.Task<ControlDriverResourceResult> ControlDriverResource(ControlDriverResourceParameters parameters);
+		ControlDriverResourceResult ControlDriverResource(ControlDriverResourceParameters parameters);
 
 		#endregion Driver resource management
 
@@ -317,7 +317,7 @@ namespace Print3dService {
 		[FaultContract(typeof(TimeoutFaultContract), Action = "http://www.nordeno.com/Print3DService/2011/11/TimeoutFaultContract")]
 		[FaultContract(typeof(OperationCanceledFaultContract), Action = "http://www.nordeno.com/Print3DService/2011/11/OperationCanceledFaultContract")]
 		[FaultContract(typeof(UnauthorizedAccessFaultContract), Action = "http://www.nordeno.com/Print3DService/2011/11/UnauthorizedAccessFaultContract")]
-		Task<AddJobResult> AddJob(AddJobParameters request);
+		AddJobResult AddJob(AddJobParameters request);
 
 		/// <summary>
 		/// Updates the job information.

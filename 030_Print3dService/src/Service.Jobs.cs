@@ -13,9 +13,9 @@ namespace Print3dService
     {
         #region Jobs management
 
-        public Task<AddJobResult> AddJob(AddJobParameters request)
+        public AddJobResult AddJob(AddJobParameters request)
         {
-            return InvokeAsync(() => AddJobCore(request), null, null);
+            return Invoke(() => AddJobCore(request));
         }
 
         /// <summary>

@@ -307,9 +307,9 @@ namespace Print3dService
             });
         }
 
-        public Task<ControlDriverResourceResult> ControlDriverResource(ControlDriverResourceParameters parameters)
+        public ControlDriverResourceResult ControlDriverResource(ControlDriverResourceParameters parameters)
         {
-            return InvokeAsync(() => ControlDriverResourceCore(parameters), null, null);
+            return Invoke(() => ControlDriverResourceCore(parameters));
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace Print3dService
                     InputParameters = parameters.InputParameters,
                     Timeout = parameters.Timeout,
                     InputFileBatchId = inputBatchId,
-                }).Result, parameters.Timeout > TimeSpan.Zero ? parameters.Timeout : Configuration.ServiceOperationDefaultTimeout);
+                }), parameters.Timeout > TimeSpan.Zero ? parameters.Timeout : Configuration.ServiceOperationDefaultTimeout);
                 if (remoteResult.OutputFileBatchId != Guid.Empty)
                     _fileServer.DownloadFileBatch(cancellation.Token, queue, remoteResult.OutputFileBatchId, output);
                 outputProperties = remoteResult.OutputProperties;

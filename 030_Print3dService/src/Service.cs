@@ -20,7 +20,6 @@ namespace Print3dService
     /// The print service: serves <see cref="IServiceContract"/> and <see cref="IFileTransferContract"/> over the objects of the <see cref="ObjectManager"/>.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
-    [ServiceFaultBehavior]
     internal sealed partial class Service : IServiceContract, IFileTransferContract, IServerContext, ISecurityContext, IDisposable
     {
         private readonly Configuration _configuration;
@@ -247,17 +246,16 @@ namespace Print3dService
 
         private static FaultException CreateFault<T>(T detail, string action, string message)
         {
-            return new FaultException<T>(detail, new FaultReason(message), new FaultCode(typeof(T).Name, ServiceComponentNames.Namespace), action);
+            return new FaultException(new FaultReason(message), new FaultCode(typeof(T).Name, ServiceComponentNames.Namespace), action);
         }
 
         #endregion
     }
 
     /// <summary>
-    /// Answers a contract fault as such, related to its request: Mono's dispatcher otherwise answers every exception as an internal fault.
+    /// Answers a contract fault with its code and action: Mono's dispatcher otherwise answers every exception as an internal fault.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class)]
-    internal sealed class ServiceFaultBehaviorAttribute : Attribute, IServiceBehavior, IErrorHandler
+    internal sealed class ServiceFaultBehavior : IServiceBehavior, IErrorHandler
     {
         public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase, Collection<ServiceEndpoint> endpoints, BindingParameterCollection bindingParameters)
         {
@@ -281,10 +279,9 @@ namespace Print3dService
                 error = error.InnerException;
             if (fault != null || !(error is FaultException faultException))
                 return;
-            fault = Message.CreateMessage(version, faultException.CreateMessageFault(), faultException.Action);
-            var messageId = OperationContext.Current?.IncomingMessageHeaders.MessageId;
-            if (messageId != null)
-                fault.Headers.RelatesTo = messageId;
+            // Mono's duplex client takes a reply by the request's action, as its own internal faults have it.
+            var action = Type.GetType("Mono.Runtime") != null ? OperationContext.Current?.IncomingMessageHeaders.Action : faultException.Action;
+            fault = Message.CreateMessage(version, MessageFault.CreateFault(faultException.Code, faultException.Reason), action);
         }
     }
 }

@@ -167,6 +167,7 @@ namespace Print3dService {
             var serviceLoggingBehavior = new ServiceLoggingBehavior();
             serviceLoggingBehavior.OperationFailed += OnServiceOperationError;
             _host.Description.Behaviors.Add(serviceLoggingBehavior);
+            _host.Description.Behaviors.Add(new ServiceFaultBehavior());
 
             _host.AddServiceEndpoint(serviceEndpoint);
 

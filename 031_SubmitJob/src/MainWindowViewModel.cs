@@ -1,5 +1,3 @@
-using BPS.UI.DialogControls;
-using BPS.UI.Extensions;
 using Nordeno.BuildProcessor.Client;
 using Nordeno.BuildProcessor.System.Helpers;
 using Nordeno.Globalization;
@@ -22,6 +20,8 @@ using System.Windows.Forms;
 using Print3dViewModel;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using Localization = Nordeno.Globalization.Localization;
+using Utilities = Print3dViewModel.Utilities;
 
 namespace SubmitJob
 {
@@ -40,7 +40,7 @@ namespace SubmitJob
         {
             _view = view;
             _view.TaskScheduler.TaskStatusChanged +=
-                (sender, e) => IsBusy = ViewTaskStatus.Idle == e.TaskStatus;
+                (sender, e) => IsBusy = ViewTaskStatus.Idle != e.TaskStatus;
             _ioServiceId = ioServiceId;
             RemoveWhenDone = false;
             VisibleRemotely = true;
@@ -566,7 +566,7 @@ namespace SubmitJob
                     do
                     {
                         bpsJob.OutputDirectory = generator.MakeUnique(Path.Combine(OutputDirectory, name));
-                    } while (DirectoryEx.CreateOnce(bpsJob.OutputDirectory) == CreateDirectoryResult.AlreadyExisted);
+                    } while (DirectoryEx.CreateOnce(bpsJob.OutputDirectory) == CreateDirectoryResult.AlreadyExists);
                 }
             }
 

@@ -2,6 +2,7 @@ using GalaSoft.MvvmLight;
 using Zendeno;
 using System;
 using Print3dViewModel;
+using Utilities = Print3dViewModel.Utilities;
 
 namespace SubmitJob
 {

@@ -8,7 +8,8 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
+using BalloonIcon = H.NotifyIcon.Core.NotificationIcon;
 using Nordeno.Threading;
 using Zendeno.ControlLibrary;
 using Print3dManager;
@@ -192,7 +193,7 @@ namespace Tray
 				{
 					_taskbarIcon.Visibility = Visibility.Visible;
 				}
-				_taskbarIcon.ShowBalloonTip(
+				_taskbarIcon.ShowNotification(
 					NotificationSourceConverter.Convert(notification),
 					notification.Message,
 					BallonIconFromNotificationType(notification.Type));

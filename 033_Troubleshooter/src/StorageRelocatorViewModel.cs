@@ -10,6 +10,7 @@ using Nordeno.IO;
 using Zendeno;
 using Print3dService;
 using Print3dViewModel;
+using Utilities = Zendeno.Utilities;
 
 namespace Troubleshooter
 {

@@ -36,7 +36,7 @@ namespace Print3dViewModel
 			return driverName.IndexOf("64 bit", StringComparison.OrdinalIgnoreCase) >= 0 || driverName.IndexOf("64-bit", StringComparison.OrdinalIgnoreCase) >= 0;
 		}
 
-		public static IEnumerable<Driver> SortByPriority(IEnumerable<Driver> drivers, Guid modelId)
+		public static IEnumerable<Driver> SortByPriority(this IEnumerable<Driver> drivers, Guid modelId)
 		{
 			return drivers.Select(d => new {Driver = d, Priority = GetUIPriority(d, modelId)})
 				.OrderByDescending(d => d.Priority).ThenByDescending(d => d.Driver.GetSupportedPrinters().First(p => IsRelevantPrinter(p, modelId)).DriverCapabilities, DriverCapabilitiesComparer.Default).ThenByDescending(d => d.Driver.Date)

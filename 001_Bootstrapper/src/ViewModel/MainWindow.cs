@@ -340,7 +340,7 @@ namespace Bootstrapper.ViewModel
 						this._director.LogInfo("Temporary pausing queues...");
 
 						var queues = BuildProcessorSystem.PauseDependentQueues(this._director.DriverIds,
-							result == Result.Cancel ? BuildProcessorSystem.PauseDependentQueuesOptions.CancelRunningJobs : BuildProcessorSystem.PauseDependentQueuesOptions.None);
+							result == Result.Cancel ? BuildProcessorSystem.PauseDependentQueuesOptions.AbortJobs : BuildProcessorSystem.PauseDependentQueuesOptions.None);
 						if (queues.Any())
 						{
 							foreach (var queue in queues)

@@ -17,7 +17,6 @@ namespace DriverHost.Configuration
             {
                 TransferMode = TransferMode.Buffered,
                 ReceiveTimeout = TimeSpan.MaxValue,
-                CloseTimeout = TimeSpan.FromSeconds(5), // Mono never completes a duplex session's graceful close: the caller aborts after this.
                 Security = { Mode = SecurityMode.None },
                 MaxBufferSize = MaxBufferSize,
                 MaxReceivedMessageSize = MaxBufferSize,

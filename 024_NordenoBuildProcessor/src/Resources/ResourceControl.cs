@@ -46,7 +46,7 @@ namespace Nordeno.BuildProcessor.Resources
                         Action = options.Action,
                         InputParameters = options.InputParameters?.Select(p => new DriverResourceActionParameter { Name = p.Name, Value = p.Value }).ToArray(),
                         LocalResource = options.LocalResource,
-                    }).GetAwaiter().GetResult();
+                    });
                 }
                 return Download(result, options);
             }

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests drive the notification listener.
+[assembly: InternalsVisibleTo("Print3d.Tests")]

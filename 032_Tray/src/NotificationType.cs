@@ -1,0 +1,9 @@
+namespace Tray
+{
+	public enum NotificationType
+	{
+		Information,
+		Warning,
+		Error
+	}
+}
