@@ -44,43 +44,32 @@ namespace Print3d.Tests
             var port = GetFreePort();
             using (var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = GetFreePort(), StorageDirectory = storage, FlushToDisk = false }))
             {
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "launcher.Start();\n");
                 launcher.Start();
                 var factory = Configuration.CreateServiceChannelFactory("localhost", port, NullServiceCallbackChannel.Singleton);
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "var service =\n");
                 var service = factory.CreateChannel();
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "var deviceId\n");
                 var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = Guid.NewGuid() });
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "var queueId\n");
                 var queueId = service.RegisterQueue(new QueueCreationDto { DeviceId = deviceId, Name = "Queue" });
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "factory.Abort();\n");
                 factory.Abort();
 
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "var manager =\n");
                 var manager = new Zendeno.Manager("localhost", port);
                 try
                 {
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "var queue = manager\n");
                     var queue = manager.GetQueues().Single(q => q.Id == queueId);
                     Assert.Equal(QueueIssueType.NoDriver, IssueResolver.Detect(queue, queue.Device, queue.Driver));
 
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "queue.Pause();\n");
                     queue.Pause();
                     queue.Refresh();
                     Assert.Equal(QueueIssueType.Paused | QueueIssueType.NoDriver, IssueResolver.Detect(queue, queue.Device, queue.Driver));
 
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "IssueResolver.ResumeQueue\n");
                     IssueResolver.ResumeQueue(new ServerView(port), queueId);
                     queue.Refresh();
                     Assert.Equal(QueueIssueType.NoDriver, IssueResolver.Detect(queue, queue.Device, queue.Driver));
                 }
                 finally
                 {
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "manager.Disconnect();\n");
                     manager.Disconnect();
                 }
             }
-System.IO.File.AppendAllText("/tmp/h11/t.log", DateTime.Now.ToString("mm:ss ") + "Directory.Delete\n");
             Directory.Delete(storage, true);
         }
     }

@@ -165,7 +165,7 @@ namespace Zendeno
         public Task CommitAsync(CommitJobOptions options)
         {
             var task = Task.Run(() => Commit(), options?.CancellationToken ?? default);
-            if (options == null || options.Timeout == System.Threading.Timeout.InfiniteTimeSpan || options.Timeout == TimeSpan.Zero)
+            if (options == null || options.Timeout == System.Threading.Timeout.InfiniteTimeSpan || options.Timeout == TimeSpan.Zero || options.Timeout == TimeSpan.MaxValue)
                 return task;
             return Task.WhenAny(task, Task.Delay(options.Timeout, options.CancellationToken)).ContinueWith(t =>
             {

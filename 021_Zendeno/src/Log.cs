@@ -56,7 +56,7 @@ namespace Zendeno
             _headerEncoding = new UTF8Encoding(true, true); // header with signature, throw on invalid characters
             _encoding = new UTF8Encoding(false, true); // content without signature, throw on invalid characters
 
-            using (Process me = Process.GetCurrentProcess()) // process identification
+            using (System.Diagnostics.Process me = System.Diagnostics.Process.GetCurrentProcess()) // process identification
             {
                 _processId = string.Format(_culture, "{0:0000}", me.Id);
                 _processAndAppDomain = string.Format(_culture, "{0}:{1}#{2}", me.ProcessName, AppDomain.CurrentDomain.FriendlyName, AppDomain.CurrentDomain.Id);

@@ -168,7 +168,7 @@ namespace Print3dService
 			Task<int> domainTask = ConfigurationHelper.ExecuteAsync(Configuration, () =>
 			{
 				try             { return domain.ExecuteAssembly(hostPath, hostContext.ToArguments()); }
-				finally { AppDomain.Unload(domain); }
+				finally { if (Type.GetType("Mono.Runtime") == null) AppDomain.Unload(domain); } // unloading crashes Mono's WCF listeners
 			});
 
 			Task cleanerTask = domainTask.ContinueWith(t =>

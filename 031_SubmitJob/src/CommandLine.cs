@@ -3,6 +3,7 @@ using Zendeno;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using Process = System.Diagnostics.Process;
 using System.Globalization;
 
 namespace SubmitJob

@@ -5,6 +5,7 @@ namespace Print3dManager
 	using System;
 	using System.Collections.Generic;
 	using System.Diagnostics;
+	using Process = System.Diagnostics.Process;
 	using System.Globalization;
 	using System.IO;
 	using System.Xml.Serialization;

@@ -6,6 +6,7 @@ namespace Print3dService
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System.Diagnostics;
+	using Process = System.Diagnostics.Process;
 	using System.IO;
 	using System.Linq;
 	using Zendeno;

@@ -35,7 +35,6 @@ namespace Zendeno
         [EnumMember] MassImport = (1u << 9),
         [EnumMember] OverwriteSpawnedJobs = (1u << 10),
         [EnumMember] ProduceTransferable = (1u << 11),
-        [EnumMember] SaveUra = (1u << 12),
         [EnumMember] Print = (1u << 13),
         [EnumMember] PurgeFilesWhenDone = (1u << 14),
 
@@ -47,7 +46,8 @@ namespace Zendeno
         [XmlIgnore] Overwrite = OverwriteOutput,
         [XmlIgnore] OverwriteOutputDirectory = OverwriteOutput,
         [XmlIgnore] PreprocessFiles = ProcessOnly, // The job's files are processed into its output directory.
-        [XmlIgnore] HasOutputDirectory = ProcessOnly
+        [XmlIgnore] HasOutputDirectory = ProcessOnly,
+        [XmlIgnore] SaveUra = ProcessOnly // The processed output is saved into the output directory.
     }
 
     [Flags]
