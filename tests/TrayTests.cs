@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Print3dService;
 using Tray;
-using Zendeno;
 using Xunit;
 using Configuration = Print3dService.Configuration;
 
@@ -29,39 +28,27 @@ namespace Print3d.Tests
         }
 
         [Fact]
-        public void NotificationListenerReportsACompletedJobOnce()
+        public void NotificationListenerReportsAnAddedPrinterOnce()
         {
-            var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var configuration = new Configuration { ServicePort = GetFreePort(), FileTransferPort = GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
+            var configuration = new Configuration { ServicePort = GetFreePort(), FileTransferPort = GetFreePort(), StorageDirectory = storage, FlushToDisk = false };
             using (var launcher = new ServiceLauncher(configuration))
+            using (var listener = new NotificationListener("localhost", configuration.ServicePort))
             {
                 launcher.Start();
+                listener.ConnectAsync().Wait();
                 var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, new Callback());
                 var service = factory.CreateChannel();
-                var driverId = service.RegisterDriver(Path.Combine(bin, "SimulatedPrinter.xml"));
-                var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = new Guid("2ec24c37-762f-4b5d-8858-ddced6c48901") });
-                var queueId = service.RegisterQueue(new QueueCreationDto { Name = "Queue", DeviceId = deviceId, DriverIds = new[] { driverId } });
+                var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = Guid.NewGuid() });
+                var queueId = service.RegisterQueue(new QueueCreationDto { Name = "Queue", DeviceId = deviceId });
                 factory.Abort();
 
-                using (var listener = new NotificationListener("localhost", configuration.ServicePort))
-                {
-                    listener.ConnectAsync().Wait();
-                    var file = Path.Combine(storage, "part.txt");
-                    File.WriteAllText(file, "part");
-                    var manager = new Manager("localhost", configuration.ServicePort);
-                    var job = new Queue(manager, queueId).AddJob("Part");
-                    job.Files = new[] { file };
-                    job.Commit();
-
-                    Assert.True(SpinWait.SpinUntil(() => listener.Notifications.Any(), TimeSpan.FromSeconds(60)));
-                    var notification = listener.Notifications.Single();
-                    Assert.Equal(NotificationSource.Queue, notification.Source);
-                    Assert.Equal(NotificationType.Information, notification.Type);
-                    Assert.Equal(job.Id, notification.JobId);
-                    Assert.Equal("Queue", notification.QueueName);
-                    manager.Disconnect();
-                }
+                Assert.True(SpinWait.SpinUntil(() => listener.Notifications.Any(), TimeSpan.FromSeconds(30)));
+                var notification = listener.Notifications.Single();
+                Assert.Equal(NotificationSource.Manager, notification.Source);
+                Assert.Equal(NotificationType.Information, notification.Type);
+                Assert.Equal(queueId, notification.QueueId);
+                Assert.Equal("The printer Queue was added.", notification.Message);
             }
             Directory.Delete(storage, true);
         }

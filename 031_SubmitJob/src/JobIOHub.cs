@@ -25,7 +25,8 @@ namespace SubmitJob
 
         public void Dispose()
         {
-            if (JobStatus.None == _job.Status)
+            // A job that was not submitted has no submitter yet: the service tells it.
+            if (null == _job.Submitter)
             {
                 return;
             }

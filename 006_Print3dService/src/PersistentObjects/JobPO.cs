@@ -16,7 +16,12 @@ namespace Print3dService
 
         public JobFlag Flags { get; set; }
 
+        [XmlIgnore]
         public JobStatus Status { get; set; }
+
+        /// <summary>The status as a number: Mono's XmlSerializer rejects flags with the top bit set (Error).</summary>
+        [XmlElement("Status")]
+        public uint StatusValue { get => (uint)Status; set => Status = (JobStatus)value; }
 
         public int Priority { get; set; }
 

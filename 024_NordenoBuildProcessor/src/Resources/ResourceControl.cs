@@ -68,14 +68,14 @@ namespace Nordeno.BuildProcessor.Resources
             var fileTransferFactory = Configuration.CreateFileTransferChannelFactory(_queue.Manager.Host, result.FileServerAddress.Port);
             try
             {
-                var fileTransfer = fileTransferFactory.CreateChannel();
-                var items = fileTransfer.GetJobFiles(Guid.Empty, result.OutputFileBatchId).Items ?? new JobFileBatchItemDto[0];
+                // One channel per call: on Mono a streamed net.tcp channel carries one request.
+                var items = fileTransferFactory.CreateChannel().GetJobFiles(Guid.Empty, result.OutputFileBatchId).Items ?? new JobFileBatchItemDto[0];
                 foreach (var item in items)
                 {
                     options.CancellationToken.ThrowIfCancellationRequested();
                     var path = Path.Combine(directory, item.RelativePath);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    using (var source = fileTransfer.DownloadJobFile(Guid.Empty, result.OutputFileBatchId, item.RelativePath))
+                    using (var source = fileTransferFactory.CreateChannel().DownloadJobFile(Guid.Empty, result.OutputFileBatchId, item.RelativePath))
                     using (var target = File.Create(path))
                     {
                         source.CopyTo(target);
