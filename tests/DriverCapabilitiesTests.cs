@@ -46,7 +46,7 @@ namespace Print3d.Tests
         {
             _factory.Abort();
             _launcher.Dispose();
-            //Directory.Delete(_folder, true);
+            Directory.Delete(_folder, true);
         }
 
         /// <summary>Registers the simulated printer's driver, or a copy of it under another id without "BP.Capabilities", and a queue for it.</summary>

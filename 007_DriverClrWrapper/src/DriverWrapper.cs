@@ -113,6 +113,12 @@ namespace DriverClrWrapper
                 operation = new ControlResourceContext((ControlResourceRequest) request);
             else if (request is CustomEventRequest)
                 operation = new CustomEventContext((CustomEventRequest) request);
+            else if (request is GetPrintInformationRequest)
+                operation = new PrintDetailsContext((GetPrintInformationRequest) request);
+            else if (request is GetPrintAttachmentsRequest)
+                operation = new PrintDetailsContext((GetPrintAttachmentsRequest) request);
+            else if (request is DeleteUploadRequest || request is GetExtensionManifestRequest)
+                throw new DriverWrapperContracts.NotSupportedOperationException($"The driver API has no operation for \"{request.GetType().Name}\".");
             else
                 throw new NotSupportedException($"Unsupported \"{request.GetType()}\".");
             return operation;

@@ -65,7 +65,14 @@ namespace Print3dService
             {
                 cancellationToken = this._cancellation.Token;
             }
-            this.GetAttachmentsGetter(new GlobalJob(job)).HandleStateChanged(state, cancellationToken);
+            if (state.Attachments)
+            {
+                this.GetAttachmentsGetter(new GlobalJob(job)).HandleStateChanged(state, cancellationToken);
+            }
+            else
+            {
+                this.GetInformationGetter(new GlobalJob(job)).HandleStateChanged(state, cancellationToken);
+            }
         }
 
         public void HandleJobDeletion(Job job)

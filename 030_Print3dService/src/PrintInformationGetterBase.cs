@@ -1,6 +1,9 @@
 namespace Print3dService
 {
     using System;
+    using System.Threading;
+
+    using DriverWrapperContracts;
 
     /// <summary>
     /// Gets the print information of a job: from the local driver or from the remote server.
@@ -36,6 +39,16 @@ namespace Print3dService
         {
             this.StartGet(waitForCompletion, timeout);
             return this.Peek();
+        }
+
+        /// <summary>Handles a driver's report that the information of the job is (partially) available or complete.</summary>
+        public void HandleStateChanged(PrintDetailsState state, CancellationToken cancellationToken)
+        {
+            if (state.Complete)
+            {
+                this.Job.GetFileBatch(KnownFileBatch.PrintInformation, FileBatchAccess.Write).Commit(cancellationToken);
+            }
+            this.UpdateState(state.Complete ? GetStatus.Completed : GetStatus.PartiallyCompleted, state.Log);
         }
     }
 }

@@ -850,7 +850,7 @@ namespace Print3dService
                 if (!_jobs.TryRemove(job.Id, out removedJob))
                     throw new LogicErrorException(string.Format("Cannot delete unknown {0}.", job));
 
-                if (!job.ModifyStatus(JobStatus.Deleting, JobStatus.Deleted))
+                if (!job.ModifyStatus(JobStatus.None, JobStatus.DeletedAndSynchronized))
                     throw new LogicErrorException(string.Format("Cannot delete {0}.", job));
 
                 _printDetails.HandleJobDeletion(job);

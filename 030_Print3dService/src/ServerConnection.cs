@@ -278,7 +278,8 @@ namespace Print3dService
             var channel = CreateServiceChannel(callback);
             using (new AutoCloseChannel(channel))
             {
-                ((IContextChannel)channel).OperationTimeout = timeout;
+                // Mono sets the socket's send timeout from it in milliseconds: an infinite timeout becomes the longest it takes.
+                ((IContextChannel)channel).OperationTimeout = timeout == TimeSpan.MaxValue ? TimeSpan.FromMilliseconds(int.MaxValue) : timeout;
                 action.Invoke(channel);
             }
         }
@@ -321,7 +322,7 @@ namespace Print3dService
                     }
                 }
             }
-            action.Invoke(_fileTransferChannel);
+            action.Invoke(new FileTransferPerCallChannel(_fileTransferChannelFactory));
         }
 
         #endregion

@@ -135,6 +135,14 @@ namespace Print3dService
                     var deviceState = queue.GetAsyncDriverManagerState(DriverStateDetails.DeviceState).DeviceState;
                     states = deviceState.HasValue ? new[] { deviceState.Value.DeviceStateDto } : Array.Empty<DeviceStateDto>();
                 }
+                else if (queue.IsRemote)
+                {
+                    // The remote server (where the queue has the same id) recorded the device states while the job printed.
+                    DemandJob(queue, request.JobId, JobRights.View);
+                    QueryDeviceStateResult result = null;
+                    queue.DoRemoteServiceRequest(service => result = service.EndQueryDeviceState(service.BeginQueryDeviceState(request, null, null)));
+                    states = result.DeviceStates ?? Array.Empty<DeviceStateDto>();
+                }
                 else
                 {
                     var job = DemandJob(queue, request.JobId, JobRights.View);
@@ -155,7 +163,7 @@ namespace Print3dService
             return InvokeAsync(() =>
             {
                 var queue = DemandQueue(request.QueueId, QueueRights.View);
-                var getter = queue.PrintDetails.GetAttachmentsGetter(new GlobalJob(DemandJob(queue, request.JobId, JobRights.View)));
+                var getter = queue.PrintDetails.GetAttachmentsGetter(GetGlobalJob(queue, DemandJob(queue, request.JobId, JobRights.View)));
                 var attachments = request.PeekOnly ? getter.Peek(request.OperationTimeout) : getter.Get(request.WaitForCompletion, request.OperationTimeout);
                 return new TaskAttachmentsResponse
                 {
@@ -170,12 +178,17 @@ namespace Print3dService
 
         public TaskAttachmentsResponse EndGetTaskAttachments(IAsyncResult result) => EndInvoke<TaskAttachmentsResponse>(result);
 
+        /// <summary>
+        /// Gets the job of the print details getters: the details of a job of a remote queue come from the remote server.
+        /// </summary>
+        private static GlobalJob GetGlobalJob(Queue queue, Job job) => queue.IsRemote ? new GlobalJob(queue, job.Id) : new GlobalJob(job);
+
         public IAsyncResult BeginGetPrintInformation(PrintInformationRequest request, AsyncCallback callback, object state)
         {
             return InvokeAsync(() =>
             {
                 var queue = DemandQueue(request.QueueId, QueueRights.View);
-                var getter = queue.PrintDetails.GetInformationGetter(new GlobalJob(DemandJob(queue, request.JobId, JobRights.View)));
+                var getter = queue.PrintDetails.GetInformationGetter(GetGlobalJob(queue, DemandJob(queue, request.JobId, JobRights.View)));
                 var information = request.PeekOnly ? getter.Peek() : getter.Get(request.WaitForCompletion, request.OperationTimeout);
                 return new PrintInformationResponse
                 {

@@ -36,6 +36,11 @@ namespace SimulatedPrinter
         public string GetUploadFolder(string uploadId) => Path.Combine(UploadsFolder, uploadId);
 
         /// <summary>
+        /// Gets the folder of the print details of an upload: its print log (the print information) and its print report (an attachment).
+        /// </summary>
+        public string GetPrintFolder(string uploadId) => Path.Combine(_folder, "Prints", uploadId);
+
+        /// <summary>
         /// Keeps a copy of the files of <paramref name="sourceFolder"/> on the device and returns their upload identifier.
         /// </summary>
         public string Upload(string sourceFolder)
@@ -122,6 +127,20 @@ namespace SimulatedPrinter
                 Value(KnownSensors.PrintStartTime, startTime),
                 Value(KnownSensors.EstimatedPrintEndTime, startTime + TimeSpan.FromTicks(LayerDuration.Ticks * layers)),
                 Value("Simulated.NozzleTemperature", 200 + 5 * (layer % 3)));
+        }
+
+        /// <summary>
+        /// Creates a log (Print3d.Schemas.Log XML) with one entry per message, at its time, and the sensor values of each entry.
+        /// </summary>
+        public static XElement CreateLog(params (DateTime Time, string Message, XElement Report)[] entries)
+        {
+            var meters = entries.SelectMany(e => e.Report?.Elements("Value") ?? Enumerable.Empty<XElement>()).Select(v => (string)v.Attribute("name")).Distinct().ToList();
+            return new XElement("Log",
+                new XElement("Meters", new XAttribute("count", meters.Count), meters.Select(m => new XElement("Meter", new XAttribute("id", m), new XAttribute("name", m), new XAttribute("type", "string")))),
+                new XElement("Entries", new XAttribute("count", entries.Length), entries.Select(e => new XElement("Entry",
+                    new XAttribute("time", e.Time), new XAttribute("type", "Normal"), new XAttribute("source", "Simulated Printer"),
+                    new XElement("message", e.Message),
+                    new XElement("Meters", e.Report?.Elements("Value").Select(v => new XElement("Value", new XAttribute("meter", (string)v.Attribute("name")), v.Value)))))));
         }
 
         /// <summary>

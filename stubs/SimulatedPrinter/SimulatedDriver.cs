@@ -18,6 +18,8 @@ namespace SimulatedPrinter
     {
         private static readonly Guid PrepareProcessorId = new Guid("F840E3CB-4B5D-4D1E-A5D3-1A69BA9CDCF4");
         private static readonly Guid EstimateProcessorId = new Guid("0F92F769-7AB2-4D28-AA6A-1DA8A6278E42");
+        private const string PrintLogName = "PrintLog.xml";
+        private const string PrintReportName = "PrintReport.txt";
 
         private readonly IDriverContext _context;
         private readonly SimulatedDevice _device;
@@ -61,7 +63,13 @@ namespace SimulatedPrinter
             else if (context is IUploadContext upload)
                 upload.UploadId = _device.Upload(upload.InputDirectory);
             else if (context is IPrintContext print)
-                Print(print);
+            {
+                // With one output directory only, the wrapper asks for the print information or the attachments of an earlier print.
+                if ((print.InformationOutputDirectory == null) != (print.AttachmentsOutputDirectory == null))
+                    WritePrintDetails(print);
+                else
+                    Print(print);
+            }
             else if (context is IProcessRequestContext request)
             {
                 string query;
@@ -104,6 +112,7 @@ namespace SimulatedPrinter
 
             var layers = SimulatedDevice.CountLayers(folder);
             var startTime = DateTime.UtcNow;
+            var entries = new List<(DateTime, string, XElement)>();
             _context.Log.Info("Printing upload {0} in {1} layers...", context.UploadId, layers);
             for (var layer = 0; layer <= layers; layer++)
             {
@@ -118,8 +127,44 @@ namespace SimulatedPrinter
                 var printed = layer == layers;
                 _device.WriteState(printed ? "Completed" : "Printing", printed ? $"Printed upload {context.UploadId}" : $"Printing layer {layer + 1} of {layers}", report);
                 context.ReportProgress(report.ToString(SaveOptions.DisableFormatting));
+                if (layer > 0)
+                    entries.Add((DateTime.UtcNow, $"Printed layer {layer} of {layers}", report));
             }
             _context.Log.Info("Printed upload {0}.", context.UploadId);
+
+            var printFolder = _device.GetPrintFolder(context.UploadId);
+            Directory.CreateDirectory(printFolder);
+            SimulatedDevice.CreateLog(entries.ToArray()).Save(Path.Combine(printFolder, PrintLogName));
+            File.WriteAllText(Path.Combine(printFolder, PrintReportName),
+                $"Upload {context.UploadId}: {layers} layers printed from {startTime:u} to {DateTime.UtcNow:u}.{Environment.NewLine}");
+            if (context.InformationOutputDirectory != null)
+                WritePrintDetails(context);
+        }
+
+        /// <summary>
+        /// Writes the print log (the print information) and the print report (an attachment) of a printed upload into the
+        /// output directories of the context, and reports them through its events.
+        /// </summary>
+        private void WritePrintDetails(IPrintContext context)
+        {
+            var printFolder = _device.GetPrintFolder(context.UploadId);
+            if (!Directory.Exists(printFolder))
+                throw new InvalidOperationException($"The simulated printer has not printed upload \"{context.UploadId}\".");
+
+            var events = (PrintContextEvents)context;
+            if (context.InformationOutputDirectory != null)
+            {
+                Directory.CreateDirectory(context.InformationOutputDirectory);
+                File.Copy(Path.Combine(printFolder, PrintLogName), Path.Combine(context.InformationOutputDirectory, PrintLogName), true);
+                events.NotifyInformationStateChanged(new PrintInformationState { Complete = true, Log = File.ReadAllText(Path.Combine(printFolder, PrintLogName)) });
+            }
+            if (context.AttachmentsOutputDirectory != null)
+            {
+                Directory.CreateDirectory(context.AttachmentsOutputDirectory);
+                File.Copy(Path.Combine(printFolder, PrintReportName), Path.Combine(context.AttachmentsOutputDirectory, PrintReportName), true);
+                var log = SimulatedDevice.CreateLog((DateTime.UtcNow, $"Attached {PrintReportName}", null));
+                events.NotifyAttachmentsStateChanged(new PrintAttachmentsState { Complete = true, Log = log.ToString(SaveOptions.DisableFormatting) });
+            }
         }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.ServiceModel;
 using Print3dService;
+using Zendeno;
 
 namespace Nordeno.BuildProcessor.Resources
 {
@@ -56,8 +57,8 @@ namespace Nordeno.BuildProcessor.Resources
             }
             finally
             {
-                Close((ICommunicationObject)service);
-                Close(factory);
+                Utilities.CloseConnection(service);
+                factory.CloseConnection();
             }
         }
 
@@ -91,23 +92,7 @@ namespace Nordeno.BuildProcessor.Resources
             }
             finally
             {
-                Close(fileTransferFactory);
-            }
-        }
-
-        static void Close(ICommunicationObject communicationObject)
-        {
-            try
-            {
-                communicationObject.Close();
-            }
-            catch (CommunicationException)
-            {
-                communicationObject.Abort();
-            }
-            catch (TimeoutException)
-            {
-                communicationObject.Abort();
+                fileTransferFactory.CloseConnection();
             }
         }
 

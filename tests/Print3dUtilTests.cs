@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Print3dService;
+using Xunit;
+
+namespace Print3d.Tests
+{
+    /// <summary>
+    /// Print3dUtil's commands run in-process (Program.Main) against services started in-process with the simulated printer.
+    /// </summary>
+    public class Print3dUtilTests
+    {
+        private static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
+
+        private static int GetFreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static ServiceLauncher StartService(out int port)
+        {
+            port = GetFreePort();
+            var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = GetFreePort(), StorageDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), InstallationDirectory = Bin, FlushToDisk = false });
+            launcher.Start();
+            return launcher;
+        }
+
+        private static string Run(int port, params string[] args) => Run(out _, port, args);
+
+        private static string Run(out int exitCode, int port, params string[] args)
+        {
+            var main = Assembly.Load("Print3dUtil").GetType("Print3dUtil.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                exitCode = (int)main.Invoke(null, new object[] { args.Concat(new[] { "-localPort", port.ToString(), "-nologo" }).ToArray() });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        private static string CreateInputFile()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "part.gcode");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "G1 X1\nG1 X2\nG1 X3\n");
+            return path;
+        }
+
+        [Fact]
+        public void AdministersQueuesAndReportsUnknownOnes()
+        {
+            using (StartService(out var port))
+            {
+                Assert.Contains("successfully", Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml")));
+                Assert.Contains("successfully", Run(port, "add", "-queue", "Q1", "-driver", "Simulated Printer"));
+                Assert.Contains("Queue \"Q1\"", Run(port, "status"));
+                Assert.Contains("Q1", Run(port, "queues"));
+
+                Run(port, "change", "-queue", "Q1", "-name", "Q2", "-hidden");
+                var queues = Run(port, "queues");
+                Assert.Contains("Q2", queues);
+                Assert.DoesNotContain("Q1", queues);
+
+                Run(port, "remove", "-queue", "Q2");
+                Assert.Contains("No print queues found.", Run(port, "queues"));
+
+                Assert.StartsWith("ERROR: ", Run(out var exitCode, port, "pause", "-queue", "Q2"));
+                Assert.NotEqual(0, exitCode);
+            }
+        }
+
+        [Fact]
+        public void PrintsAndProcessesJobsWithTheirDetails()
+        {
+            using (StartService(out var port))
+            {
+                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
+                var input = CreateInputFile();
+
+                Assert.Contains("Completed", Run(out var exitCode, port, "add", "-job", "P", "-queue", "Q", "-print", "-wait", input));
+                Assert.Equal(0, exitCode);
+                Assert.Contains("Printed: Printed upload", Run(port, "getDeviceStates", "-queue", "Q", "-job", "P"));
+                var information = Run(port, "getPrintInformation", "-queue", "Q", "-job", "P");
+                Assert.Contains("Complete: Yes", information);
+                Assert.Contains("Printed layers: 4", information); // the prepared file: a header and the 3 lines
+                Assert.Contains("PrintReport.txt", Run(port, "getPrintAttachments", "-queue", "Q", "-job", "P"));
+
+                var output = Path.Combine(Path.GetDirectoryName(input), "Output");
+                Run(port, "add", "-job", "J", "-queue", "Q", "-process", "-outputDirectory", output, "-wait", input);
+                Assert.StartsWith("; Prepared for the simulated printer: 3 lines", File.ReadAllText(Path.Combine(output, "part.gcode")));
+            }
+        }
+
+        [Fact]
+        public void RemoteQueueJobsComeBackFinished()
+        {
+            using (StartService(out var remotePort))
+            using (StartService(out var port))
+            {
+                Run(remotePort, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(remotePort, "add", "-queue", "R", "-driver", "Simulated Printer");
+                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Assert.Contains("successfully", Run(port, "add", "-queue", "R", "-host", "localhost", "-port", remotePort.ToString()));
+                var input = CreateInputFile();
+
+                var output = Path.Combine(Path.GetDirectoryName(input), "Output");
+                Assert.Contains("TransferedBack, Completed", Run(port, "add", "-job", "J", "-queue", "R", "-process", "-outputDirectory", output, "-wait", input));
+                Assert.StartsWith("; Prepared for the simulated printer: 3 lines", File.ReadAllText(Path.Combine(output, "part.gcode")));
+
+                Assert.Contains("Completed", Run(port, "add", "-job", "P", "-queue", "R", "-print", "-wait", input));
+                Assert.Contains("Printed: Printed upload", Run(port, "getDeviceStates", "-queue", "R", "-job", "P"));
+                Assert.Contains("Printed layers: 4", Run(port, "getPrintInformation", "-queue", "R", "-job", "P"));
+            }
+        }
+    }
+}
