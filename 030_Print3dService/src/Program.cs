@@ -60,7 +60,8 @@ namespace Print3dService
 
         private static Configuration ParseArguments(string[] args)
         {
-            var configuration = new Configuration();
+            var recovery = ConfigurationServiceBase.LoadMonitorAutoRecoverySettings();
+            var configuration = new Configuration { StorageDirectory = ConfigurationService.StorageDirectory, MonitorRestartCount = recovery.Attempts, MonitorRestartInterval = recovery.Interval };
             for (var i = 0; i < args.Length; i++)
             {
                 var name = args[i].TrimStart('-', '/').ToLowerInvariant();
