@@ -48,11 +48,8 @@ namespace Print3d.Tests
             using (var ready = new EventWaitHandle(false, EventResetMode.ManualReset, Service.GetReadyEventName(context.HostId)))
             {
                 var domain = AppDomain.CreateDomain("DriverHost", null, new AppDomainSetup { ApplicationBase = Bin });
-                var host = Task.Run(() =>
-                {
-                    try { return domain.ExecuteAssembly(Path.Combine(Bin, "DriverHost.exe"), context.ToArguments()); }
-                    finally { AppDomain.Unload(domain); }
-                });
+                // Not unloaded, as the service does under Mono: unloading crashes Mono's WCF listeners later.
+                var host = Task.Run(() => domain.ExecuteAssembly(Path.Combine(Bin, "DriverHost.exe"), context.ToArguments()));
                 Assert.True(ready.WaitOne(TimeSpan.FromSeconds(30)));
                 channel = Service.CreateChannelFactory(context.HostId, context.Port, callback).CreateChannel();
                 return host;
