@@ -25,10 +25,7 @@ namespace Print3d.Tests
             SynchronizationContext.SetSynchronizationContext(null);
             var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var fileTransferPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var fileTransferPort = DriverHost.Configuration.Service.GetFreePort();
             using (var launcher = new ServiceLauncher(new Configuration { ServicePort = 45118, FileTransferPort = fileTransferPort, StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false }))
             {
                 launcher.Start();

@@ -34,10 +34,7 @@ namespace Print3d.Tests
         [Fact]
         public void ServiceChannelReachesServiceEndpoint()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = DriverHost.Configuration.Service.GetFreePort();
 
             var serviceType = EmitThrowingService();
             var host = new ServiceHost(serviceType);

@@ -32,10 +32,7 @@ namespace Print3d.Tests
         public DriverCapabilitiesTests()
         {
             SynchronizationContext.SetSynchronizationContext(null);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var fileTransferPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var fileTransferPort = DriverHost.Configuration.Service.GetFreePort();
             _launcher = new ServiceLauncher(new Configuration { ServicePort = 45118, FileTransferPort = fileTransferPort, StorageDirectory = Path.Combine(_folder, "Storage"), InstallationDirectory = Bin, FlushToDisk = false });
             _launcher.Start();
             _factory = Configuration.CreateServiceChannelFactory("localhost", 45118, new Callback());

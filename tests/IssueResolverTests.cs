@@ -28,21 +28,12 @@ namespace Print3d.Tests
             public void RunAsync(Action action) => action();
         }
 
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void FindsPausedQueueWithoutDriverAndResumesIt()
         {
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var port = GetFreePort();
-            using (var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = GetFreePort(), StorageDirectory = storage, FlushToDisk = false }))
+            var port = DriverHost.Configuration.Service.GetFreePort();
+            using (var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, FlushToDisk = false }))
             {
                 launcher.Start();
                 var factory = Configuration.CreateServiceChannelFactory("localhost", port, NullServiceCallbackChannel.Singleton);

@@ -36,24 +36,15 @@ namespace Print3d.Tests
             }
         }
 
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void NetworkSearchListsTheOtherServicesQueuesWithTheLocalDriverForTheirModel()
         {
             SynchronizationContext.SetSynchronizationContext(null);
             var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            int localPort = GetFreePort(), remotePort = GetFreePort();
-            using (var local = new ServiceLauncher(new Configuration { ServicePort = localPort, FileTransferPort = GetFreePort(), StorageDirectory = Path.Combine(storage, "local"), InstallationDirectory = bin, FlushToDisk = false }))
-            using (var remote = new ServiceLauncher(new Configuration { ServicePort = remotePort, FileTransferPort = GetFreePort(), StorageDirectory = Path.Combine(storage, "remote"), InstallationDirectory = bin, FlushToDisk = false }))
+            int localPort = DriverHost.Configuration.Service.GetFreePort(), remotePort = DriverHost.Configuration.Service.GetFreePort();
+            using (var local = new ServiceLauncher(new Configuration { ServicePort = localPort, FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = Path.Combine(storage, "local"), InstallationDirectory = bin, FlushToDisk = false }))
+            using (var remote = new ServiceLauncher(new Configuration { ServicePort = remotePort, FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = Path.Combine(storage, "remote"), InstallationDirectory = bin, FlushToDisk = false }))
             {
                 local.Start();
                 remote.Start();

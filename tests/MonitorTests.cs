@@ -37,22 +37,13 @@ namespace Print3d.Tests
             public void RunAsync(Action action) => action();
         }
 
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void JobListFollowsJobsAddedToAndRemovedFromTheQueue()
         {
             SynchronizationContext.SetSynchronizationContext(null);
             var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var configuration = new Configuration { ServicePort = GetFreePort(), FileTransferPort = GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
+            var configuration = new Configuration { ServicePort = DriverHost.Configuration.Service.GetFreePort(), FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
             using (var launcher = new ServiceLauncher(configuration))
             {
                 launcher.Start();

@@ -16,19 +16,10 @@ namespace Print3d.Tests
     {
         private static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
 
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static ServiceLauncher StartService(out int port)
         {
-            port = GetFreePort();
-            var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = GetFreePort(), StorageDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), InstallationDirectory = Bin, FlushToDisk = false });
+            port = DriverHost.Configuration.Service.GetFreePort();
+            var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), InstallationDirectory = Bin, FlushToDisk = false });
             launcher.Start();
             return launcher;
         }

@@ -20,20 +20,11 @@ namespace Print3d.Tests
             public void HandleNotifications(NotificationListDto notificationList) => Lists.Add(notificationList);
         }
 
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void ServesQueuesNotifiesAndKeepsThemOverRestart()
         {
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var configuration = new Configuration { ServicePort = GetFreePort(), FileTransferPort = GetFreePort(), StorageDirectory = storage, FlushToDisk = false };
+            var configuration = new Configuration { ServicePort = DriverHost.Configuration.Service.GetFreePort(), FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, FlushToDisk = false };
             var callback = new Callback();
             Guid queueId;
             using (var launcher = new ServiceLauncher(configuration))

@@ -37,22 +37,13 @@ namespace Print3d.Tests
             public Task Run(Action<CancellationToken, object> action, object userData, CancellationToken cancellationToken, ViewTaskRunOptions options) => Task.Run(() => action(cancellationToken, userData));
         }
 
-        private static int GetFreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void SubmitsAPrintJobNamedWithItsPrinterTag()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
             var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var configuration = new Configuration { ServicePort = GetFreePort(), FileTransferPort = GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
+            var configuration = new Configuration { ServicePort = DriverHost.Configuration.Service.GetFreePort(), FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
             using (var launcher = new ServiceLauncher(configuration))
             {
                 launcher.Start();
