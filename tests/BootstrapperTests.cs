@@ -15,11 +15,6 @@ namespace Print3d.Tests
     [Collection("Service on the default port")]
     public class BootstrapperTests
     {
-        private sealed class Callback : IServiceCallbackContract
-        {
-            public void HandleNotifications(NotificationListDto notificationList) { }
-        }
-
         [Fact]
         public void PausesTheQueuesOfUpdatedDriversAndResumesThem()
         {
@@ -30,7 +25,7 @@ namespace Print3d.Tests
             using (var launcher = new ServiceLauncher(new Configuration { ServicePort = 45118, FileTransferPort = fileTransferPort, StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false }))
             {
                 launcher.Start();
-                var factory = Configuration.CreateServiceChannelFactory("localhost", 45118, new Callback());
+                var factory = Configuration.CreateServiceChannelFactory("localhost", 45118, NullServiceCallbackChannel.Singleton);
                 var service = factory.CreateChannel();
                 var driverId = service.RegisterDriver(Path.Combine(bin, "SimulatedPrinter.xml"));
                 var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = new Guid("2ec24c37-762f-4b5d-8858-ddced6c48901") });

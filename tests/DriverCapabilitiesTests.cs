@@ -18,11 +18,6 @@ namespace Print3d.Tests
     [Collection("Service on the default port")]
     public sealed class DriverCapabilitiesTests : IDisposable
     {
-        private sealed class Callback : IServiceCallbackContract
-        {
-            public void HandleNotifications(NotificationListDto notificationList) { }
-        }
-
         private static readonly string Bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         private readonly ServiceLauncher _launcher;
@@ -35,7 +30,7 @@ namespace Print3d.Tests
             var fileTransferPort = DriverHost.Configuration.Service.GetFreePort();
             _launcher = new ServiceLauncher(new Configuration { ServicePort = 45118, FileTransferPort = fileTransferPort, StorageDirectory = Path.Combine(_folder, "Storage"), InstallationDirectory = Bin, FlushToDisk = false });
             _launcher.Start();
-            _factory = Configuration.CreateServiceChannelFactory("localhost", 45118, new Callback());
+            _factory = Configuration.CreateServiceChannelFactory("localhost", 45118, NullServiceCallbackChannel.Singleton);
             _service = _factory.CreateChannel();
         }
 

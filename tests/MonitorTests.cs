@@ -17,11 +17,6 @@ namespace Print3d.Tests
 {
     public class MonitorTests
     {
-        private sealed class Callback : IServiceCallbackContract
-        {
-            public void HandleNotifications(NotificationListDto notificationList) { }
-        }
-
         // The monitor's view as the queue connection uses it: the server to connect to.
         private sealed class View : IView
         {
@@ -47,7 +42,7 @@ namespace Print3d.Tests
             using (var launcher = new ServiceLauncher(configuration))
             {
                 launcher.Start();
-                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, new Callback());
+                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, NullServiceCallbackChannel.Singleton);
                 var service = factory.CreateChannel();
                 var driverId = service.RegisterDriver(Path.Combine(bin, "SimulatedPrinter.xml"));
                 var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = new Guid("2ec24c37-762f-4b5d-8858-ddced6c48901") });

@@ -16,11 +16,6 @@ namespace Print3d.Tests
 {
     public class SubmitJobTests
     {
-        private sealed class Callback : IServiceCallbackContract
-        {
-            public void HandleNotifications(NotificationListDto notificationList) { }
-        }
-
         // The submit window's view as its view model uses it (WPF does not run here).
         private sealed class View : IView, IViewTaskScheduler
         {
@@ -47,7 +42,7 @@ namespace Print3d.Tests
             using (var launcher = new ServiceLauncher(configuration))
             {
                 launcher.Start();
-                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, new Callback());
+                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, NullServiceCallbackChannel.Singleton);
                 var service = factory.CreateChannel();
                 var driverId = service.RegisterDriver(Path.Combine(bin, "SimulatedPrinter.xml"));
                 var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = new Guid("2ec24c37-762f-4b5d-8858-ddced6c48901") });

@@ -13,11 +13,6 @@ namespace Print3d.Tests
 {
     public class TrayTests
     {
-        private sealed class Callback : IServiceCallbackContract
-        {
-            public void HandleNotifications(NotificationListDto notificationList) { }
-        }
-
         [Fact]
         public void NotificationListenerReportsAnAddedPrinterOnce()
         {
@@ -28,7 +23,7 @@ namespace Print3d.Tests
             {
                 launcher.Start();
                 listener.ConnectAsync().Wait();
-                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, new Callback());
+                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, NullServiceCallbackChannel.Singleton);
                 var service = factory.CreateChannel();
                 var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = Guid.NewGuid() });
                 var queueId = service.RegisterQueue(new QueueCreationDto { Name = "Queue", DeviceId = deviceId });
