@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -23,7 +22,7 @@ namespace Print3dManager
     {
         private const int DefaultServerPort = 45118;
 
-        private string _instanceLockPath;
+        private FileStream _instanceLock;
 
         public static string ServerHost { get; private set; } = "localhost";
 
@@ -45,7 +44,7 @@ namespace Print3dManager
             Zendeno.Manager.CurrentUICulture = Configuration.LoadDefaultUICulture();
             CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture = Zendeno.Manager.CurrentUICulture;
 
-            if (options.InstanceMode == ManagerInstanceMode.Once && !TryLockInstance(options.LaunchMode))
+            if (options.InstanceMode == ManagerInstanceMode.Once && (_instanceLock = InstanceLock.TryAcquire(ManagerControl.GetManagerLockPath(options.LaunchMode))) == null)
             {
                 Shutdown();
                 return;
@@ -73,8 +72,7 @@ namespace Print3dManager
 
         protected override void OnExit(ExitEventArgs e)
         {
-            if (_instanceLockPath != null)
-                File.Delete(_instanceLockPath);
+            _instanceLock?.Dispose();
             base.OnExit(e);
         }
 
@@ -126,30 +124,6 @@ namespace Print3dManager
             if (ownerView.WindowHandle != IntPtr.Zero)
                 InterProcessWindowModality.SetWindowRelation(window, ownerView.WindowHandle, InterProcessWindowModality.WindowRelation.TransientStickyOwner);
             return window.ShowDialog() == true;
-        }
-
-        /// <summary>
-        /// Makes this process the one instance of a launch mode (its lock file names the process); false if another one runs.
-        /// </summary>
-        private bool TryLockInstance(ManagerLaunchMode launchMode)
-        {
-            var path = ManagerControl.GetManagerLockPath(launchMode);
-            if (File.Exists(path) && int.TryParse(File.ReadAllText(path), out var processId))
-            {
-                try
-                {
-                    using (var process = Process.GetProcessById(processId))
-                        if (!process.HasExited)
-                            return false;
-                }
-                catch (ArgumentException)
-                {
-                    // the process has ended
-                }
-            }
-            File.WriteAllText(path, Process.GetCurrentProcess().Id.ToString(CultureInfo.InvariantCulture));
-            _instanceLockPath = path;
-            return true;
         }
     }
 }

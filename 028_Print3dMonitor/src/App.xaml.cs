@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -15,7 +14,7 @@ namespace Print3dMonitor
     /// </summary>
     public partial class App : Application
     {
-        private string _instanceLockPath;
+        private FileStream _instanceLock;
 
         public static void ShowError(Window owner, string message)
         {
@@ -37,7 +36,8 @@ namespace Print3dMonitor
                 return;
             }
 
-            if (!TryLockInstance(queueId))
+            _instanceLock = InstanceLock.TryAcquire(MonitorControl.GetMonitorLockPath(queueId));
+            if (_instanceLock == null)
             {
                 Shutdown();
                 return;
@@ -50,31 +50,8 @@ namespace Print3dMonitor
 
         protected override void OnExit(ExitEventArgs e)
         {
-            if (_instanceLockPath != null)
-                File.Delete(_instanceLockPath);
+            _instanceLock?.Dispose();
             base.OnExit(e);
-        }
-
-        private bool TryLockInstance(Guid queueId)
-        {
-            var path = MonitorControl.GetMonitorLockPath(queueId);
-            if (File.Exists(path) && int.TryParse(File.ReadAllText(path), out var processId))
-            {
-                try
-                {
-                    using (var process = Process.GetProcessById(processId))
-                        if (!process.HasExited)
-                            return false;
-                }
-                catch (ArgumentException)
-                {
-                    // the process has ended
-                }
-            }
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, Process.GetCurrentProcess().Id.ToString(CultureInfo.InvariantCulture));
-            _instanceLockPath = path;
-            return true;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -25,15 +24,8 @@ namespace Tray
 			Zendeno.Manager.CurrentUICulture = Configuration.LoadDefaultUICulture();
 			CultureInfo.DefaultThreadCurrentUICulture = Thread.CurrentThread.CurrentUICulture = Zendeno.Manager.CurrentUICulture;
 
-			try
-			{
-				_instanceLock = new FileStream(ManagerControl.GetTrayLockPath(), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read, 4096, FileOptions.DeleteOnClose);
-				_instanceLock.SetLength(0);
-				var pid = System.Text.Encoding.ASCII.GetBytes(Process.GetCurrentProcess().Id.ToString(CultureInfo.InvariantCulture));
-				_instanceLock.Write(pid, 0, pid.Length);
-				_instanceLock.Flush();
-			}
-			catch (IOException)
+			_instanceLock = InstanceLock.TryAcquire(ManagerControl.GetTrayLockPath());
+			if (_instanceLock == null)
 			{
 				// Another tray runs for this user.
 				Shutdown();
