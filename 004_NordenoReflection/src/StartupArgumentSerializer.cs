@@ -8,7 +8,7 @@ namespace Nordeno.Text {
 
     /// <summary>
     /// Turns the <see cref="StartupArgumentAttribute"/> properties of <typeparamref name="T"/> into "-Name value" arguments and back;
-    /// properties left at their default are not written. An object value travels as its type name and its XML.
+    /// properties left at their default are not written. An object value ([Serializable]) travels as its binary serialization in base64.
     /// </summary>
     public static class StartupArgumentSerializer<T> where T : new() {
         private static readonly System.Reflection.PropertyInfo[] _properties = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(typeof(T).GetProperties(), p => p.IsDefined(typeof(StartupArgumentAttribute), false)));
@@ -21,8 +21,10 @@ namespace Nordeno.Text {
                 }
                 yield return "-" + property.Name;
                 if (property.PropertyType == typeof(object)) {
-                    yield return value.GetType().AssemblyQualifiedName;
-                    yield return Zendeno.XmlSerialization.SaveObjectToXmlString(value);
+                    using (System.IO.MemoryStream stream = new System.IO.MemoryStream()) {
+                        new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, value);
+                        yield return System.Convert.ToBase64String(stream.ToArray());
+                    }
                 }
                 else if (value is System.IntPtr) {
                     yield return ((System.IntPtr)value).ToInt64().ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -44,12 +46,8 @@ namespace Nordeno.Text {
                     }
                     object value;
                     if (property.PropertyType == typeof(object)) {
-                        System.Type type = System.Type.GetType(arg.Current, true);
-                        if (!arg.MoveNext()) {
-                            Zendeno.CommandLine.ThrowBadArgument(name);
-                        }
-                        using (System.IO.StringReader reader = new System.IO.StringReader(arg.Current)) {
-                            value = new System.Xml.Serialization.XmlSerializer(type).Deserialize(reader);
+                        using (System.IO.MemoryStream stream = new System.IO.MemoryStream(System.Convert.FromBase64String(arg.Current))) {
+                            value = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
                         }
                     }
                     else if (property.PropertyType == typeof(System.IntPtr)) {

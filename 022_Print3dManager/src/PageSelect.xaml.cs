@@ -12,7 +12,9 @@ namespace Print3dManager {
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var viewModel = (PageSelectViewModel)DataContext;
+            // Next swaps the DataContext before the next page shows: this list empties then, with no selection to keep.
+            if (!(DataContext is PageSelectViewModel viewModel))
+                return;
             foreach (NewPrinterViewModelBase printer in e.RemovedItems)
                 viewModel.SelectedPrinters.Remove(printer);
             foreach (NewPrinterViewModelBase printer in e.AddedItems)
