@@ -19,6 +19,7 @@ namespace Bootstrapper
         {
             _director = director;
             var application = director.Application;
+            director.RebootRequired += () => application.Command.Restart != Restart.Never;
 
             application.DetectComplete += (sender, e) =>
             {
