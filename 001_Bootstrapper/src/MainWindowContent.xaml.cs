@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Windows;
-using System.Windows.Navigation;
+using System.Windows.Input;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Microsoft.Win32;
 using ErrorEventArgs = Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs;
@@ -25,6 +26,11 @@ namespace Bootstrapper
         }
 
         private Command Command => _viewModel.Director.Application.Command;
+
+        /// <summary>
+        /// The link of the license stage's text: opens the license file.
+        /// </summary>
+        public IEnumerable<ICommand> LicenseCommands => new[] { new RelayCommand(a => ProcessLauncher.LaunchProcess(_viewModel.LicenseAgreement.LicenseFile, null, ProcessLaunchOptions.None)) };
 
         /// <summary>
         /// Joins the window to the setup: exit and cancel, post-installation tasks on close, and the unattended steps of a passive run.
@@ -58,7 +64,7 @@ namespace Bootstrapper
 
             if (Command.Display == Display.Passive)
             {
-                viewModel.PropertyChanged += (s, e) =>
+                PropertyChangedEventHandler step = (s, e) =>
                 {
                     if (e.PropertyName != nameof(viewModel.Stage))
                         return;
@@ -74,6 +80,8 @@ namespace Bootstrapper
                         Dispatcher.BeginInvoke(new Action(() => command.Execute(null)));
                     }
                 };
+                viewModel.PropertyChanged += step;
+                step(viewModel, new PropertyChangedEventArgs(nameof(viewModel.Stage)));
                 viewModel.Director.Application.PlanComplete += (s, e) =>
                 {
                     if (viewModel.Director.Success)
@@ -131,11 +139,12 @@ namespace Bootstrapper
         }
 
         /// <summary>
-        /// Asks what to do with the jobs running on the paused queues: retry (wait for them), abort them (Cancel) or cancel the setup (Abort).
+        /// Asks what to do with the jobs running on the paused queues: retry (wait for them), abort them (Cancel) or cancel the setup (Abort);
+        /// a passive run asks nobody and lets the jobs go on (retry).
         /// </summary>
         public void HandleQueuesInUse(object sender, ExecuteFilesInUseEventArgs e)
         {
-            e.Result = ShowObjectsInUse(Res.QueuesInUseHeader, Res.QueuesInUseDescription, e.Files, Res.AbortJobsButton, Result.Cancel, Result.Abort);
+            e.Result = Command.Display == Display.Full ? ShowObjectsInUse(Res.QueuesInUseHeader, Res.QueuesInUseDescription, e.Files, Res.AbortJobsButton, Result.Cancel, Result.Abort) : Result.Retry;
         }
 
         /// <summary>
@@ -190,12 +199,6 @@ namespace Bootstrapper
                 return result3;
 
             return new[] { Result.Retry, result2, result3 }[viewModel.LastExecutedCommandIndex - 1];
-        }
-
-        private void OpenLicenseFile(object sender, RequestNavigateEventArgs e)
-        {
-            ProcessLauncher.LaunchProcess(e.Uri.LocalPath, null, ProcessLaunchOptions.None);
-            e.Handled = true;
         }
     }
 }
