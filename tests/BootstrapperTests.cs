@@ -2,8 +2,12 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using Bootstrapper;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Print3dService;
 using Xunit;
 
@@ -44,6 +48,46 @@ namespace Print3d.Tests
                 factory.Abort();
             }
             Directory.Delete(storage, true);
+        }
+
+        [Fact]
+        public void QuietInstallationRestartsOnlyWhenTheCommandLets()
+        {
+            foreach (var restart in new[] { Restart.Always, Restart.Never })
+            {
+                var application = new BootstrapperApp();
+                var flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+                typeof(BootstrapperApplication).GetProperty("Engine").SetValue(application,
+                    Activator.CreateInstance(typeof(Engine), flags, null, new[] { new EngineStandIn().GetTransparentProxy() }, null));
+                object command = new Command();
+                typeof(Command).GetField("action", flags).SetValue(command, LaunchAction.Install);
+                typeof(Command).GetField("display", flags).SetValue(command, Display.None);
+                typeof(Command).GetField("restart", flags).SetValue(command, restart);
+                typeof(BootstrapperApplication).GetProperty("Command").SetValue(application, command);
+
+                new QuietInstallation(new Director(application, null));
+
+                var result = ((IBootstrapperApplication)application).OnApplyComplete(0, ApplyRestart.RestartRequired);
+                Assert.Equal(restart == Restart.Always, result == Result.Restart);
+            }
+        }
+
+        /// <summary>
+        /// The Burn engine's interface for the bootstrapper application: it knows no variables and does nothing.
+        /// </summary>
+        private sealed class EngineStandIn : RealProxy
+        {
+            public EngineStandIn() : base(typeof(IBootstrapperEngine))
+            {
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var returnType = ((MethodInfo)call.MethodBase).ReturnType;
+                var notFound = unchecked((int)0x80070490); // E_NOTFOUND
+                return new ReturnMessage(returnType == typeof(int) ? (object)notFound : null, call.Args, call.ArgCount, call.LogicalCallContext, call);
+            }
         }
     }
 }
