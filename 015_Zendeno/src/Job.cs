@@ -81,7 +81,7 @@ namespace Zendeno
 
         public Guid[] ProcessorIds
         {
-            get => Dto.ProcessorIds ?? Array.Empty<Guid>();
+            get => Dto.ProcessorIds;
             set => Dto.ProcessorIds = value;
         }
 

@@ -49,7 +49,7 @@ namespace SubmitJob
             ShowFiles = true;
             OverwriteFiles = false;
             Execute = new RelayCommand(
-                () => SubmitJob(),
+                () => _view.Execute(SubmitJob),
                 () => null != SelectedPrinter && !_configureUI.AnyUIActive
                     && JobProcessingType.None != SelectedJobProcessingType
                     && null == NameValidationError);
