@@ -31,6 +31,9 @@ namespace Nordeno.Threading {
             try {
                 _callback();
             }
+            catch (System.OperationCanceledException) {
+                // the callback ends a run it gave up this way; the next tick calls it again
+            }
             finally {
                 System.Threading.Interlocked.Exchange(ref _running, 0);
             }

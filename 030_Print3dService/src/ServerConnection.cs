@@ -266,8 +266,17 @@ namespace Print3dService
 
         public void DoRequest(Action<IServiceContract> action)
         {
-            var channel = GetSharedServiceChannel();
-            action.Invoke(channel);
+            try
+            {
+                var channel = GetSharedServiceChannel();
+                action.Invoke(channel);
+            }
+            catch (Exception e) when (e is System.Net.Sockets.SocketException || e is System.IO.IOException)
+            {
+                // Mono: a refused or lost connection comes as the socket's error and leaves the channel open: fail as WCF does, and the next request opens a new channel.
+                _serviceChannel = null;
+                throw new CommunicationException(e.Message, e);
+            }
         }
 
         public void DoRequest(
