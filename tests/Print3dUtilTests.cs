@@ -1,9 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Print3dService;
 using Xunit;
 
@@ -22,6 +24,13 @@ namespace Print3d.Tests
             var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), InstallationDirectory = Bin, FlushToDisk = false });
             launcher.Start();
             return launcher;
+        }
+
+        private static Process StartServiceProcess(int port, string storage)
+        {
+            var process = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(Bin, "Print3dService.exe")}\" -port {port} -storage \"{storage}\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            process.StandardOutput.ReadLine(); // "... serves on port ...", once it serves
+            return process;
         }
 
         private static string Run(int port, params string[] args) => Run(out _, port, args);
@@ -117,6 +126,48 @@ namespace Print3d.Tests
                 Assert.Contains("Printed: Printed upload", Run(port, "getDeviceStates", "-queue", "R", "-job", "P"));
                 Assert.Contains("Printed layers: 4", Run(port, "getPrintInformation", "-queue", "R", "-job", "P"));
             }
+        }
+
+        [Fact]
+        public void ServiceKeepsAnsweringWhileARemoteQueuesServiceIsDown()
+        {
+            int port = DriverHost.Configuration.Service.GetFreePort(), remotePort = DriverHost.Configuration.Service.GetFreePort();
+            var remoteStorage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var service = StartServiceProcess(port, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            var remote = StartServiceProcess(remotePort, remoteStorage);
+            try
+            {
+                Run(remotePort, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(remotePort, "add", "-queue", "R", "-driver", "Simulated Printer");
+                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(port, "add", "-queue", "R", "-host", "localhost", "-port", remotePort.ToString());
+
+                remote.StandardInput.Close();
+                remote.WaitForExit();
+                Assert.Contains("Queue \"R\"  at \"\" is Disconnected", WaitForStatus(port, "is Disconnected"));
+
+                remote = StartServiceProcess(remotePort, remoteStorage);
+                Assert.Contains("Queue \"R\"  at \"\" is None", WaitForStatus(port, "is None"));
+            }
+            finally
+            {
+                foreach (var process in new[] { remote, service })
+                {
+                    process.StandardInput.Close();
+                    process.WaitForExit();
+                }
+            }
+        }
+
+        private static string WaitForStatus(int port, string expected)
+        {
+            var status = Run(port, "status");
+            for (var i = 0; i < 120 && !status.Contains(expected); i++)
+            {
+                Thread.Sleep(1000);
+                status = Run(port, "status");
+            }
+            return status;
         }
     }
 }
