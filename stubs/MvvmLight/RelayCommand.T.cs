@@ -6,7 +6,7 @@ namespace GalaSoft.MvvmLight.Command
 {
     /// <summary>
     /// A command that relays Execute and CanExecute to delegates taking the command parameter as a <typeparamref name="T"/>
-    /// (a parameter of another type, or none, passes as default(T)).
+    /// (none passes as default(T); with a parameter of another type it cannot execute).
     /// </summary>
     public class RelayCommand<T> : ICommand
     {
@@ -58,7 +58,7 @@ namespace GalaSoft.MvvmLight.Command
 
         public bool CanExecute(object parameter)
         {
-            return _canExecute == null || (_canExecute.Get()?.Invoke(parameter is T value ? value : default(T)) ?? false);
+            return (parameter == null || parameter is T) && (_canExecute == null || (_canExecute.Get()?.Invoke(parameter is T value ? value : default(T)) ?? false));
         }
 
         public void Execute(object parameter)
