@@ -29,6 +29,7 @@ namespace Print3dMonitor
             {
                 ServerHost = "localhost",
                 ServerPort = new Configuration().ServicePort,
+                Telemetry = Zendeno.Telemetry.TelemetryFactory.DisabledService,
                 Window = this
             });
 
