@@ -70,13 +70,12 @@ namespace Zendeno
     {
         /// <summary>
         /// Gets the task's status: failed or aborted tasks are in error, ended ones finished, started ones running
-        /// (or paused with their job), the others waiting.
+        /// (the views show the pausing of their job), the others waiting.
         /// </summary>
         public JobTaskStatus Status =>
             !string.IsNullOrEmpty(_dto.FailureReason) || !string.IsNullOrEmpty(_dto.AbortionReason) ? JobTaskStatus.Error
             : _dto.EndUtcTime != default(DateTime) ? JobTaskStatus.Finished
             : _dto.StartUtcTime == default(DateTime) ? JobTaskStatus.Waiting
-            : Job.Status.HasFlag(JobStatus.Paused) ? JobTaskStatus.Paused
             : JobTaskStatus.Running;
     }
 }
