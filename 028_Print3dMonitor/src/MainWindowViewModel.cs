@@ -866,7 +866,8 @@ namespace Print3dMonitor
                 .Select(p => p.Value)
                 .Cast<string>()
                 .Concat(driverExtensions)
-                .Concat(extensions);
+                .Concat(extensions)
+                .Where(File.Exists);
 
             ResolveEventHandler _resolved = (sender, e) =>
             {
