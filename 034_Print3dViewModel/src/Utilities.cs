@@ -26,13 +26,19 @@ namespace Print3dViewModel
 			{
 				case DeviceStatus.NotAvailable: return Resources.NotAvailable;
 				case DeviceStatus.Offline: return Resources.Offline;
+				case DeviceStatus.Connected:
 				case DeviceStatus.Idle: return Resources.Idle;
 				case DeviceStatus.JobLoaded: return Resources.JobLoaded;
+				case DeviceStatus.Executing:
 				case DeviceStatus.Building: return Resources.Building;
 				case DeviceStatus.Paused: return Resources.Paused;
+				case DeviceStatus.Stopped:
 				case DeviceStatus.Error: return Resources.Error;
 				case DeviceStatus.Finished: return Resources.Finished;
+				case DeviceStatus.Aborting:
 				case DeviceStatus.Canceled: return Resources.Canceled;
+				case DeviceStatus.Starting:
+				case DeviceStatus.Preparing:
 				case DeviceStatus.Busy: return Resources.Busy;
 				case DeviceStatus.UserInterventionRequired: return Resources.UserInterventionRequired;
                 default:
