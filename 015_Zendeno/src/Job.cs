@@ -96,7 +96,7 @@ namespace Zendeno
 
         public JobStatus Status => Dto.Status;
 
-        public string ErrorMessage => Dto.ErrorMessage;
+        public string ErrorMessage => Dto.ErrorMessage ?? string.Empty;
 
         public bool IsInError => Status.HasFlag(JobStatus.Error);
 

@@ -15,7 +15,6 @@ namespace Print3dViewModel
 		Stopped,
 		Failed,
 		Ready,
-		Invalid,
 
 		// Other names of the states above.
 		Queued = Waiting,
@@ -23,7 +22,8 @@ namespace Print3dViewModel
 		Validating = Busy,
 		Processing = Preprocessing,
 		Completed = Finished,
-		Incomplete = Stopped,
+		Incomplete = Finished,
+		Invalid = Paused,
 		Error = Failed
 	}
 }

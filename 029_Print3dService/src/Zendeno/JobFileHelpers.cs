@@ -72,36 +72,36 @@ namespace Zendeno
         [EnumMember] PendingAbortionRemotely = 1u << 14,
         [EnumMember] Retracted = 1u << 15,
         [EnumMember] Resuming = 1u << 16,
-        [EnumMember] Busy = 1u << 17,
-        [EnumMember] Waiting = 1u << 18,
-        [EnumMember] Draft = 1u << 19,
-        [EnumMember] OnHold = 1u << 20,
-        [EnumMember] Ignored = 1u << 21,
-        [EnumMember] UserCanStart = 1u << 22,
-        [EnumMember] Validating = 1u << 23,
-        [EnumMember] WaitingForPrint = 1u << 24,
         [EnumMember] Heating = 1u << 25,
         [EnumMember] Scanning = 1u << 26,
         [EnumMember] Error = 1u << 31,
         // Other names of the states above.
         [XmlIgnore] Transfered = Transferred,
+        [XmlIgnore] UserCanStart = Printing, // Sent to the printer: it prints when the device starts it.
         [XmlIgnore] TransferedBack = (Processed | Transferred), // The output came back after the processing.
+        [XmlIgnore] Validating = Transferring, // Its files come from another service.
+        [XmlIgnore] Ignored = Completed, // The scheduler leaves it.
         [XmlIgnore] Postprocessing = Processing,
         [XmlIgnore] Preprocessing = Processing,
         [XmlIgnore] Preprocessed = Processed,
         [XmlIgnore] UploadedAsync = Uploaded,
+        [XmlIgnore] OnHold = Paused,
         [XmlIgnore] DataUploadReceived = Uploaded,
         [XmlIgnore] WaitingUploadResult = Uploaded,
         [XmlIgnore] Executing = Uploaded, // Loaded on the device.
         [XmlIgnore] PrintingOrProductionStarted = Printed, // The print task needs no scheduling any more.
+        [XmlIgnore] WaitingForPrint = Processed,
         [XmlIgnore] Finished = Completed,
         [XmlIgnore] Aborted = Aborting,
+        [XmlIgnore] Busy = Processing, // Its files are processed: it is cancelled without the printer.
         [XmlIgnore] Canceled = Aborting,
         [XmlIgnore] CancellingRequested = Aborting,
+        [XmlIgnore] Waiting = Processed, // Processed: it waits for the printer.
         [XmlIgnore] PausingRequested = Paused,
         [XmlIgnore] Failed = Error,
         [XmlIgnore] ErrorFlag = Error,
         [XmlIgnore] InProgress = ProcessingMask,
+        [XmlIgnore] Draft = Paused, // Kept back (e.g. submitted paused): it is cancelled without the printer.
         [XmlIgnore] ProcessingMask = (Transferring | Processing | Uploading | Printing), // = 85
         [XmlIgnore] ProcessedMask = (Transferred | Processed | Uploaded | Printed | Completed), // = 426
         [XmlIgnore] TransitMask = (ProcessingMask | Aborting) // = 597
