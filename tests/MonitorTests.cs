@@ -68,5 +68,64 @@ namespace Print3d.Tests
             }
             Directory.Delete(storage, true);
         }
+
+        [Fact]
+        public void JobListShowsFinishedPausedAndWaitingJobsWithTheirCounters()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+            var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
+            var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(storage);
+            var configuration = new Configuration { ServicePort = DriverHost.Configuration.Service.GetFreePort(), FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
+            using (var launcher = new ServiceLauncher(configuration))
+            {
+                launcher.Start();
+                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, NullServiceCallbackChannel.Singleton);
+                var service = factory.CreateChannel();
+                var driverId = service.RegisterDriver(Path.Combine(bin, "SimulatedPrinter.xml"));
+                var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = new Guid("2ec24c37-762f-4b5d-8858-ddced6c48901") });
+                QueueConnection.QueueId = service.RegisterQueue(new QueueCreationDto { Name = "Queue", DeviceId = deviceId, DriverIds = new[] { driverId } });
+                factory.Abort();
+
+                using (var connection = new QueueConnection(new View(configuration.ServicePort)))
+                {
+                    var queue = connection.TryConnect();
+                    Assert.True(SpinWait.SpinUntil(() => { queue.Refresh(); return queue.DeviceStatus != DeviceStatus.None; }, TimeSpan.FromSeconds(60)));
+                    Func<string, bool, Zendeno.Job> add = (name, paused) =>
+                    {
+                        var file = Path.Combine(storage, name + ".gcode");
+                        File.WriteAllText(file, "G1 X1\nG1 X2\n");
+                        var job = queue.AddJob(name);
+                        job.Files = new[] { file };
+                        job.Flags = JobFlag.Print | JobFlag.KeepInQueue;
+                        job.ProcessorIds = new[] { Nordeno.BuildProcessor.Client.ObjectLocator.FindSuitablePreprocessor(queue, job.Files).Id };
+                        if (paused)
+                            job.Pause();
+                        job.Commit();
+                        return job;
+                    };
+                    Func<Zendeno.Job, Zendeno.JobStatus, bool> reaches = (job, status) => SpinWait.SpinUntil(() => { job.Refresh(); return job.Status.HasFlag(status); }, TimeSpan.FromSeconds(60));
+
+                    Assert.True(reaches(add("Finished", false), Zendeno.JobStatus.Completed));
+                    // Processed, it waits for the printer while the queue is paused (the scheduler starts its next task a second later).
+                    Assert.True(reaches(add("Waiting", false), Zendeno.JobStatus.Processed));
+                    queue.Pause();
+                    add("Paused", true);
+
+                    // The job list as the Monitor fills it from the queue's jobs.
+                    var queueJobs = new JobCollection(queue) { IncludeDetails = true };
+                    queueJobs.Refresh();
+                    var jobs = new JobCollectionViewModel();
+                    jobs.Update(queueJobs.Select(job => JobViewModelFactory.CreateJobViewModel(queue, DeviceStatus.Idle, job, new Dictionary<string, SensorDescription>())).ToArray());
+                    Func<string, JobViewModel> shown = name => jobs.Single(j => j.Name == name);
+                    Assert.Equal(new[] { Print3dViewModel.JobStatus.Finished, Print3dViewModel.JobStatus.Waiting, Print3dViewModel.JobStatus.Paused }, new[] { shown("Finished").Status, shown("Waiting").Status, shown("Paused").Status });
+                    Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { jobs.NumberOfFinished, jobs.NumberOfRunning, jobs.NumberOfWaiting, jobs.NumberOfFailed });
+                    jobs.Selection.Add(shown("Paused"));
+                    jobs.Selection.Add(shown("Waiting"));
+                    Assert.True(jobs.CancelSelected.CanExecute(null));
+                }
+            }
+            Directory.Delete(storage, true);
+        }
     }
 }
