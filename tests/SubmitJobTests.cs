@@ -83,7 +83,7 @@ namespace Print3d.Tests
 
             var jobs = new JobCollection(_queue) { IncludeDetails = true };
             Assert.True(SpinWait.SpinUntil(() => { jobs.Refresh(); return jobs.Single().Status.HasFlag(Zendeno.JobStatus.Completed) || jobs.Single().IsInError; }, TimeSpan.FromSeconds(60)));
-            Assert.Null(jobs.Single().ErrorMessage);
+            Assert.Empty(jobs.Single().ErrorMessage);
             Assert.True(jobs.Single().Status.HasFlag(Zendeno.JobStatus.Completed));
             return jobs.Single();
         }
