@@ -32,45 +32,8 @@ namespace Print3d.Tests
             public void RunAsync(Action action) => action();
         }
 
-        [Fact]
-        public void JobListFollowsJobsAddedToAndRemovedFromTheQueue()
-        {
-            SynchronizationContext.SetSynchronizationContext(null);
-            var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
-            var storage = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            var configuration = new Configuration { ServicePort = DriverHost.Configuration.Service.GetFreePort(), FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, InstallationDirectory = bin, FlushToDisk = false };
-            using (var launcher = new ServiceLauncher(configuration))
-            {
-                launcher.Start();
-                var factory = Configuration.CreateServiceChannelFactory("localhost", configuration.ServicePort, NullServiceCallbackChannel.Singleton);
-                var service = factory.CreateChannel();
-                var driverId = service.RegisterDriver(Path.Combine(bin, "SimulatedPrinter.xml"));
-                var deviceId = service.RegisterDevice(new DeviceDto { Name = "Printer", ModelId = new Guid("2ec24c37-762f-4b5d-8858-ddced6c48901") });
-                QueueConnection.QueueId = service.RegisterQueue(new QueueCreationDto { Name = "Queue", DeviceId = deviceId, DriverIds = new[] { driverId } });
-                factory.Abort();
-
-                var jobs = new JobCollectionViewModel();
-                var sensors = new Dictionary<string, SensorDescription>();
-                using (var connection = new QueueConnection(new View(configuration.ServicePort)))
-                {
-                    connection.JobAdded += job => jobs.Add(new[] { JobViewModelFactory.CreateJobViewModel(job.Queue, DeviceStatus.Idle, job, sensors) });
-                    connection.JobRemoved += job => jobs.Remove(new[] { job.Id });
-                    var queue = connection.TryConnect();
-
-                    var added = queue.AddJob("Part");
-                    added.Commit();
-                    Assert.True(SpinWait.SpinUntil(() => jobs.Any(), TimeSpan.FromSeconds(30)));
-                    Assert.Equal("Part", jobs.Single().Name);
-
-                    added.Delete();
-                    Assert.True(SpinWait.SpinUntil(() => !jobs.Any(), TimeSpan.FromSeconds(30)));
-                }
-            }
-            Directory.Delete(storage, true);
-        }
-
-        [Fact]
-        public void JobListShowsFinishedPausedAndWaitingJobsWithTheirCounters()
+        // A service on free ports with a simulated printer's queue, the queue the Monitor connects to; the test gets its port and storage folder.
+        private static void WithQueue(Action<int, string> test)
         {
             SynchronizationContext.SetSynchronizationContext(null);
             var bin = Path.GetDirectoryName(new Uri(typeof(Configuration).Assembly.CodeBase).LocalPath);
@@ -87,7 +50,41 @@ namespace Print3d.Tests
                 QueueConnection.QueueId = service.RegisterQueue(new QueueCreationDto { Name = "Queue", DeviceId = deviceId, DriverIds = new[] { driverId } });
                 factory.Abort();
 
-                using (var connection = new QueueConnection(new View(configuration.ServicePort)))
+                test(configuration.ServicePort, storage);
+            }
+            Directory.Delete(storage, true);
+        }
+
+        [Fact]
+        public void JobListFollowsJobsAddedToAndRemovedFromTheQueue()
+        {
+            WithQueue((port, storage) =>
+            {
+                var jobs = new JobCollectionViewModel();
+                var sensors = new Dictionary<string, SensorDescription>();
+                using (var connection = new QueueConnection(new View(port)))
+                {
+                    connection.JobAdded += job => jobs.Add(new[] { JobViewModelFactory.CreateJobViewModel(job.Queue, DeviceStatus.Idle, job, sensors) });
+                    connection.JobRemoved += job => jobs.Remove(new[] { job.Id });
+                    var queue = connection.TryConnect();
+
+                    var added = queue.AddJob("Part");
+                    added.Commit();
+                    Assert.True(SpinWait.SpinUntil(() => jobs.Any(), TimeSpan.FromSeconds(30)));
+                    Assert.Equal("Part", jobs.Single().Name);
+
+                    added.Delete();
+                    Assert.True(SpinWait.SpinUntil(() => !jobs.Any(), TimeSpan.FromSeconds(30)));
+                }
+            });
+        }
+
+        [Fact]
+        public void JobListShowsFinishedPausedAndWaitingJobsWithTheirCounters()
+        {
+            WithQueue((port, storage) =>
+            {
+                using (var connection = new QueueConnection(new View(port)))
                 {
                     var queue = connection.TryConnect();
                     Assert.True(SpinWait.SpinUntil(() => { queue.Refresh(); return queue.DeviceStatus != DeviceStatus.None; }, TimeSpan.FromSeconds(60)));
@@ -124,8 +121,7 @@ namespace Print3d.Tests
                     jobs.Selection.Add(shown("Waiting"));
                     Assert.True(jobs.CancelSelected.CanExecute(null));
                 }
-            }
-            Directory.Delete(storage, true);
+            });
         }
     }
 }
