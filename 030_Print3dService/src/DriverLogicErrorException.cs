@@ -5,7 +5,7 @@ namespace Print3dService
     /// <summary>
     /// A driver broke its contract: it failed with an error or answered what the service never expects.
     /// </summary>
-    internal sealed class DriverLogicErrorException : Exception
+    internal sealed class DriverLogicErrorException : ApplicationException
     {
         public DriverLogicErrorException()
         {

@@ -5,7 +5,7 @@ namespace Print3dService
     /// <summary>
     /// The service failed to carry out a driver operation.
     /// </summary>
-    internal sealed class DriverOperationException : Exception
+    internal sealed class DriverOperationException : ApplicationException
     {
         public DriverOperationException()
         {
