@@ -123,5 +123,40 @@ namespace Print3d.Tests
                 }
             });
         }
+
+        [Fact]
+        public void JobListLoadsAProcessOnlyJobBesideAPrintJob()
+        {
+            WithQueue((port, storage) =>
+            {
+                using (var connection = new QueueConnection(new View(port)))
+                {
+                    var queue = connection.TryConnect();
+                    Func<string, JobFlag, string, Zendeno.Job> add = (name, flags, outputDirectory) =>
+                    {
+                        var file = Path.Combine(storage, name + ".gcode");
+                        File.WriteAllText(file, "G1 X1\nG1 X2\n");
+                        var job = queue.AddJob(name);
+                        job.Files = new[] { file };
+                        job.Flags = flags | JobFlag.KeepInQueue;
+                        job.OutputDirectory = outputDirectory;
+                        job.ProcessorIds = new[] { Nordeno.BuildProcessor.Client.ObjectLocator.FindSuitablePreprocessor(queue, job.Files).Id };
+                        job.Commit();
+                        return job;
+                    };
+                    foreach (var job in new[] { add("Processed", JobFlag.ProduceTransferable | JobFlag.SaveUra, Path.Combine(storage, "Output")), add("Printed", JobFlag.Print, null) })
+                        Assert.True(SpinWait.SpinUntil(() => { job.Refresh(); return job.Status.HasFlag(Zendeno.JobStatus.Completed); }, TimeSpan.FromSeconds(60)));
+
+                    // The job list as the Monitor fills it: each job's status messages come from its processing and upload logs.
+                    var queueJobs = new JobCollection(queue) { IncludeDetails = true };
+                    queueJobs.Refresh();
+                    var jobs = new JobCollectionViewModel();
+                    jobs.Update(queueJobs.Select(job => JobViewModelFactory.CreateJobViewModel(queue, DeviceStatus.Idle, job, new Dictionary<string, SensorDescription>())).ToArray());
+                    Assert.Equal(new[] { "Printed", "Processed" }, jobs.Select(j => j.Name).OrderBy(n => n));
+                    Assert.All(jobs, j => Assert.Equal(Print3dViewModel.JobStatus.Finished, j.Status));
+                    Assert.False(jobs.Cast<JobViewModel>().Single(j => j.Name == "Printed").MultipleStatusMessages); // not the print log
+                }
+            });
+        }
     }
 }

@@ -163,7 +163,14 @@ namespace Print3dService
             return InvokeAsync(() =>
             {
                 var queue = DemandQueue(request.QueueId, QueueRights.View);
-                var getter = queue.PrintDetails.GetAttachmentsGetter(GetGlobalJob(queue, DemandJob(queue, request.JobId, JobRights.View)));
+                var job = DemandJob(queue, request.JobId, JobRights.View);
+                if (request.TaskType != KnownTask.GetAttachments)
+                {
+                    // The service keeps a log and attachments of the print task only.
+                    return new TaskAttachmentsResponse { Available = false };
+                }
+
+                var getter = queue.PrintDetails.GetAttachmentsGetter(GetGlobalJob(queue, job));
                 var attachments = request.PeekOnly ? getter.Peek(request.OperationTimeout) : getter.Get(request.WaitForCompletion, request.OperationTimeout);
                 return new TaskAttachmentsResponse
                 {
