@@ -41,7 +41,7 @@ namespace Print3d.Tests
             SynchronizationContext.SetSynchronizationContext(null);
             var context = new DriverHost.ExecutionContext
             {
-                HostId = Guid.NewGuid(), Port = Service.GetFreePort(), DeviceId = Guid.NewGuid(), DeviceModelId = Guid.NewGuid(),
+                HostId = Guid.NewGuid(), Port = Service.GetFreePort(), CallbackPort = Service.GetFreePort(), DeviceId = Guid.NewGuid(), DeviceModelId = Guid.NewGuid(),
                 ApiVersion = "1.5", LogMutexName = "DriverHostTestsLog", LogDestinations = LogDestinations.None,
             };
             stop = new EventWaitHandle(false, EventResetMode.ManualReset, Service.GetStopEventName(context.HostId));
@@ -51,6 +51,7 @@ namespace Print3d.Tests
                 // Not unloaded, as the service does under Mono: unloading crashes Mono's WCF listeners later.
                 var host = Task.Run(() => domain.ExecuteAssembly(Path.Combine(Bin, "DriverHost.exe"), context.ToArguments()));
                 Assert.True(ready.WaitOne(TimeSpan.FromSeconds(30)));
+                Service.OpenCallbackHost(context.HostId, context.CallbackPort, callback);
                 channel = Service.CreateChannelFactory(context.HostId, context.Port, callback).CreateChannel();
                 return host;
             }

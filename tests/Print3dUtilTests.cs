@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -103,6 +104,73 @@ namespace Print3d.Tests
                 var output = Path.Combine(Path.GetDirectoryName(input), "Output");
                 Run(port, "add", "-job", "J", "-queue", "Q", "-process", "-outputDirectory", output, "-wait", input);
                 Assert.StartsWith("; Prepared for the simulated printer: 3 lines", File.ReadAllText(Path.Combine(output, "part.gcode")));
+            }
+        }
+
+        [Fact]
+        public void JobsAddedAtOnceToOneQueueAllCompleteWithoutAnError()
+        {
+            using (StartService(out var port))
+            {
+                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
+                var manager = new Zendeno.Manager("localhost", port);
+                var queues = new Zendeno.QueueCollection(manager);
+                queues.Refresh();
+                var failed = new ConcurrentBag<string>();
+                var completed = new ConcurrentDictionary<string, bool>();
+                queues.Single().JobUpdated += (sender, e) =>
+                {
+                    if (e.Job.Status.HasFlag(Zendeno.JobStatus.Failed))
+                        failed.Add(e.Job.Name);
+                    if (e.Job.Status.HasFlag(Zendeno.JobStatus.Completed))
+                        completed[e.Job.Name] = true;
+                };
+                var input = CreateInputFile();
+                File.WriteAllLines(input, Enumerable.Range(1, 10).Select(i => "G1 X" + i));
+                var output = Path.Combine(Path.GetDirectoryName(input), "Output");
+
+                // Processing and uploads cross the prints on the driver host's link.
+                foreach (var name in new[] { "A", "B", "C" })
+                    Run(port, "add", "-job", name, "-queue", "Q", "-print", "-keepInQueue", input);
+                Run(port, "add", "-job", "D", "-queue", "Q", "-process", "-keepInQueue", "-outputDirectory", output, input);
+
+                Assert.True(SpinWait.SpinUntil(() => completed.Count == 4, TimeSpan.FromMinutes(2)));
+                Assert.True(File.Exists(Path.Combine(output, "part.gcode")));
+                Assert.Empty(failed);
+                manager.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void AJobWhoseDriverOperationFailsEndsInErrorAndTheServiceGoesOn()
+        {
+            using (StartService(out var port))
+            {
+                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
+                Run(port, "processors", "-queue", "Q"); // the driver is loaded
+                var manager = new Zendeno.Manager("localhost", port);
+                var queues = new Zendeno.QueueCollection(manager);
+                queues.Refresh();
+                var uploads = Path.Combine(Path.GetTempPath(), "Zendeno.SimulatedPrinter", queues.Single().Device.Id.ToString(), "Uploads");
+                manager.Disconnect();
+
+                // A file where the printer keeps its uploads: the driver's upload fails.
+                Directory.Delete(uploads, true);
+                File.WriteAllText(uploads, "");
+                try
+                {
+                    var output = Run(out var exitCode, port, "add", "-job", "E", "-queue", "Q", "-print", "-wait", CreateInputFile());
+                    Assert.Contains("ERROR: ", output);
+                    Assert.Contains("already exists", output);
+                    Assert.NotEqual(0, exitCode);
+                    Assert.Contains("Queue \"Q\"", Run(port, "status"));
+                }
+                finally
+                {
+                    File.Delete(uploads);
+                }
             }
         }
 

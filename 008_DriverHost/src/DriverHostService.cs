@@ -78,7 +78,7 @@ namespace DriverHost
             {
                 if (_callbackChannel == null)
                 {
-                    _callbackChannel = System.ServiceModel.OperationContext.Current.GetCallbackChannel<IServiceCallbackContract>();
+                    _callbackChannel = Configuration.Service.CreateCallbackChannel(_context.HostId, _context.CallbackPort);
                 }
                 using (var context = new OperationContext(this, request))
                 {

@@ -18,6 +18,8 @@ namespace DriverHost
 
         public int Port { get; set; }
 
+        public int CallbackPort { get; set; }
+
         public string LogPath { get; set; }
 
         public string LogMutexName { get; set; }
@@ -93,6 +95,12 @@ namespace DriverHost
                     continue;
                 }
 
+                if (CommandLine.MatchParameter(args[i], "callbackPort"))
+                {
+                    context.CallbackPort = int.Parse(args[++i], CultureInfo.InvariantCulture);
+                    continue;
+                }
+
                 if (CommandLine.MatchParameter(args[i], "version"))
                 {
                     context.ApiVersion = args[++i];
@@ -129,6 +137,9 @@ namespace DriverHost
 
             list.Add("-port");
             list.Add(this.Port.ToString(CultureInfo.InvariantCulture));
+
+            list.Add("-callbackPort");
+            list.Add(this.CallbackPort.ToString(CultureInfo.InvariantCulture));
 
             list.Add("-model");
             list.Add(this.DeviceModelId.ToString());

@@ -30,6 +30,7 @@ namespace DriverHost
         void NotifyDelegatedOperationProgressChanged(int operationId, string report);
     }
 
+    [ServiceContract(Name = "IServiceContract")] // Mono: the service hosts the callbacks for a driver host's own connections (Configuration.Service)
     public interface IServiceCallbackContract
     {
         [OperationContract(IsOneWay = true)]

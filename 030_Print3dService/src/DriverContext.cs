@@ -171,6 +171,7 @@ namespace Print3dService
                             _readiness = Readiness.HostStarted;
 
                             _requestDispatcher = new DriverRequestDispatcher(OwnerContext, _callbackDispatcher);
+                            _hostProcess.Stopped += DriverHost.Configuration.Service.OpenCallbackHost(_hostProcess.Id, _hostProcess.CallbackPort, _requestDispatcher).Abort;
                             var factory = DriverHost.Configuration.Service.CreateChannelFactory(
                                 _hostProcess.Id, _hostProcess.Port,
                                 _requestDispatcher);

@@ -82,6 +82,9 @@ namespace Print3dService
 		/// <summary>Gets the local TCP port of the driver host's endpoint.</summary>
 		public int Port { get; } = global::DriverHost.Configuration.Service.GetFreePort();
 
+		/// <summary>Gets the local TCP port of the service's endpoint for the driver host's callbacks.</summary>
+		public int CallbackPort { get; } = global::DriverHost.Configuration.Service.GetFreePort();
+
 		private Configuration Configuration { get; }
 
 		private Log Log
@@ -120,6 +123,7 @@ namespace Print3dService
 				Monitor         = _role == DriverHostRole.MonitorHost,
 				HostId          = Id,
 				Port            = Port,
+				CallbackPort    = CallbackPort,
 				LogDestinations = Log.Destinations,
 				LogPath         = Log.Path,
 				LogMutexName    = Log.MutexName,

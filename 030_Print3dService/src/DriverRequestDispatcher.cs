@@ -366,6 +366,7 @@ namespace Print3dService
 
 		void IEndpointBehavior.ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
 		{
+			endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(this);
 		}
 
 		void IEndpointBehavior.ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)

@@ -31,6 +31,11 @@ namespace DriverHost.Configuration
             return $"net.tcp://localhost:{port}/DriverHost_{hostId}";
         }
 
+        static string CreateCallbackAddress(Guid hostId, int port)
+        {
+            return $"net.tcp://localhost:{port}/DriverHostCallback_{hostId}";
+        }
+
         /// <summary>Gets a free local TCP port for a driver host's endpoint (passed to the host in its <see cref="ExecutionContext.Port"/>).</summary>
         public static int GetFreePort()
         {
@@ -54,6 +59,35 @@ namespace DriverHost.Configuration
         public static DuplexChannelFactory<IServiceContract> CreateChannelFactory(Guid hostId, int port, IServiceCallbackContract callback)
         {
             return new DuplexChannelFactory<IServiceContract>(callback, CreateBinding(), CreateAddress(hostId, port));
+        }
+
+        /// <summary>
+        /// Opens the service's endpoint for a driver host's callbacks (at <see cref="ExecutionContext.CallbackPort"/>). Mono's
+        /// duplex net.tcp takes a reply from whatever message comes next on the connection, so the callbacks don't share the
+        /// connection of the service's requests: the host makes them over connections of its own.
+        /// </summary>
+        public static ServiceHost OpenCallbackHost(Guid hostId, int port, IServiceCallbackContract callback)
+        {
+            var host = new ServiceHost(callback);
+            var behavior = host.Description.Behaviors.Find<ServiceBehaviorAttribute>();
+            behavior.InstanceContextMode = InstanceContextMode.Single;
+            behavior.ConcurrencyMode = ConcurrencyMode.Multiple;
+            behavior.UseSynchronizationContext = false;
+
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IServiceCallbackContract), CreateBinding(), CreateCallbackAddress(hostId, port));
+            if (callback is IEndpointBehavior endpointBehavior)
+            {
+                endpoint.Behaviors.Add(endpointBehavior);
+            }
+
+            host.Open();
+            return host;
+        }
+
+        /// <summary>Creates a driver host's channel for its callbacks to the service's endpoint (<see cref="OpenCallbackHost"/>).</summary>
+        public static IServiceCallbackContract CreateCallbackChannel(Guid hostId, int port)
+        {
+            return new CallbackChannel(new ChannelFactory<IServiceCallbackContract>(CreateBinding(), CreateCallbackAddress(hostId, port)));
         }
 
         public static string GetReadyEventName(Guid hostId)
