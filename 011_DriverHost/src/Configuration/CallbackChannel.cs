@@ -1,6 +1,4 @@
 using DriverWrapperContracts;
-using Nordeno.Security;
-using Zendeno;
 using Property = DriverWrapperContracts.Property;
 using System;
 using System.Collections.Concurrent;
