@@ -55,6 +55,34 @@ namespace Print3d.Tests
             Directory.Delete(storage, true);
         }
 
+        // A job of two lines on the queue, kept in it when done, committed paused or not.
+        private static Zendeno.Job AddJob(Zendeno.Queue queue, string storage, string name, JobFlag flags, string outputDirectory = null, bool paused = false)
+        {
+            var file = Path.Combine(storage, name + ".gcode");
+            File.WriteAllText(file, "G1 X1\nG1 X2\n");
+            var job = queue.AddJob(name);
+            job.Files = new[] { file };
+            job.Flags = flags | JobFlag.KeepInQueue;
+            job.OutputDirectory = outputDirectory;
+            job.ProcessorIds = new[] { Nordeno.BuildProcessor.Client.ObjectLocator.FindSuitablePreprocessor(queue, job.Files).Id };
+            if (paused)
+                job.Pause();
+            job.Commit();
+            return job;
+        }
+
+        private static bool Reaches(Zendeno.Job job, Zendeno.JobStatus status) => SpinWait.SpinUntil(() => { job.Refresh(); return job.Status.HasFlag(status); }, TimeSpan.FromSeconds(60));
+
+        // The job list as the Monitor fills it from the queue's jobs.
+        private static JobCollectionViewModel ShowJobs(Zendeno.Queue queue)
+        {
+            var queueJobs = new JobCollection(queue) { IncludeDetails = true };
+            queueJobs.Refresh();
+            var jobs = new JobCollectionViewModel();
+            jobs.Update(queueJobs.Select(job => JobViewModelFactory.CreateJobViewModel(queue, DeviceStatus.Idle, job, new Dictionary<string, SensorDescription>())).ToArray());
+            return jobs;
+        }
+
         [Fact]
         public void JobListFollowsJobsAddedToAndRemovedFromTheQueue()
         {
@@ -88,32 +116,13 @@ namespace Print3d.Tests
                 {
                     var queue = connection.TryConnect();
                     Assert.True(SpinWait.SpinUntil(() => { queue.Refresh(); return queue.DeviceStatus != DeviceStatus.None; }, TimeSpan.FromSeconds(60)));
-                    Func<string, bool, Zendeno.Job> add = (name, paused) =>
-                    {
-                        var file = Path.Combine(storage, name + ".gcode");
-                        File.WriteAllText(file, "G1 X1\nG1 X2\n");
-                        var job = queue.AddJob(name);
-                        job.Files = new[] { file };
-                        job.Flags = JobFlag.Print | JobFlag.KeepInQueue;
-                        job.ProcessorIds = new[] { Nordeno.BuildProcessor.Client.ObjectLocator.FindSuitablePreprocessor(queue, job.Files).Id };
-                        if (paused)
-                            job.Pause();
-                        job.Commit();
-                        return job;
-                    };
-                    Func<Zendeno.Job, Zendeno.JobStatus, bool> reaches = (job, status) => SpinWait.SpinUntil(() => { job.Refresh(); return job.Status.HasFlag(status); }, TimeSpan.FromSeconds(60));
-
-                    Assert.True(reaches(add("Finished", false), Zendeno.JobStatus.Completed));
+                    Assert.True(Reaches(AddJob(queue, storage, "Finished", JobFlag.Print), Zendeno.JobStatus.Completed));
                     // Processed, it waits for the printer while the queue is paused (the scheduler starts its next task a second later).
-                    Assert.True(reaches(add("Waiting", false), Zendeno.JobStatus.Processed));
+                    Assert.True(Reaches(AddJob(queue, storage, "Waiting", JobFlag.Print), Zendeno.JobStatus.Processed));
                     queue.Pause();
-                    add("Paused", true);
+                    AddJob(queue, storage, "Paused", JobFlag.Print, paused: true);
 
-                    // The job list as the Monitor fills it from the queue's jobs.
-                    var queueJobs = new JobCollection(queue) { IncludeDetails = true };
-                    queueJobs.Refresh();
-                    var jobs = new JobCollectionViewModel();
-                    jobs.Update(queueJobs.Select(job => JobViewModelFactory.CreateJobViewModel(queue, DeviceStatus.Idle, job, new Dictionary<string, SensorDescription>())).ToArray());
+                    var jobs = ShowJobs(queue);
                     Func<string, JobViewModel> shown = name => jobs.Single(j => j.Name == name);
                     Assert.Equal(new[] { Print3dViewModel.JobStatus.Finished, Print3dViewModel.JobStatus.Waiting, Print3dViewModel.JobStatus.Paused }, new[] { shown("Finished").Status, shown("Waiting").Status, shown("Paused").Status });
                     Assert.Equal(new[] { 1, 1, 1, 0 }, new[] { jobs.NumberOfFinished, jobs.NumberOfRunning, jobs.NumberOfWaiting, jobs.NumberOfFailed });
@@ -132,26 +141,11 @@ namespace Print3d.Tests
                 using (var connection = new QueueConnection(new View(port)))
                 {
                     var queue = connection.TryConnect();
-                    Func<string, JobFlag, string, Zendeno.Job> add = (name, flags, outputDirectory) =>
-                    {
-                        var file = Path.Combine(storage, name + ".gcode");
-                        File.WriteAllText(file, "G1 X1\nG1 X2\n");
-                        var job = queue.AddJob(name);
-                        job.Files = new[] { file };
-                        job.Flags = flags | JobFlag.KeepInQueue;
-                        job.OutputDirectory = outputDirectory;
-                        job.ProcessorIds = new[] { Nordeno.BuildProcessor.Client.ObjectLocator.FindSuitablePreprocessor(queue, job.Files).Id };
-                        job.Commit();
-                        return job;
-                    };
-                    foreach (var job in new[] { add("Processed", JobFlag.ProduceTransferable | JobFlag.SaveUra, Path.Combine(storage, "Output")), add("Printed", JobFlag.Print, null) })
-                        Assert.True(SpinWait.SpinUntil(() => { job.Refresh(); return job.Status.HasFlag(Zendeno.JobStatus.Completed); }, TimeSpan.FromSeconds(60)));
+                    foreach (var job in new[] { AddJob(queue, storage, "Processed", JobFlag.ProduceTransferable | JobFlag.SaveUra, Path.Combine(storage, "Output")), AddJob(queue, storage, "Printed", JobFlag.Print) })
+                        Assert.True(Reaches(job, Zendeno.JobStatus.Completed));
 
-                    // The job list as the Monitor fills it: each job's status messages come from its processing and upload logs.
-                    var queueJobs = new JobCollection(queue) { IncludeDetails = true };
-                    queueJobs.Refresh();
-                    var jobs = new JobCollectionViewModel();
-                    jobs.Update(queueJobs.Select(job => JobViewModelFactory.CreateJobViewModel(queue, DeviceStatus.Idle, job, new Dictionary<string, SensorDescription>())).ToArray());
+                    // Each job's status messages come from its processing and upload logs.
+                    var jobs = ShowJobs(queue);
                     Assert.Equal(new[] { "Printed", "Processed" }, jobs.Select(j => j.Name).OrderBy(n => n));
                     Assert.All(jobs, j => Assert.Equal(Print3dViewModel.JobStatus.Finished, j.Status));
                     Assert.False(jobs.Cast<JobViewModel>().Single(j => j.Name == "Printed").MultipleStatusMessages); // not the print log
