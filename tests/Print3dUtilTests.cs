@@ -175,6 +175,36 @@ namespace Print3d.Tests
         }
 
         [Fact]
+        public void AJobAbortedWhileItPrintsDoesNotCompleteAndTheNextJobPrints()
+        {
+            using (StartService(out var port))
+            {
+                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+                Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
+                var manager = new Zendeno.Manager("localhost", port);
+                var queues = new Zendeno.QueueCollection(manager);
+                queues.Refresh();
+                var statuses = new ConcurrentDictionary<string, Zendeno.JobStatus>();
+                queues.Single().JobUpdated += (sender, e) => statuses[e.Job.Name] = e.Job.Status;
+                var input = CreateInputFile();
+                File.WriteAllLines(input, Enumerable.Range(1, 10).Select(i => "G1 X" + i));
+
+                Run(port, "add", "-job", "X", "-queue", "Q", "-print", "-keepInQueue", input);
+                Assert.True(SpinWait.SpinUntil(() => statuses.TryGetValue("X", out var status) && status.HasFlag(Zendeno.JobStatus.Printing), TimeSpan.FromMinutes(1)));
+                Assert.Contains("successfully", Run(port, "pause", "-queue", "Q", "-job", "X", "-force"));
+
+                // The next job prints once the aborted one has left the printer; the aborted one is held, not printed again.
+                Assert.Contains("Completed", Run(port, "add", "-job", "N", "-queue", "Q", "-print", "-keepInQueue", "-wait", "60", input));
+                Assert.False(SpinWait.SpinUntil(() => statuses["X"].HasFlag(Zendeno.JobStatus.Printing), TimeSpan.FromSeconds(8)));
+                // The abort reached the print while it ran: the printer stopped before the last layer, and the job ends aborted, without an error.
+                Assert.DoesNotContain("Printed upload", Run(port, "getDeviceStates", "-queue", "Q", "-job", "X"));
+                Assert.True(statuses["X"].HasFlag(Zendeno.JobStatus.Paused));
+                Assert.Equal(Zendeno.JobStatus.None, statuses["X"] & (Zendeno.JobStatus.Printed | Zendeno.JobStatus.Completed | Zendeno.JobStatus.Failed));
+                manager.Disconnect();
+            }
+        }
+
+        [Fact]
         public void RemoteQueueJobsComeBackFinished()
         {
             using (StartService(out var remotePort))

@@ -40,6 +40,8 @@ namespace Nordeno.Threading {
         }
 
         public void Dispose() {
+            // A running callback ends first and no later tick calls back (Mono signals a timer's disposal before its callbacks end).
+            System.Threading.SpinWait.SpinUntil(() => System.Threading.Interlocked.CompareExchange(ref _running, 1, 0) == 0);
             TimerHelper.CompleteCallbacksAndDispose(_timer);
         }
     }

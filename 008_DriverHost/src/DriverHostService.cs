@@ -74,6 +74,19 @@ namespace DriverHost
 
         void IServiceContract.ExecuteOperationAsync(OperationRequest request)
         {
+            // Mono dispatches the messages of a connection one after another: the operation runs beside the dispatch, so that
+            // the service's requests for it (abort, pause, resume) reach the host while it runs. Its error goes where the
+            // dispatcher takes it: the fault is logged, then the error handled.
+            System.Threading.Tasks.Task.Factory.StartNew(() => ExecuteOperationAsync(request), System.Threading.Tasks.TaskCreationOptions.LongRunning).ContinueWith(task =>
+            {
+                Message fault = null;
+                ((IErrorHandler)this).ProvideFault(task.Exception.InnerException, MessageVersion.Default, ref fault);
+                ((IErrorHandler)this).HandleError(task.Exception.InnerException);
+            }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+        }
+
+        private void ExecuteOperationAsync(OperationRequest request)
+        {
             try
             {
                 if (_callbackChannel == null)

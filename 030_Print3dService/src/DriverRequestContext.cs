@@ -99,6 +99,7 @@ namespace Print3dService
 		{
 			switch (response.Status)
 			{
+				case OperationStatus.Aborted: // the host's status of an operation that ends cancelled
 				case OperationStatus.OperationError:
 					if (CancellationToken.IsCancellationRequested)
 					{

@@ -69,8 +69,8 @@ namespace Zendeno
         [EnumMember] Deleted = 2048,
         [EnumMember] Paused = 4096,
         [EnumMember] DeletedAndSynchronized = 1u << 13,
-        [EnumMember] PendingAbortionRemotely = 1u << 14,
-        [EnumMember] Retracted = 1u << 15,
+        [XmlIgnore] PendingAbortionRemotely = Aborting, // Marked for abortion (aborted or removed while it runs): the scheduler cancels its task.
+        [XmlIgnore] Retracted = Paused, // Held (paused, or aborted while it ran): the scheduler leaves it.
         [EnumMember] Resuming = 1u << 16,
         [EnumMember] Heating = 1u << 25,
         [EnumMember] Scanning = 1u << 26,
