@@ -61,6 +61,19 @@ namespace Print3d.Tests
             return path;
         }
 
+        // The queue "Q" of the simulated printer as Zendeno.Manager sees it, and an input file of 10 lines.
+        private static Zendeno.Queue AddWatchedQueue(int port, out Zendeno.Manager manager, out string input)
+        {
+            Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
+            Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
+            manager = new Zendeno.Manager("localhost", port);
+            var queues = new Zendeno.QueueCollection(manager);
+            queues.Refresh();
+            input = CreateInputFile();
+            File.WriteAllLines(input, Enumerable.Range(1, 10).Select(i => "G1 X" + i));
+            return queues.Single();
+        }
+
         [Fact]
         public void AdministersQueuesAndReportsUnknownOnes()
         {
@@ -112,22 +125,15 @@ namespace Print3d.Tests
         {
             using (StartService(out var port))
             {
-                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
-                Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
-                var manager = new Zendeno.Manager("localhost", port);
-                var queues = new Zendeno.QueueCollection(manager);
-                queues.Refresh();
                 var failed = new ConcurrentBag<string>();
                 var completed = new ConcurrentDictionary<string, bool>();
-                queues.Single().JobUpdated += (sender, e) =>
+                AddWatchedQueue(port, out var manager, out var input).JobUpdated += (sender, e) =>
                 {
                     if (e.Job.Status.HasFlag(Zendeno.JobStatus.Failed))
                         failed.Add(e.Job.Name);
                     if (e.Job.Status.HasFlag(Zendeno.JobStatus.Completed))
                         completed[e.Job.Name] = true;
                 };
-                var input = CreateInputFile();
-                File.WriteAllLines(input, Enumerable.Range(1, 10).Select(i => "G1 X" + i));
                 var output = Path.Combine(Path.GetDirectoryName(input), "Output");
 
                 // Processing and uploads cross the prints on the driver host's link.
@@ -179,15 +185,8 @@ namespace Print3d.Tests
         {
             using (StartService(out var port))
             {
-                Run(port, "add", "-driver", Path.Combine(Bin, "SimulatedPrinter.xml"));
-                Run(port, "add", "-queue", "Q", "-driver", "Simulated Printer");
-                var manager = new Zendeno.Manager("localhost", port);
-                var queues = new Zendeno.QueueCollection(manager);
-                queues.Refresh();
                 var statuses = new ConcurrentDictionary<string, Zendeno.JobStatus>();
-                queues.Single().JobUpdated += (sender, e) => statuses[e.Job.Name] = e.Job.Status;
-                var input = CreateInputFile();
-                File.WriteAllLines(input, Enumerable.Range(1, 10).Select(i => "G1 X" + i));
+                AddWatchedQueue(port, out var manager, out var input).JobUpdated += (sender, e) => statuses[e.Job.Name] = e.Job.Status;
 
                 Run(port, "add", "-job", "X", "-queue", "Q", "-print", "-keepInQueue", input);
                 Assert.True(SpinWait.SpinUntil(() => statuses.TryGetValue("X", out var status) && status.HasFlag(Zendeno.JobStatus.Printing), TimeSpan.FromMinutes(1)));
