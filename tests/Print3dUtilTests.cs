@@ -183,7 +183,10 @@ namespace Print3d.Tests
         [Fact]
         public void AJobAbortedWhileItPrintsDoesNotCompleteAndTheNextJobPrints()
         {
-            using (StartService(out var port))
+            // The service runs in its own process, as in use, with the thread pool its start sets up: the abort must reach the print within its 4 s.
+            var port = DriverHost.Configuration.Service.GetFreePort();
+            var service = StartServiceProcess(port, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            try
             {
                 var statuses = new ConcurrentDictionary<string, Zendeno.JobStatus>();
                 AddWatchedQueue(port, out var manager, out var input).JobUpdated += (sender, e) => statuses[e.Job.Name] = e.Job.Status;
@@ -200,6 +203,11 @@ namespace Print3d.Tests
                 Assert.True(statuses["X"].HasFlag(Zendeno.JobStatus.Paused));
                 Assert.Equal(Zendeno.JobStatus.None, statuses["X"] & (Zendeno.JobStatus.Printed | Zendeno.JobStatus.Completed | Zendeno.JobStatus.Failed));
                 manager.Disconnect();
+            }
+            finally
+            {
+                service.StandardInput.Close();
+                service.WaitForExit();
             }
         }
 

@@ -40,8 +40,9 @@ namespace Nordeno.Threading {
         }
 
         public void Dispose() {
-            // A running callback ends first and no later tick calls back (Mono signals a timer's disposal before its callbacks end).
-            System.Threading.SpinWait.SpinUntil(() => System.Threading.Interlocked.CompareExchange(ref _running, 1, 0) == 0);
+            // A running callback ends first and no later tick calls back (Mono signals a timer's disposal before its callbacks end);
+            // 2 marks the timer disposed, so that disposing it again doesn't wait.
+            System.Threading.SpinWait.SpinUntil(() => System.Threading.Interlocked.CompareExchange(ref _running, 2, 0) != 1);
             TimerHelper.CompleteCallbacksAndDispose(_timer);
         }
     }

@@ -28,6 +28,11 @@ namespace Print3dService
                 return 2;
             }
 
+            // Mono's WCF holds a thread-pool thread for each listener and open connection, and its pool adds a thread only every
+            // half second once they are all taken: enough threads from the start let the job scheduler tick on time.
+            ThreadPool.GetMinThreads(out var workerThreads, out var completionPortThreads);
+            ThreadPool.SetMinThreads(Math.Max(workerThreads, 64), completionPortThreads);
+
             if (Environment.OSVersion.Platform == PlatformID.Win32NT && !Environment.UserInteractive)
             {
                 ServiceBase.Run(new WindowsService(configuration));
