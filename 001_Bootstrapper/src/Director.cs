@@ -126,7 +126,7 @@ namespace Bootstrapper
 
             _application.PlanPackageBegin += (sender, e) =>
             {
-                if (e.State == RequestState.Repair && PackagesExcludedFromRepair.Contains(e.PackageId))
+                if (e.State == RequestState.Repair && PackagesExcludedFromRepair != null && PackagesExcludedFromRepair.Contains(e.PackageId))
                 {
                     e.State = RequestState.None;
                 }
