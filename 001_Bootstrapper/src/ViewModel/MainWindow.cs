@@ -64,6 +64,7 @@ namespace Bootstrapper.ViewModel
 					if (!_director.UniversalCrtInstalled)
 					{
 						this.CancelInstallation();
+						this.Stage = this.Installation;
 					}
 					else if (_director.Application.Command.Resume == ResumeType.Reboot)
 					{
