@@ -29,5 +29,12 @@ namespace Bootstrapper.ViewModel
             var index = IndexOf(item);
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, item, item, index));
         }
+
+        protected override void ClearItems()
+        {
+            foreach (var item in this)
+                item.PropertyChanged -= ItemPropertyChanged;
+            base.ClearItems();
+        }
     }
 }
