@@ -71,7 +71,7 @@ namespace Zendeno.Telemetry
 			var settings = new ApplicationTelemetryTrackerSettings
 			{
                 ComponentName = componentName,
-				ComponentVersion = AssemblyHelper.GetAssemblyVersion(typeof(TelemetryFactory)).ToString(),
+				ComponentVersion = applicationAssembly?.GetName().Version?.ToString() ?? AssemblyHelper.GetAssemblyVersion(typeof(TelemetryFactory)).ToString(),
 				GlobalProperties = globalProperties,
 				InstrumentationKey = TelemetryConfigurationHelper.InstrumentationKey,
 				SessionScope = TelemetrySessionScope.Process
