@@ -17,7 +17,7 @@ namespace Zendeno.ControlLibrary
 
     static TreeListView()
     {
-      AllowsColumnReorderProperty = DependencyProperty.Register("AllowsColumnReorder", typeof(Boolean), typeof(TreeListView), new UIPropertyMetadata(null));
+      AllowsColumnReorderProperty = DependencyProperty.Register("AllowsColumnReorder", typeof(Boolean), typeof(TreeListView), new UIPropertyMetadata(false));
       ColumnsProperty = DependencyProperty.Register("Columns", typeof(GridViewColumnCollection), typeof(TreeListView), new UIPropertyMetadata(null));
       HeaderVisibilityProperty = DependencyProperty.Register("HeaderVisibility", typeof(Visibility), typeof(TreeListView), new UIPropertyMetadata());
 
