@@ -94,7 +94,7 @@ namespace Zendeno.ControlLibrary
         public static void SetCursor(object sender, EventArgs e)
         {
             var elem = sender as p3dThumbResizeParent;
-            if (elem.Parent.GetType() != typeof(Grid))
+            if (elem.Parent?.GetType() != typeof(Grid))
             {
                 elem.Cursor = Cursors.No;
             }
