@@ -89,6 +89,9 @@ namespace Nordeno.IO {
             foreach (string pattern in patterns) {
                 bool useDirectory = System.IO.Directory.Exists(pattern);
                 string dirName = useDirectory ? pattern : System.IO.Path.GetDirectoryName(pattern);
+                if (dirName?.Length == 0) {
+                    dirName = ".";
+                }
                 string fileName = useDirectory ? "*" : System.IO.Path.GetFileName(pattern);
                 System.Collections.Generic.IEnumerable<string> files = System.IO.Directory.EnumerateFiles(dirName, fileName, recursive ? System.IO.SearchOption.AllDirectories : System.IO.SearchOption.TopDirectoryOnly);
                 Nordeno.Linq.EnumerableEx.AddRange(fileList, files);
