@@ -2,7 +2,8 @@ namespace Nordeno {
     /// <summary>
     /// Runs a static method with its data in RunElevated.exe, elevated where the platform has elevation,
     /// and brings its progress, result or exception back over a loopback TCP connection.
-    /// The request file, named by the request id in the temporary folder, holds the port of that connection.
+    /// The request file, named by the request id in the temporary folder, holds the port of that connection
+    /// and a secret that RunElevated.exe sends first on it.
     /// </summary>
     public static class ElevationHelper {
         private enum MessageKind {
@@ -32,6 +33,26 @@ namespace Nordeno {
             return System.IO.Path.Combine(System.IO.Path.GetDirectoryName(new System.Uri(typeof(ElevationHelper).Assembly.CodeBase).LocalPath), "RunElevated.exe");
         }
 
+        private static bool IsAuthenticated(System.Net.Sockets.TcpClient client, byte[] secret) {
+            try {
+                System.IO.Stream stream = client.GetStream();
+                byte[] received = new byte[secret.Length];
+                int count = 0;
+                int read;
+                while (count < received.Length && (read = stream.Read(received, count, received.Length - count)) > 0) {
+                    count += read;
+                }
+                int difference = count ^ received.Length;
+                for (int i = 0; i < secret.Length; i++) {
+                    difference |= received[i] ^ secret[i];
+                }
+                return difference == 0;
+            }
+            catch (System.IO.IOException) {
+                return false;
+            }
+        }
+
         private static void Send(System.IO.Stream stream, MessageKind kind, object value) {
             lock (stream) {
                 new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new object[] { kind, value });
@@ -46,7 +67,11 @@ namespace Nordeno {
             System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
             try {
-                System.IO.File.WriteAllText(GetRequestPath(requestId), ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                byte[] secret = new byte[32];
+                using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create()) {
+                    random.GetBytes(secret);
+                }
+                System.IO.File.WriteAllText(GetRequestPath(requestId), ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString(System.Globalization.CultureInfo.InvariantCulture) + System.Environment.NewLine + System.Convert.ToBase64String(secret));
                 System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo(GetRunElevatedPath(), requestId.ToString());
                 if (System.Type.GetType("Mono.Runtime") != null) {
                     // No elevation here: RunElevated runs with the caller's rights.
@@ -59,13 +84,21 @@ namespace Nordeno {
                     startInfo.UseShellExecute = true;
                 }
                 using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo)) {
-                    System.Threading.Tasks.Task<System.Net.Sockets.TcpClient> accept = listener.AcceptTcpClientAsync();
-                    while (!accept.Wait(100)) {
-                        if (process.HasExited) {
-                            throw new System.InvalidOperationException(System.FormattableString.Invariant($"RunElevated.exe ended with exit code {process.ExitCode} before it took request {requestId}."));
+                    System.Net.Sockets.TcpClient accepted = null;
+                    while (accepted == null) {
+                        System.Threading.Tasks.Task<System.Net.Sockets.TcpClient> accept = listener.AcceptTcpClientAsync();
+                        while (!accept.Wait(100)) {
+                            if (process.HasExited) {
+                                throw new System.InvalidOperationException(System.FormattableString.Invariant($"RunElevated.exe ended with exit code {process.ExitCode} before it took request {requestId}."));
+                            }
+                        }
+                        accepted = accept.Result;
+                        if (!IsAuthenticated(accepted, secret)) {
+                            accepted.Close();
+                            accepted = null;
                         }
                     }
-                    using (System.Net.Sockets.TcpClient client = accept.Result) {
+                    using (System.Net.Sockets.TcpClient client = accepted) {
                         System.IO.Stream stream = client.GetStream();
                         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                         formatter.Serialize(stream, new object[] { method, data });
@@ -95,10 +128,13 @@ namespace Nordeno {
         /// Runs the request <paramref name="requestId"/> in this process and sends back its progress and its result or exception.
         /// </summary>
         public static void ExecuteElevated(System.Guid requestId) {
-            int port = int.Parse(System.IO.File.ReadAllText(GetRequestPath(requestId)), System.Globalization.CultureInfo.InvariantCulture);
+            string[] requestLines = System.IO.File.ReadAllLines(GetRequestPath(requestId));
+            int port = int.Parse(requestLines[0], System.Globalization.CultureInfo.InvariantCulture);
             using (System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient()) {
                 client.Connect(System.Net.IPAddress.Loopback, port);
                 System.IO.Stream stream = client.GetStream();
+                byte[] secret = System.Convert.FromBase64String(requestLines[1]);
+                stream.Write(secret, 0, secret.Length);
                 object result;
                 MessageKind kind = MessageKind.Result;
                 try {
