@@ -44,7 +44,7 @@ namespace Zendeno {
         public static void StripCommonPath(ref string[] paths) {
             string[][] parts = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(paths, p => p.Split(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)));
             int common = 0;
-            while (System.Linq.Enumerable.All(parts, p => p.Length - 1 > common && string.Equals(p[common], parts[0][common], System.StringComparison.OrdinalIgnoreCase))) {
+            while (parts.Length > 0 && System.Linq.Enumerable.All(parts, p => p.Length - 1 > common && string.Equals(p[common], parts[0][common], System.StringComparison.OrdinalIgnoreCase))) {
                 ++common;
             }
             for (int i = 0; i < paths.Length; ++i) {
