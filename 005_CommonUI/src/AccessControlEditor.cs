@@ -281,7 +281,6 @@ namespace CommonUI
 
             if (this.AdvancedEdit)
             {
-                flags |= NativeMethods.ObjectInfoFlags.ViewOnly;
                 flags |= NativeMethods.ObjectInfoFlags.Advanced;
             }
 
@@ -354,7 +353,7 @@ namespace CommonUI
         void ISecurityInformationManaged.OpenElevatedEditor(IntPtr parentWindow, int activePage)
         {
             var eventArgs = new ElevationRequestedEventArgs(parentWindow, activePage);
-            this.ElevationRequested(this, eventArgs);
+            this.ElevationRequested?.Invoke(this, eventArgs);
         }
 
         public static void ModifyObjectSecurity(ObjectSecurity objectSecurity, SecurityInfos modifiedInfos, RawSecurityDescriptor modifiedParts)
