@@ -164,8 +164,11 @@ namespace CommonUI
 
             try
             {
-                Zendeno.NativeMethods.LogonUser(credentials.UserName, credentials.Domain, passwordPtr,
-                    Zendeno.NativeMethods.LogonType.Interactive, Zendeno.NativeMethods.LogonProvider.Default, out token);
+                if (Zendeno.NativeMethods.LogonUser(credentials.UserName, credentials.Domain, passwordPtr,
+                    Zendeno.NativeMethods.LogonType.Interactive, Zendeno.NativeMethods.LogonProvider.Default, out token))
+                {
+                    return NoError;
+                }
 
                 return Marshal.GetLastWin32Error();
             }
