@@ -17,7 +17,7 @@ namespace CommonUI
         {
             Printer printer = driver == null
                 ? null
-                : driver.GetSupportedPrinters().First(p => p.ModelId == device.ModelId);
+                : driver.GetSupportedPrinters().FirstOrDefault(p => p.ModelId == device.ModelId);
 
             QueueIssueType issueFlags = QueueIssueType.None;
 
@@ -29,7 +29,7 @@ namespace CommonUI
             {
                 issueFlags |= QueueIssueType.NoDriver;
             }
-            if (queue.IsInError && !queue.IsRemoteQueue() && driver != null && printer.DriverCapabilities.CanPrint && queue.DeviceStatus == DeviceStatus.Unknown)
+            if (queue.IsInError && !queue.IsRemoteQueue() && printer != null && printer.DriverCapabilities.CanPrint && queue.DeviceStatus == DeviceStatus.Unknown)
             {
                 issueFlags |= QueueIssueType.MonitorDown;
             }
@@ -46,7 +46,7 @@ namespace CommonUI
             {
                 issueFlags |= QueueIssueType.StorageCorruption;
             }
-            if (health.UnexpectedShutdown && health.StorageCorrupted)
+            if (health.UnexpectedShutdown)
             {
                 issueFlags |= QueueIssueType.UnexpectedShutdown;
             }
