@@ -22,7 +22,9 @@ namespace CommonUI
 
         protected void Open(int activePage)
         {
-            CreateAccessControlEditor().Show(OwnerView);
+            var dialog = CreateAccessControlEditor();
+            dialog.ElevationRequested += OnElevationRequested;
+            dialog.Show(OwnerView, activePage);
         }
 
         protected abstract void OnElevationRequested(object sender, ElevationRequestedEventArgs e);
