@@ -50,7 +50,7 @@ namespace CommonUI
 
         void NativeMethods.ISecurityInformation.MapGeneric(ref Guid pguidObjectType, ref AceFlags pAceFlags, ref int pMask)
         {
-            if ((pAceFlags == unchecked((AceFlags)0)) || (pMask == 0))
+            if (pMask == 0)
             {
                 return;
             }
