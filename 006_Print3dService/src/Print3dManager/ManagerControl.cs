@@ -77,6 +77,7 @@ namespace Print3dManager
 		{
 			var settings = GetDefaultUserSettings();
 			var path = GetUserSettingsPath();
+			var attempts = 0;
 			while (File.Exists(path))
 			{
 				try
@@ -87,6 +88,9 @@ namespace Print3dManager
 				catch (IOException e)
 				{
 					Trace.TraceWarning("Error loading Manager settings: {0}", e);
+					if (++attempts >= Configuration.ReplaceFileAttempts)
+						break;
+					System.Threading.Thread.Sleep(Configuration.ReplaceFileAttemptDelay);
 				}
 			}
 			return settings;
