@@ -44,15 +44,19 @@ namespace Print3dService
         /// </summary>
         public static ServiceStopResult StopService()
         {
-            if (ServiceStatus != WindowsServiceStatus.Running)
+            var status = ServiceStatus;
+            if (status == WindowsServiceStatus.NotInstalled || status == WindowsServiceStatus.Stopped)
                 return ServiceStopResult.WasNotRunning;
 
             using (var controller = new ServiceController(ServiceName))
             {
-                controller.Stop();
+                if (status == WindowsServiceStatus.StartPending)
+                    controller.WaitForStatus(ServiceControllerStatus.Running, StopTimeout);
+                if (status != WindowsServiceStatus.StopPending)
+                    controller.Stop();
                 controller.WaitForStatus(ServiceControllerStatus.Stopped, StopTimeout);
             }
-            return ServiceStopResult.WasRunning;
+            return status == WindowsServiceStatus.StopPending ? ServiceStopResult.WasNotRunning : ServiceStopResult.WasRunning;
         }
 
         /// <summary>
