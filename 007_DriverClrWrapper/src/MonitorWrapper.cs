@@ -441,16 +441,18 @@ namespace DriverClrWrapper
                 throw new ArgumentException("Upload identifier cannot be empty.");
             }
 
-            return _printContexts.GetOrAdd(uploadId, e =>
+            if (_printContexts.TryGetValue(uploadId, out var existingContext))
             {
-                var printRequest = _monitorWrapperContext.TryGetPrintRequest(uploadId);
-                if (printRequest == null)
-                {
-                    return null;
-                }
+                return existingContext;
+            }
 
-                return new PrintContextOnDemand(_monitorWrapperContext, printRequest);
-            });
+            var printRequest = _monitorWrapperContext.TryGetPrintRequest(uploadId);
+            if (printRequest == null)
+            {
+                return null;
+            }
+
+            return _printContexts.GetOrAdd(uploadId, new PrintContextOnDemand(_monitorWrapperContext, printRequest));
         }
     }
 
