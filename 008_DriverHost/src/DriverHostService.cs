@@ -229,19 +229,19 @@ namespace DriverHost
         void IServiceContract.PauseOperationAsync(int operationId)
         {
             IDriverWrapper driverWrapper = GetDriverWrapperAsync();
-            driverWrapper.PauseOperationAsync(operationId);
+            driverWrapper?.PauseOperationAsync(operationId);
         }
 
         void IServiceContract.ResumeOperationAsync(int operationId)
         {
             IDriverWrapper driverWrapper = GetDriverWrapperAsync();
-            driverWrapper.ResumeOperationAsync(operationId);
+            driverWrapper?.ResumeOperationAsync(operationId);
         }
 
         ProcessorInformation[] IServiceContract.GetProcessors()
         {
             IDriverWrapper driverWrapper = GetDriverWrapperAsync();
-            return driverWrapper.Processors;
+            return driverWrapper?.Processors ?? Array.Empty<ProcessorInformation>();
         }
 
         void IServiceContract.NotifyDelegatedOperationProgressChanged(int operationId, string report)
