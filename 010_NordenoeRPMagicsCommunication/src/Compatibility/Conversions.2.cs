@@ -439,7 +439,7 @@ namespace Nordeno.eRP.Magics.Communication.Compatibility
         {
             var newVirtualCopy = new VirtualCopyV50
             {
-                GUID = System.Guid.NewGuid().ToString(),
+                GUID = other.Guid,
                 XMin = other.Min.X,
                 XMax = other.Max.X,
                 YMin = other.Min.Y,
@@ -451,6 +451,10 @@ namespace Nordeno.eRP.Magics.Communication.Compatibility
         }
         public static PlatformInfoV50 ToV50(this PlatformInfoV60 other)
         {
+            if (other.Parts == null)
+            {
+                other.Parts = new List<PartInfoV60>();
+            }
             if (other.PreviewFiles == null)
             {
                 other.PreviewFiles = new List<string>();
