@@ -185,7 +185,7 @@ namespace Nordeno.eRP.Magics.Communication.Compatibility
 				BuildTimeEstimation = other.BuildTimeEstimation,
 				Comment = other.Comment,
 				CustomFields = new System.Collections.Generic.Dictionary<string, object>(other.CustomFields),
-				Parts = other.Parts.Select(x => x.ToV60()).ToList()
+				Parts = (other.Parts ?? new System.Collections.Generic.List<ServiceV65.PartInfo>()).Select(x => x.ToV60()).ToList()
 			};
 
 			if (other.PreviewFiles != null)
@@ -591,7 +591,7 @@ namespace Nordeno.eRP.Magics.Communication.Compatibility
                 BuildTimeEstimation = other.BuildTimeEstimation,
                 Comment = other.Comment,
                 CustomFields = new System.Collections.Generic.Dictionary<string, object>(other.CustomFields),
-                Parts = other.Parts.Select(x => x.ToV90()).ToList(),
+                Parts = (other.Parts ?? new System.Collections.Generic.List<ServiceV65.PartInfo>()).Select(x => x.ToV90()).ToList(),
                 BuildId = other.BuildId.ToV90()
             };
 
