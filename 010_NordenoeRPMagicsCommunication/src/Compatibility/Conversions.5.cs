@@ -243,7 +243,7 @@ namespace Nordeno.eRP.Magics.Communication.Compatibility
 					BuildTimeEstimation = other.BuildTimeEstimation,
 					Comment = other.Comment,
 					CustomFields = new Dictionary<string, object>(other.CustomFields),
-					Parts = other.Parts.Select(x => ToV60(x)).ToList()
+					Parts = (other.Parts ?? new List<ServiceV90.PartInfo>()).Select(x => ToV60(x)).ToList()
 				};
 
 			if (other.PreviewFiles != null)
