@@ -545,6 +545,7 @@ namespace Nordeno.eRP.Magics.Communication.Compatibility
         DeltaZ = oldPartInfo.DeltaZ,
         Volume = oldPartInfo.Volume,
         Surface = oldPartInfo.Surface,
+        CustomFields = oldPartInfo.CustomFields == null ? null : new Dictionary<string, object>(oldPartInfo.CustomFields),
       };
     }
   }
