@@ -113,7 +113,10 @@ namespace Print3dUtil.Commands
                         break;
                     }
 
-                    Console.WriteLine($" {ace.SecurityIdentifier.Translate(typeof(NTAccount))}  {ace.SecurityIdentifier}");
+                    string accountName;
+                    try { accountName = ace.SecurityIdentifier.Translate(typeof(NTAccount)).ToString(); }
+                    catch (IdentityNotMappedException) { accountName = "<unknown>"; }
+                    Console.WriteLine($" {accountName}  {ace.SecurityIdentifier}");
                     if (ace.AceFlags != AceFlags.None && ace.AceFlags != AceFlags.Inherited)
                         Console.WriteLine($"            Flags: {ace.AceFlags}  0x{(int)ace.AceFlags:X8}");
                     if (ace.AuditFlags != AuditFlags.None)
