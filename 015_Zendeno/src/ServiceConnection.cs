@@ -92,13 +92,21 @@ namespace Zendeno
                 }
             }
             var channel = _fileTransferFactory.CreateChannel();
+            var result = default(T);
             try
             {
-                return action(channel);
+                result = action(channel);
+                return result;
             }
             catch (FaultException ex)
             {
                 throw MapFault(ex);
+            }
+            finally
+            {
+                // A downloaded stream is read from its channel after the call.
+                if (!(result is System.IO.Stream))
+                    Close((ICommunicationObject)channel);
             }
         }
 
