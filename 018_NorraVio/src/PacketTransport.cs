@@ -221,7 +221,7 @@ namespace NorraVio
                 bool wait_more = true;
 
                 // read packet by packet
-                while (bytes_count == size && bytes_count != -1 || wait_more)
+                while (wait_more)
                 {
                     try
                     {
