@@ -66,7 +66,7 @@ namespace Print3d.Utilities
                 uint clrHeader = directoryCount > ClrDirectory ? ReadDirectoryRva(reader, directories, ClrDirectory) : 0;
                 if (clrHeader == 0)
                 {
-                    this.PEKinds = PortableExecutableKinds.Unmanaged32Bit;
+                    this.PEKinds = pe32Plus ? PortableExecutableKinds.Unmanaged32Bit | PortableExecutableKinds.PE32Plus : PortableExecutableKinds.Unmanaged32Bit;
                 }
                 else
                 {
