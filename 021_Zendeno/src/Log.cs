@@ -377,6 +377,8 @@ namespace Zendeno
                 System.Diagnostics.Trace.WriteLine(e);
             }
 
+            ProcessRecordsOrDie();
+
             if (_writer != null)
             {
                 _writer.Close();
