@@ -341,6 +341,8 @@ namespace Print3dManager
                                                                         DispatcherHelper.CheckBeginInvokeOnUI(() => BusyReason = Resources.StorageCleanerView.CleaningStatus);
 
                                                                         var bytesFreed = 0L;
+                                                                        try
+                                                                        {
                                                                         foreach (var item in Items.Where(i => i.IsSelected))
                                                                         {
                                                                             switch (item.Type)
@@ -359,8 +361,12 @@ namespace Print3dManager
                                                                             }
                                                                         }
 
-                                                                        DispatcherHelper.CheckBeginInvokeOnUI(() => BusyReason = Resources.StorageCleanerView.StartingServiceStatus);
-                                                                        WindowsServiceManagement.StartServiceAsync();
+                                                                        }
+                                                                        finally
+                                                                        {
+                                                                            DispatcherHelper.CheckBeginInvokeOnUI(() => BusyReason = Resources.StorageCleanerView.StartingServiceStatus);
+                                                                            WindowsServiceManagement.StartServiceAsync();
+                                                                        }
                                                                         DispatcherHelper.CheckBeginInvokeOnUI(() => CleanupCompleted(bytesFreed));
                                                                     }, string.Empty);
                                               }, () => !IsBusy && Items.Any(i => i.IsSelected));
