@@ -96,14 +96,14 @@ namespace Print3dManager
 		{
 			var progress = CreateProgressHandler();
 
-			Install(() => (Guid[])InstallCore(_printers.Single(), progress));
+			Install(() => _printers.SelectMany(p => (Guid[])InstallCore(p, progress)).ToArray());
 		}
 
 		public override void InstallElevated()
 		{
 			var progress = CreateProgressHandler();
 
-			Install(() => (Guid[])ElevationHelper.ExecuteElevated(InstallCore, _printers.Single(), progress));
+			Install(() => _printers.SelectMany(p => (Guid[])ElevationHelper.ExecuteElevated(InstallCore, p, progress)).ToArray());
 		}
 
 		#endregion
