@@ -94,6 +94,7 @@ namespace Nordeno.BuildProcessor.ClientTools
                 if (data.Format3mfData != null)
                 {
                     formatData.FileIO.Format3mf = new Format3mf();
+                    formatData.FileIO.Format3mf.Supported = data.Format3mfData.Supported;
                     formatData.FileIO.Format3mf.Namespaces = data.Format3mfData.Namespaces?.Select(s => new Format3mfNamespace {Id = s}).ToArray();
                     formatData.FileIO.Format3mf.ContentTypes = data.Format3mfData.ContentTypes?.Select(s => new Format3mfContentType {Id = s}).ToArray();
                     formatData.FileIO.Format3mf.RelationTypes = data.Format3mfData.RelationTypes?.Select(s => new Format3mfRelationType {Id = s}).ToArray();
