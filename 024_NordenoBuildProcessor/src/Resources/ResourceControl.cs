@@ -74,7 +74,11 @@ namespace Nordeno.BuildProcessor.Resources
                 foreach (var item in items)
                 {
                     options.CancellationToken.ThrowIfCancellationRequested();
-                    var path = Path.Combine(directory, item.RelativePath);
+                    var path = Path.GetFullPath(Path.Combine(directory, item.RelativePath));
+                    if (!path.StartsWith(Path.GetFullPath(directory) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    {
+                        throw new InvalidDataException("The output file path lies outside the folder: " + item.RelativePath);
+                    }
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     using (var source = fileTransferFactory.CreateChannel().DownloadJobFile(Guid.Empty, result.OutputFileBatchId, item.RelativePath))
                     using (var target = File.Create(path))
