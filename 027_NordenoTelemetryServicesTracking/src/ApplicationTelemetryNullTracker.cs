@@ -34,7 +34,7 @@ namespace Nordeno.TelemetryServices.Tracking
             {
             }
 
-            public static IOperationTelemetryTracker Singleton { get; } = new OperationTelemetryNullTracker();
+            public static IOperationTelemetryTracker Create() => new OperationTelemetryNullTracker();
         }
 
         public string DeviceId { get; }
@@ -101,19 +101,19 @@ namespace Nordeno.TelemetryServices.Tracking
         public IOperationTelemetryTracker TrackOperation(string operationName)
         {
             ThrowIfDisabled();
-            return OperationTelemetryNullTracker.Singleton;
+            return OperationTelemetryNullTracker.Create();
         }
 
         public IOperationTelemetryTracker TrackOperation(string operationName, IReadOnlyDictionary<string, string> properties)
         {
             ThrowIfDisabled();
-            return OperationTelemetryNullTracker.Singleton;
+            return OperationTelemetryNullTracker.Create();
         }
 
         public IOperationTelemetryTracker TrackOperation(string operationName, IReadOnlyDictionary<string, string> properties, IReadOnlyDictionary<string, double> metrics)
         {
             ThrowIfDisabled();
-            return OperationTelemetryNullTracker.Singleton;
+            return OperationTelemetryNullTracker.Create();
         }
 
         public void TrackException(Exception exception)
