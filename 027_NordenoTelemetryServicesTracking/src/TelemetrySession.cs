@@ -57,12 +57,16 @@ namespace Nordeno.TelemetryServices.Tracking
 
         private static readonly int _thisProcessId = Process.GetCurrentProcess().Id;
 
-        private static readonly Lazy<ProcessSessionHolder> _processSession = new Lazy<ProcessSessionHolder>(() => GetOrSetProcessSession(default));
+        private static Lazy<ProcessSessionHolder> _processSession = new Lazy<ProcessSessionHolder>(() => GetOrSetProcessSession(default));
 
         public static string ProcessSessionId
         {
             get => _processSession.Value.SessionId;
-            set => GetOrSetProcessSession(new GetOrSetProcessSessionOptions { DesiredSessionId = value });
+            set
+            {
+                var holder = GetOrSetProcessSession(new GetOrSetProcessSessionOptions { DesiredSessionId = value });
+                _processSession = new Lazy<ProcessSessionHolder>(() => holder);
+            }
         }
 
         private struct GetOrSetProcessSessionOptions
@@ -217,6 +221,8 @@ namespace Nordeno.TelemetryServices.Tracking
                 }
                 catch (IOException)
                 {
+                    if (++i >= _retryAttempts) throw;
+                    Thread.Sleep(_retryDelay);
                 }
             }
         }
