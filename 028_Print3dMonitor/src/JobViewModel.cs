@@ -294,9 +294,9 @@ namespace Print3dMonitor
                 var printJobTask = job.Tasks.FirstOrDefault(t => t.Type == Zendeno.JobTaskType.Print);
                 if (printJobTask != null)
                 {
-                    if (printJobTask.Status == Zendeno.JobTaskStatus.Error)
+                    if (printJobTask.Status == Zendeno.JobTaskStatus.Finished)
                         return JobStatus.Completed;
-                    else if (printJobTask.Status == Zendeno.JobTaskStatus.Paused)
+                    else if (printJobTask.Status == Zendeno.JobTaskStatus.Error)
                         return JobStatus.Failed;
                 }
                 return JobStatus.Incomplete;
