@@ -68,7 +68,7 @@ namespace Print3dService
             CanGetPrintDetails = c.CanGetPrintDetails || DriverShims.CanGetPrintDetails(driverId),
             CanMonitor = c.PrintMode != DriverPrintMode.None,
             CanPrint = c.PrintMode == DriverPrintMode.PrintToDriver,
-            CanUpload = (c.PrintMode == DriverPrintMode.None && c.CanUploadOnly) || c.PrintMode == DriverPrintMode.PrintFromMonitor || (c.PrintMode == DriverPrintMode.PrintToDriver && !c.NoUpload),
+            CanUpload = (c.PrintMode == DriverPrintMode.None && c.CanUploadOnly) || (c.PrintMode == DriverPrintMode.PrintFromMonitor && !c.NoUpload) || (c.PrintMode == DriverPrintMode.PrintToDriver && !c.NoUpload),
         };
 
         public static DriverCapabilities FromPO(DriverCapabilitiesPO c, Driver driver)
