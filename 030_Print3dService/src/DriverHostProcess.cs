@@ -57,7 +57,6 @@ namespace Print3dService
 				Log.Trace("Waiting for {0} termination...", _role);
 
 				using (_stopEvent)
-				using (_hostMonitor)
 				{
 					_stopEvent.Set();
 
@@ -65,6 +64,8 @@ namespace Print3dService
 					{
 						throw new TimeoutException(Configuration.FormatUIString(Resources.Common.DriverHostExitTimeout, Configuration.DriverUnloadTimeout));
 					}
+
+					_hostMonitor.Dispose();
 				}
 			}
 		}
