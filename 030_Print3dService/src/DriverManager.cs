@@ -139,7 +139,7 @@ namespace Print3dService
                 if (creationInformation.AddDriverProperties != null)
                 {
                     var index = creationInformation.AddDrivers.ToList().IndexOf(driver);
-                    properties = creationInformation.AddDriverProperties[index];
+                    properties = index >= 0 ? creationInformation.AddDriverProperties[index] : null;
                 }
 
                 var capabilities = driver.GetCapabilitiesFor(device);
