@@ -95,6 +95,7 @@ namespace Print3dService
         : _taskScheduler.ConcurrentScheduler;
 
       CancellationToken finalCancellationToken;
+      CancellationTokenSource linkedCts = null;
       if (options.HasFlag(DriverTaskOptions.NonCancelable)) // not even at shutdown or detach
         finalCancellationToken = cancellationToken;
       else if (options.HasFlag(DriverTaskOptions.Exclusive))
@@ -102,12 +103,13 @@ namespace Print3dService
         if (options.HasFlag(DriverTaskOptions.CancelConcurrent))
           _concurrentCts.Cancel(); // cancel all pending concurrent tasks before waiting for exclusive task
 
-        finalCancellationToken =
-          CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _shutdownCts.Token).Token;
+        linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _shutdownCts.Token);
+        finalCancellationToken = linkedCts.Token;
       }
       else
       {
-        finalCancellationToken = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _shutdownCts.Token, _concurrentCts.Token).Token;
+        linkedCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken, _shutdownCts.Token, _concurrentCts.Token);
+        finalCancellationToken = linkedCts.Token;
       }
 
       Action wrappedAction = () => 
@@ -141,6 +143,9 @@ namespace Print3dService
       {
         task = Task.Factory.StartNew(wrappedAction, finalCancellationToken, TaskCreationOptions.None, scheduler);
       }
+
+      if (linkedCts != null)
+        task.ContinueWith(t => linkedCts.Dispose(), TaskScheduler.Default);
 
       if (async)
         return task;
