@@ -160,7 +160,7 @@ namespace Print3dService
             public override void Commit(CancellationToken cancellationToken)
             {
                 EnsureCanWrite();
-                Committer(cancellationToken);
+                Committer?.Invoke(cancellationToken);
             }
         }
 
