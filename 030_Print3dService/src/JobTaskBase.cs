@@ -105,7 +105,7 @@ namespace Print3dService
                 ExecuteCore( cancellationToken );
 
                 // Success!
-                if( Telemetry.IsEnabled )
+                if( Telemetry.IsEnabled && TelemetryTracker != null )
                     TelemetryTracker.Success = true;
             }
             catch( Exception e ) when( DriverManager.IsNonFatalException( e ) )
