@@ -210,6 +210,8 @@ namespace Print3dService
                                 default:
                                     throw new NotImplementedException( "Unexpected device status." );
                             }
+                            if( stage == Stage.Unexpected )
+                                notifyTaskToProceed = true;
                             break;
 
                         case Stage.Printing:
