@@ -511,7 +511,7 @@ namespace Print3dService
         {
             foreach (var queue in _queues)
             {
-                var job = queue.Value.TryGetJob(id);
+                var job = queue.Value != null ? queue.Value.TryGetJob(id) : null;
                 if (job != null) return job;
             }
             throw new ObjectNotFoundException(id, typeof(Job));
