@@ -23,6 +23,7 @@ namespace Print3dService
             switch (request)
             {
                 case CheckAccessParameters p:
+                    DemandServer(ServerRights.Manage);
                     return CheckAccess(p);
                 case ConfigureDriverHostParameters p:
                     return ConfigureDriverHost(p);
