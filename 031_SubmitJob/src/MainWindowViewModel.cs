@@ -268,6 +268,8 @@ namespace SubmitJob
             {
                 _files = value;
                 RaisePropertyChanged(nameof(Files));
+                UpdateJobProcessingTypes();
+                Execute.RaiseCanExecuteChanged();
                 if (string.IsNullOrEmpty(OutputDirectory) && null != _files && _files.Any())
                 {
                     OutputDirectory = Path.GetDirectoryName(_files[0]);
@@ -588,10 +590,11 @@ namespace SubmitJob
                 RaisePropertyChanged(nameof(Submitting));
                 RaisePropertyChanged(nameof(IsBusy));
 
-                Submitted(task.Exception);
+                var exception = task.IsCanceled ? new OperationCanceledException() : (Exception)task.Exception;
+                Submitted(exception);
                 FinalizeOperationTelemetry(operationTelemetry, task);
 
-                if (null == task.Exception)
+                if (null == exception)
                 {
                     ResetJob();
                 }
