@@ -18,6 +18,7 @@ namespace SimulatedPrinter
     {
         private static readonly Guid PrepareProcessorId = new Guid("F840E3CB-4B5D-4D1E-A5D3-1A69BA9CDCF4");
         private static readonly Guid EstimateProcessorId = new Guid("0F92F769-7AB2-4D28-AA6A-1DA8A6278E42");
+        private static readonly Guid PartFilesInputFormat = new Guid("B284B228-B4C6-460A-AEB1-CAAA5E67BA27"); // the print preparation's input: part files, not an AMX platform
         private const string PrintLogName = "PrintLog.xml";
         private const string PrintReportName = "PrintReport.txt";
 
@@ -36,7 +37,7 @@ namespace SimulatedPrinter
             {
                 Id = PrepareProcessorId,
                 CategoryId = ProcessorCategory.PrintPreprocessing,
-                InputFormatId = ProcessorInputFormat.AmxPlatform,
+                InputFormatId = PartFilesInputFormat,
                 OutputFormatId = ProcessorOutputFormat.AmxPlatform,
                 DisplayName = "Simulated print preparation",
                 Description = "Copies the input files with a header that counts their lines.",

@@ -157,8 +157,7 @@ namespace Nordeno.BuildProcessor.Client
 				if (p.InputFormatId == ProcessorInputFormat.Amx || p.InputFormatId == ProcessorInputFormat.AmxMetadataOnly || p.InputFormatId == ProcessorInputFormat.AmxParts ||
 					p.InputFormatId == ProcessorInputFormat.AmxPartsMetadataOnly || p.InputFormatId == ProcessorInputFormat.AmxPlatform)
 				{
-					if (foundAmx)
-						return true;
+					return foundAmx;
 				}
 
 				return !foundAmx;
