@@ -26,6 +26,13 @@ namespace Print3dViewModel
       }
     }
 
+    protected override void ClearItems()
+    {
+      foreach (INotifyPropertyChanged item in this)
+        item.PropertyChanged -= ItemPropertyChanged;
+      base.ClearItems();
+    }
+
     private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
       var typedSender = (T)sender;
