@@ -73,14 +73,34 @@ namespace Print3dViewModel
 					action( (T)sender );
 			};
 
+			var subscribed = new List<INotifyPropertyChanged>();
 			viewModel.CollectionChanged += ( sender, e ) =>
 			{
+				if ( e.Action == NotifyCollectionChangedAction.Reset )
+				{
+					foreach ( var item in subscribed )
+						item.PropertyChanged -= handler;
+					subscribed.Clear();
+					var currentItems = sender as IEnumerable;
+					if ( currentItems != null )
+						foreach ( INotifyPropertyChanged item in currentItems )
+						{
+							item.PropertyChanged += handler;
+							subscribed.Add( item );
+						}
+				}
 				if ( e.OldItems != null )
 					foreach ( INotifyPropertyChanged item in e.OldItems )
+					{
 						item.PropertyChanged -= handler;
+						subscribed.Remove( item );
+					}
 				if ( e.NewItems != null )
 					foreach ( INotifyPropertyChanged item in e.NewItems )
+					{
 						item.PropertyChanged += handler;
+						subscribed.Add( item );
+					}
 			};
 		}
 
