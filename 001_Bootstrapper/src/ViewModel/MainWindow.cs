@@ -277,7 +277,7 @@ namespace Bootstrapper.ViewModel
 				case LaunchAction.Repair:
 					if (args.Execute == ActionState.None &&
 					    args.State == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState.Present &&
-					    !this._director.PackagesExcludedFromRepair.Contains(args.PackageId))
+					    (this._director.PackagesExcludedFromRepair == null || !this._director.PackagesExcludedFromRepair.Contains(args.PackageId)))
 					{
 						state = PackageState.Processed;
 					}
