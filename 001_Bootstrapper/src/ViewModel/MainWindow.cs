@@ -64,6 +64,7 @@ namespace Bootstrapper.ViewModel
 					if (!_director.UniversalCrtInstalled)
 					{
 						this.CancelInstallation();
+						this.Stage = this.Installation;
 					}
 					else if (_director.Application.Command.Resume == ResumeType.Reboot)
 					{
@@ -276,7 +277,7 @@ namespace Bootstrapper.ViewModel
 				case LaunchAction.Repair:
 					if (args.Execute == ActionState.None &&
 					    args.State == Microsoft.Tools.WindowsInstallerXml.Bootstrapper.PackageState.Present &&
-					    !this._director.PackagesExcludedFromRepair.Contains(args.PackageId))
+					    (this._director.PackagesExcludedFromRepair == null || !this._director.PackagesExcludedFromRepair.Contains(args.PackageId)))
 					{
 						state = PackageState.Processed;
 					}
