@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using CommonUI;
+using Nordeno.IO;
 using Print3dService;
 using Print3dViewModel;
 using Xunit;
@@ -60,6 +61,23 @@ namespace Print3d.Tests
                 {
                     manager.Disconnect();
                 }
+            }
+            Directory.Delete(storage, true);
+        }
+
+        [Fact]
+        public void FindsAnUnexpectedShutdownOfAnIntactStorage()
+        {
+            var storage = DirectoryEx.CreateTemporary();
+            IStorage previous = new StorageFileSystem(storage, false);
+            previous.ServerRunningStatus = ServerRunningStatus.Startup;
+            previous.ServerRunningStatus = ServerRunningStatus.Ready;
+            ((IDisposable)previous).Dispose(); // the service ended without shutting down
+            var port = DriverHost.Configuration.Service.GetFreePort();
+            using (var launcher = new ServiceLauncher(new Configuration { ServicePort = port, FileTransferPort = DriverHost.Configuration.Service.GetFreePort(), StorageDirectory = storage, FlushToDisk = false }))
+            {
+                launcher.Start();
+                Assert.Equal(QueueIssueType.UnexpectedShutdown, IssueResolver.DetectServerIssues(new Configurator("localhost", port)));
             }
             Directory.Delete(storage, true);
         }
