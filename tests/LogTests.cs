@@ -46,6 +46,22 @@ namespace Print3d.Tests
         }
 
         [Fact]
+        public void WritesEntriesStillQueuedWhenClosed()
+        {
+            string directory = DirectoryEx.CreateTemporary();
+            string path = Path.Combine(directory, "test.log");
+            using (Log log = new Log("Print3dTestLog" + Guid.NewGuid().ToString("N")))
+            {
+                log.Destinations = LogDestinations.File;
+                log.OpenFile(path);
+                log.Info("last");
+            }
+
+            Assert.EndsWith("INFO\tlast", File.ReadAllLines(path).Single());
+            Directory.Delete(directory, true);
+        }
+
+        [Fact]
         public void FiltersLevelsNotActive()
         {
             string directory = DirectoryEx.CreateTemporary();
