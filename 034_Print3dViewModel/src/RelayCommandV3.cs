@@ -3,22 +3,20 @@ using GalaSoft.MvvmLight.Command;
 
 namespace Print3dViewModel
 {
-	public sealed class RelayCommandV3<T> : RelayCommand<T>
+	public sealed class RelayCommandV3 : RelayCommand
 	{
-		private readonly Action<T> _execute;
-		private readonly Func<T, bool> _canExecute;
-
-		public RelayCommandV3(Action<T> execute)
-			: base(execute, false)
+		public RelayCommandV3(Action execute) : base( execute )
 		{
 			_execute = execute;
 		}
 
-		public RelayCommandV3(Action<T> execute, Func<T, bool> canExecute)
-			: base(execute, canExecute, false)
+		public RelayCommandV3(Action execute, Func<bool> canExecute) : base( execute, canExecute )
 		{
 			_execute = execute;
 			_canExecute = canExecute;
 		}
+
+		private readonly Action _execute;
+		private readonly Func<bool> _canExecute;
 	}
 }
