@@ -268,7 +268,7 @@ namespace Bootstrapper
             {
                 _status = hResult;
 
-                if (hResult != WinApi.HRESULT_FROM_WIN32(3010))
+                if (hResult != WinApi.HRESULT_FROM_WIN32(WinApi.ERROR_SUCCESS_REBOOT_REQUIRED))
                 {
                     RaiseErrorOccurred();
                 }
@@ -374,7 +374,7 @@ namespace Bootstrapper
 
                 // invalid action
                 default:
-                    SetWindowsError(1603);
+                    SetWindowsError(WinApi.ERROR_INSTALL_FAILURE);
                     break;
             }
 

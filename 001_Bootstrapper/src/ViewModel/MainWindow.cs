@@ -396,7 +396,7 @@ namespace Bootstrapper.ViewModel
 		private void CancelInstallation()
 		{
 			DispatcherHelper.EnsureUIThread();
-			this._director.SetHResult(WinApi.HRESULT_FROM_WIN32(1223)); // ERROR_CANCELLED
+			this._director.SetHResult(WinApi.HRESULT_FROM_WIN32(WinApi.ERROR_CANCELLED));
 			this.Installation.ErrorMessage = this._director.StatusMessage;
 			this.Installation.Canceling = true;
 			this.HandleApplyComplete();
@@ -484,7 +484,7 @@ namespace Bootstrapper.ViewModel
 				{
 					if (this._director.RebootRequested)
 					{
-						this.Installation.Description = new Win32Exception(3010 /*ERROR_SUCCESS_REBOOT_REQUIRED*/).Message;
+						this.Installation.Description = new Win32Exception(WinApi.ERROR_SUCCESS_REBOOT_REQUIRED).Message;
 					}
 					else
 					{
