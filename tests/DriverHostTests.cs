@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -52,6 +54,9 @@ namespace Print3d.Tests
                 var host = Task.Run(() => domain.ExecuteAssembly(Path.Combine(Bin, "DriverHost.exe"), context.ToArguments()));
                 Assert.True(ready.WaitOne(TimeSpan.FromSeconds(30)));
                 Service.OpenCallbackHost(context.HostId, context.CallbackPort, callback);
+                // Both ends of the driver host link listen on the loopback interface, not on all interfaces.
+                Assert.DoesNotContain(IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners(),
+                    e => (e.Port == context.Port || e.Port == context.CallbackPort) && (e.Address.Equals(IPAddress.Any) || e.Address.Equals(IPAddress.IPv6Any)));
                 channel = Service.CreateChannelFactory(context.HostId, context.Port, callback).CreateChannel();
                 return host;
             }

@@ -20,6 +20,7 @@ namespace DriverHost.Configuration
                 Security = { Mode = SecurityMode.None },
                 MaxBufferSize = MaxBufferSize,
                 MaxReceivedMessageSize = MaxBufferSize,
+                HostNameComparisonMode = HostNameComparisonMode.Exact,
             };
             binding.ReaderQuotas.MaxStringContentLength = binding.MaxBufferSize;
 
@@ -34,6 +35,12 @@ namespace DriverHost.Configuration
         static string CreateCallbackAddress(Guid hostId, int port)
         {
             return $"net.tcp://localhost:{port}/DriverHostCallback_{hostId}";
+        }
+
+        /// <summary>Gets the URI where the endpoint at <paramref name="address"/> listens: on the loopback interface only, as a named pipe would.</summary>
+        static Uri CreateListenUri(string address)
+        {
+            return new UriBuilder(address) { Host = IPAddress.Loopback.ToString() }.Uri;
         }
 
         /// <summary>Gets a free local TCP port for a driver host's endpoint (passed to the host in its <see cref="ExecutionContext.Port"/>).</summary>
@@ -53,7 +60,8 @@ namespace DriverHost.Configuration
 
         public static ServiceEndpoint CreateEndpoint(Guid hostId, int port, object serviceImplementation)
         {
-            return new ServiceEndpoint(ContractDescription.GetContract(typeof(IServiceContract), serviceImplementation), CreateBinding(), new EndpointAddress(CreateAddress(hostId, port)));
+            string address = CreateAddress(hostId, port);
+            return new ServiceEndpoint(ContractDescription.GetContract(typeof(IServiceContract), serviceImplementation), CreateBinding(), new EndpointAddress(address)) { ListenUri = CreateListenUri(address) };
         }
 
         public static DuplexChannelFactory<IServiceContract> CreateChannelFactory(Guid hostId, int port, IServiceCallbackContract callback)
@@ -74,7 +82,8 @@ namespace DriverHost.Configuration
             behavior.ConcurrencyMode = ConcurrencyMode.Multiple;
             behavior.UseSynchronizationContext = false;
 
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IServiceCallbackContract), CreateBinding(), CreateCallbackAddress(hostId, port));
+            string address = CreateCallbackAddress(hostId, port);
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IServiceCallbackContract), CreateBinding(), address, CreateListenUri(address));
             if (callback is IEndpointBehavior endpointBehavior)
             {
                 endpoint.Behaviors.Add(endpointBehavior);
